@@ -16,7 +16,7 @@ internal static class ClassAttributes
     /// <summary>
     /// The caller's attributes, carrying <paramref name="own"/> ahead of any <c>class</c> they supplied.
     /// </summary>
-    public static IReadOnlyDictionary<string, object> With(IReadOnlyDictionary<string, object>? added, string own)
+    public static IReadOnlyDictionary<string, object> With(this IReadOnlyDictionary<string, object>? added, string own)
     {
         // A copy, so the caller's captured attributes are never changed.
         var attributes = added is null ? new Dictionary<string, object>() : new Dictionary<string, object>(added);

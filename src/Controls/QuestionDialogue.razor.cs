@@ -1,4 +1,3 @@
-using Misadex.Web.Components.Buttons;
 using Misadex.Web.Components.Icons;
 using Misadex.Web.Components.Tables;
 using Microsoft.AspNetCore.Components;
@@ -104,7 +103,7 @@ public sealed class QuestionDialogue : ComponentBase, System.IAsyncDisposable
     /// The kind of the confirming button, which carries the stakes of what it does.
     /// </summary>
     [Parameter, EditorRequired]
-    public Misadex.Web.Components.Buttons.ButtonKind? Kind { get; set; }
+    public ButtonKind? Kind { get; set; }
 
     /// <summary>
     /// What is drawn inside the confirming button, before its words.

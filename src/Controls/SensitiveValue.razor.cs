@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Misadex.Application.Results;
-using Misadex.Web.Components.Buttons;
 using Misadex.Web.Components.Icons;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
