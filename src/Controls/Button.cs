@@ -122,6 +122,11 @@ public sealed partial class Button : ComponentBase, IDisposable
     private bool ReasonIsBehindMark => ReasonBehindMark || InCommandBar is not null;
 
     /// <summary>
+    /// Whether a disabled row action's reason sits in its label, where it shows as the action's tooltip.
+    /// </summary>
+    private bool ReasonIsInTooltip => IsUnavailable && RowAction is not null && Glyph is not null;
+
+    /// <summary>
     /// The keyboard shortcut that presses the button, shown beside it.
     /// </summary>
     /// <value>

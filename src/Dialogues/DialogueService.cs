@@ -17,7 +17,7 @@ public sealed class DialogueService
 
     internal IReadOnlyList<OpenDialogue> Standing => standing;
 
-    public Task<DialogueResult<TResult>> OpenAsync<TContent, TResult>(IReadOnlyDictionary<string, object?>? parameters = null)
+    public Task<DialogueResult<TResult>> OpenAsync<TContent, TResult>(Dictionary<string, object?>? parameters = null)
         where TContent : IComponent
     {
         // With no host rendered, the returned task would never complete, so the call fails at once
@@ -40,7 +40,7 @@ public sealed class DialogueService
     /// <summary>
     /// For a body with nothing to hand back: the caller only waits until the dialogue is done.
     /// </summary>
-    public Task ShowAsync<TContent>(IReadOnlyDictionary<string, object?>? parameters = null)
+    public Task ShowAsync<TContent>(Dictionary<string, object?>? parameters = null)
         where TContent : IComponent =>
         OpenAsync<TContent, bool>(parameters);
 
