@@ -1,4 +1,3 @@
-using Misadex.Application.FormattedText;
 using Misadex.Web.Components.Dialogues;
 using Misadex.Web.Components.Icons;
 using Misadex.Web.Components.Localization;

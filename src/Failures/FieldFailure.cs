@@ -1,6 +1,8 @@
 using Misadex.Application.Failures;
 using Misadex.Application.Results;
+using Misadex.Web.Components.Icons;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 
 namespace Misadex.Web.Components.Failures;
 
@@ -40,6 +42,31 @@ public sealed class FieldFailure : ComponentBase, IDisposable
         // The watch is told on every parameter set whether this field shows anything, along with
         // the errors it was given, so it can follow which fields report errors.
         Watch?.Report(this, Shown.Count > 0, Errors ?? (object?)Error);
+    }
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        var shown = Shown;
+        // Nothing renders for a field without failures; the field names Id in its description
+        // only while it has some.
+        if (shown.Count > 0)
+        {
+            __builder.OpenElement(0, "div");
+            __builder.AddAttribute(1, "class", "field-failure");
+            __builder.AddAttribute(2, "id", Id);
+            foreach (var error in shown)
+            {
+                __builder.OpenElement(3, "p");
+                __builder.AddAttribute(4, "class", "field-failure__text");
+                __builder.OpenComponent<Icon>(5);
+                __builder.AddComponentParameter(6, "Glyph", Glyph.Failure);
+                __builder.CloseComponent();
+                __builder.AddContent(7, " ");
+                __builder.AddContent(8, Failures.TextFor(error));
+                __builder.CloseElement();
+            }
+            __builder.CloseElement();
+        }
     }
 
     public void Dispose()

@@ -2,6 +2,7 @@ using Misadex.Application.Failures;
 using Misadex.Application.Results;
 using Misadex.Web.Components.Icons;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 
 namespace Misadex.Web.Components.Failures;
 
@@ -24,4 +25,36 @@ public sealed class OperationFailure : ComponentBase
         FieldFailure.All(Error, Errors)
             .Where(error => error.Kind is not ResultErrorKind.Input || error.Field is null)
             .ToArray();
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        var shown = Shown;
+        // Without a failure of the whole nothing renders, so a page can always place one.
+        if (shown.Count > 0)
+        {
+            // "alert": the operation failed, and the one who asked for it has to hear so.
+            __builder.OpenElement(0, "div");
+            __builder.AddAttribute(1, "class", "operation-failure");
+            __builder.AddAttribute(2, "role", "alert");
+
+            __builder.OpenElement(3, "span");
+            __builder.AddAttribute(4, "class", "operation-failure__mark");
+            __builder.OpenComponent<Icon>(5);
+            __builder.AddComponentParameter(6, "Glyph", Glyph.Failure);
+            __builder.CloseComponent();
+            __builder.CloseElement();
+
+            __builder.OpenElement(7, "div");
+            __builder.AddAttribute(8, "class", "operation-failure__text");
+            foreach (var error in shown)
+            {
+                __builder.OpenElement(9, "p");
+                __builder.AddContent(10, Failures.TextFor(error));
+                __builder.CloseElement();
+            }
+            __builder.CloseElement();
+
+            __builder.CloseElement();
+        }
+    }
 }

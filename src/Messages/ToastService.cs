@@ -76,7 +76,7 @@ public sealed class ToastService
   {
     using (gate.EnterScope())
     {
-      toast.Held = true;
+      toast.Holds++;
       // Disposing the timer stops the countdown; release starts it again from the full timeout.
       toast.Timer?.Dispose();
       toast.Timer = null;
@@ -87,9 +87,10 @@ public sealed class ToastService
   {
     using (gate.EnterScope())
     {
-      toast.Held = false;
+      // Hover and focus hold a toast apart; it goes on only once the last hold is released.
+      toast.Holds = Math.Max(0, toast.Holds - 1);
       // A toast released after it was dismissed is not restarted.
-      if (standing.Contains(toast)) Start(toast);
+      if (!toast.Held && standing.Contains(toast)) Start(toast);
     }
   }
 
@@ -124,6 +125,7 @@ internal sealed class StandingToast(int id, Toast toast)
   public int Id { get; } = id;
   public Toast Toast { get; } = toast;
   public bool Started { get; set; }
-  public bool Held { get; set; }
+  public int Holds { get; set; }
+  public bool Held => Holds > 0;
   public ITimer? Timer { get; set; }
 }
