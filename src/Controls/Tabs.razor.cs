@@ -26,7 +26,7 @@ public sealed class Tab : ComponentBase, IFailureWatch, IChangeWatch, System.IDi
     /// The reporters that hold failures in this panel — compared by identity, with what they
     /// report them against, to say when a report changes.
     /// </summary>
-    private readonly Dictionary<object, object> failing = new(ReferenceEqualityComparer.Instance);
+    private readonly Dictionary<object, object?> failing = new(ReferenceEqualityComparer.Instance);
 
     /// <summary>
     /// The reporters that hold changes — held by identity, counted, and asked of
@@ -211,7 +211,7 @@ public sealed class Tab : ComponentBase, IFailureWatch, IChangeWatch, System.IDi
     /// <param name="reporter">Who holds the failures.</param>
     /// <param name="shows">Whether the reporter holds failures now.</param>
     /// <param name="source">The object the reporter's failures are against.</param>
-    void IFailureWatch.Report(object reporter, bool shows, object source)
+    void IFailureWatch.Report(object reporter, bool shows, object? source)
     {
         // Whether the panel held a failure before this report.
         var regained = HasFailure;
