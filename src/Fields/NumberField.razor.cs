@@ -387,6 +387,11 @@ public partial class NumberField<TValue> : FieldBase<TValue>
     }
 
     /// <summary>
+    /// The value as a decimal, read from its invariant text, or null where it is empty or no decimal holds it.
+    /// </summary>
+    private static decimal? AsDecimal(TValue value) => value is null ? null : FromText(Convert.ToString(value, CultureInfo.InvariantCulture)!);
+
+    /// <summary>
     /// Reads invariant text as a decimal, or null where it holds none.
     /// </summary>
     private static decimal? FromText(string text) => decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number) ? number : null;

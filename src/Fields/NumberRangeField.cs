@@ -126,8 +126,8 @@ public class NumberRangeField : RangeFieldBase<NumberRange>
             __builder2.OpenComponent<global::Misadex.Web.Components.Fields.FormField>(5);
             __builder2.AddComponentParameter(6, "Change", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Web.Components.Fields.FieldChange>(Change));
             __builder2.AddComponentParameter(7, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Label));
-            __builder2.AddComponentParameter(8, "Hint", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Hint));
-            __builder2.AddComponentParameter(9, "Note", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Note));
+            __builder2.AddComponentParameter(8, "Hint", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Hint));
+            __builder2.AddComponentParameter(9, "Note", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Note));
             __builder2.AddComponentParameter(10, "Error", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Application.Results.ResultError>(Error));
             __builder2.AddComponentParameter(11, "Errors", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IReadOnlyList<global::Misadex.Application.Results.ResultError>>(Errors));
             __builder2.AddComponentParameter(12, "Field", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Field));

@@ -1,5 +1,4 @@
 using Misadex.Application.Dates;
-using Misadex.Web.Common;
 using Misadex.Web.Components.Localization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -136,7 +135,7 @@ public abstract class RangeFieldBase<TRange> : FieldBase<TRange?> where TRange :
                 };
             // With the value kept, the plain refusal is announced; once it was emptied, or was
             // empty already, the key ending in "Emptied" is announced instead.
-            Unreadable.Announce(Text[!emptied && Value is not null ? issue : issue + "Emptied"], keep: false);
+            Unreadable.Announce(Text[!emptied && Value is not null ? issue : issue + "Emptied"], corrected: false);
         }
     }
 

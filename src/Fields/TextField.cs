@@ -24,8 +24,8 @@ public class TextField : FieldBase<string>
         __builder.OpenComponent<global::Misadex.Web.Components.Fields.FormField>(0);
         __builder.AddComponentParameter(1, "Change", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Web.Components.Fields.FieldChange>(Change));
         __builder.AddComponentParameter(2, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Label));
-        __builder.AddComponentParameter(3, "Hint", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Hint));
-        __builder.AddComponentParameter(4, "Note", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Note));
+        __builder.AddComponentParameter(3, "Hint", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Hint));
+        __builder.AddComponentParameter(4, "Note", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Note));
         __builder.AddComponentParameter(5, "Error", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Application.Results.ResultError>(Error));
         __builder.AddComponentParameter(6, "Errors", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IReadOnlyList<global::Misadex.Application.Results.ResultError>>(Errors));
         __builder.AddComponentParameter(7, "Field", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Field));

@@ -76,6 +76,9 @@ public partial class TimeField<TValue> : FieldBase<TValue>
     /// </summary>
     private string? Written => writingBack ? Write(Value) is not null ? null : string.Empty : Write(Value);
 
+    /// <summary>The time as <see cref="SmartTime"/> writes it, or null where there is none.</summary>
+    private static string? Write(TValue value) => value is TimeOnly time ? SmartTime.Write(time) : null;
+
     /// <inheritdoc />
     protected override void OnParametersSet()
     {
@@ -179,8 +182,8 @@ public partial class TimeField<TValue> : FieldBase<TValue>
                 __builder3.OpenComponent<global::Misadex.Web.Components.Fields.FormField>(10);
                 __builder3.AddComponentParameter(11, "Change", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Web.Components.Fields.FieldChange>(Change));
                 __builder3.AddComponentParameter(12, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Label));
-                __builder3.AddComponentParameter(13, "Hint", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Hint));
-                __builder3.AddComponentParameter(14, "Note", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Note));
+                __builder3.AddComponentParameter(13, "Hint", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Hint));
+                __builder3.AddComponentParameter(14, "Note", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Note));
                 __builder3.AddComponentParameter(15, "Error", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Application.Results.ResultError>(Error));
                 __builder3.AddComponentParameter(16, "Errors", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IReadOnlyList<global::Misadex.Application.Results.ResultError>>(Errors));
                 __builder3.AddComponentParameter(17, "Field", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Field));

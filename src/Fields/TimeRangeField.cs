@@ -44,6 +44,9 @@ public partial class TimeRangeField : RangeFieldBase<Misadex.Application.Dates.T
         return Refused(text, LooksLikeTime);
     }
 
+    /// <summary>Whether one end of a refused text reads as a time of day.</summary>
+    private bool LooksLikeTime(string text) => SmartTime.Read(text, EffectiveNow) is not null;
+
     private protected override bool IsOpen(TimeRange range) => range.IsOpen;
 
     /// <summary>

@@ -111,7 +111,7 @@ namespace Misadex.Web.Components.Fields
         protected override void OnParametersSet()
         {
             // Refused when NoChoice is set but the value type has no None.
-            Choices.RefuseNoChoiceWithoutNone(NoChoice, "type-ahead field");
+            Choices.RefuseNoChoiceWithoutNone<TValue>(NoChoice, "type-ahead field");
             Candidates = FindCandidates();
         }
 
