@@ -81,7 +81,7 @@ public interface IEditedRecord
 
     /// <summary>
     /// Whether the item at <paramref name="index"/> of the list behind <paramref name="list"/> differs from what is
-    /// stored there: <see cref="LineChange.Added"/> where nothing is, <see cref="LineChange.Edited"/>
+    /// stored there: <see cref="LineChange.Added"/> where nothing is, <see cref="LineChange.Changed"/>
     /// where the text is not what was saved, otherwise <see cref="LineChange.Unchanged"/>.
     /// </summary>
     public LineChange LineState(string list, int index) => LineChange.Unchanged;
