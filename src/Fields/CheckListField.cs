@@ -129,7 +129,7 @@ public sealed class CheckListField<TValue> : FieldBase<IReadOnlyList<TValue>>
         get
         {
             var attributes = new Dictionary<string, object?>(AdditionalAttributes.With(
-                $"field{FormField.WidthClass(EffectiveWidth)} field--edited field-check-list"));
+                $"field{FormField.WidthClass(EffectiveWidth, false)} field--edited field-check-list"));
             attributes["id"] = ControlId;
             attributes["role"] = "group";
             attributes["aria-labelledby"] = LabelId;

@@ -254,6 +254,11 @@ public partial class DateTimeField<TValue> : FieldBase<TValue>, IAsyncDisposable
     private (DateOnly Day, TimeOnly Time)? Parts
         => AsInstant(Value) is { } instant ? LocalMoment.FromUtc(instant, Zone) : null;
 
+    /// <summary>
+    /// The held moment in UTC, and <see langword="null"/> for an empty <see cref="DateTime"/>?.
+    /// </summary>
+    private static DateTime? AsInstant(TValue value) => value is DateTime instant ? instant : null;
+
     /// <inheritdoc />
     protected override string? TextOf(TValue value)
     {

@@ -122,6 +122,9 @@ public partial class DurationField<TValue> : FieldBase<TValue>
     }
   }
 
+  /// <summary>A span written as the box shows it; nothing for an empty value.</summary>
+  private static string? Write(TValue? value) => value is TimeSpan span ? SmartDuration.Write(span) : null;
+
   private static Reading Read(string? text, bool negativeTaken, out TValue? value)
   {
     value = default;

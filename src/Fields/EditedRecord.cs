@@ -400,6 +400,9 @@ public sealed class EditedRecord<TInput> : IEditedRecord where TInput : class
         return this;
     }
 
+    /// <summary>Whether a member, or a member of a line, is compared here.</summary>
+    public bool Compares(string name) => names.Contains(name) || LineMemberAt(name) is not null;
+
     /// <summary>Whether the person has changed a member since the record was read.</summary>
     public bool MemberChanged(string name)
     {
