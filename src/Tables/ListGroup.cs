@@ -33,7 +33,7 @@ public sealed class ListGroup : ComponentBase
 
 		// Every list of this item type contributes, in attach order; an empty group gives an empty
 		// list.
-		return new g<TItem>(shown);
+		return shown;
 	}
 
 	/// <summary>

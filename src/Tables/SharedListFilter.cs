@@ -49,13 +49,13 @@ public sealed class SharedListFilter
     }
 
     /// <summary>Empties the box. Every table that had rows put aside by it shows them again.</summary>
-    /// <param name="focus">Whether the box is asked to take the focus afterwards.</param>
-    internal void Clear(bool focus)
+    /// <param name="announce">Whether the clearing is announced: the box is asked to take the focus afterwards.</param>
+    internal void Clear(bool announce)
     {
         // Clearing goes through Type. If the box is already empty, nothing is raised, but focus
         // may still be asked for.
         Type(string.Empty);
-        if (focus) FocusAsked?.Invoke();
+        if (announce) FocusAsked?.Invoke();
     }
 
     /// <summary>Takes a table into the box's count and into the words the filter reads.</summary>
