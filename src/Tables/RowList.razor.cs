@@ -933,7 +933,7 @@ public sealed partial class RowList<TItem> : ComponentBase, IChoosableList, IFil
         {
             var kind = RowTemplate != null
                 ? "row-list row-list--rows"
-                : Drawn.Any(WrapsText) ? "row-list row-list--text" : "row-list";
+                : Drawn.Any(column => column.IsText) ? "row-list row-list--text" : "row-list";
             return kind
                 + (RowTemplate == null && Drawn.Any(column => column.RowOrder) ? " row-list--row-order" : string.Empty)
                 + (HighFrequency != null ? " row-list--high-frequency" : string.Empty)
