@@ -22,8 +22,9 @@ function rangeIn(editable) {
 
 /** Puts the focus back in the editor with the selection it last had, for a command from the toolbar or a popover. */
 function restore(editable, editor) {
+    const away = document.activeElement !== editable;
     editable.focus();
-    if (editor.range && !rangeIn(editable)) {
+    if (editor.range && away) {
         getSelection().removeAllRanges();
         getSelection().addRange(editor.range);
     }
@@ -240,8 +241,8 @@ function link(editable, editor, form, event) {
         address.focus();
         return;
     }
-    form.hidePopover();
     restore(editable, editor);
+    form.hidePopover();
     if (rangeIn(editable)?.collapsed) {
         document.execCommand('insertHTML', false, `<a href="${escaped(written).replace(/"/g, '&quot;')}">${escaped(written)}</a>`);
     } else {
@@ -290,8 +291,8 @@ export function create(editable, toolbar, field, options) {
     listen(editor, toolbar, 'click', event => {
         const button = event.target.closest('[data-command]');
         if (!button || button.disabled) return;
-        button.closest('[popover]')?.hidePopover();
         run(editable, editor, button.getAttribute('data-command'), button.getAttribute('data-value') ?? '');
+        button.closest('[popover]')?.hidePopover();
     });
     listen(editor, toolbar, 'keydown', event => {
         const reachable = tools(toolbar);
