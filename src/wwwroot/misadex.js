@@ -297,8 +297,9 @@ export function unwatchMenuSearch(box) {
 const recordSearches = new Map();
 
 /**
- * RecordSearch: the opener and the opening keys show the sheet with the focus in its box; Escape and the close
- * button hide it again; an action's keys pressed in the sheet are handed to Act, spelled as the action names them.
+ * RecordSearch: the opener and the opening keys show the sheet with the focus in its box; Escape, the close button
+ * and a click away hide it again; an action's keys pressed in the sheet are handed to Act, spelled as the action
+ * names them.
  */
 export function watchRecordSearch(sheet, opener, box, openKeys, actionKeys, search) {
     unwatchRecordSearch(sheet);
@@ -329,6 +330,7 @@ export function watchRecordSearch(sheet, opener, box, openKeys, actionKeys, sear
     const click = event => {
         if (opener.contains(event.target)) open();
         else if (event.target.closest?.('.record-search__close') && sheet.contains(event.target)) close();
+        else if (!sheet.contains(event.target) && sheet.matches(':popover-open')) sheet.hidePopover();
     };
     document.addEventListener('keydown', press);
     document.addEventListener('click', click);
@@ -663,7 +665,7 @@ export function watchRangeCalendars() {
  */
 export function watchMomentBoxes() {
     once('moment-boxes', () => {
-        placeOnOpening([['.field-date-time .field-date [popover], .field-date-time .field-time [popover]', popover => popover.parentElement]]);
+        placeOnOpening([['.field-date-time .field-date [popover], .field-date-time .field-time [popover]', popover => popover.closest('.field-date, .field-time')]]);
         document.addEventListener('toggle', event => {
             if (event.newState === 'open' && event.target instanceof Element && event.target.matches('.time-picker')) {
                 event.target.querySelectorAll('.time-picker__value--held').forEach(held => held.scrollIntoView({ block: 'nearest' }));
