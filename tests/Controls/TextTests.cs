@@ -32,4 +32,15 @@ public sealed class TextTests : BunitContext
 		text.Find("button").Click();
 		Assert.Contains("four", text.Markup);
 	}
+
+	[Fact]
+	public void Formatted_text_shows_the_users_markup_without_its_scripts_and_links_its_addresses()
+	{
+		IRenderedComponent<FormattedText> text = Render<FormattedText>(parameters => parameters
+			.Add(p => p.Html, "<p><strong>Due</strong> see https://example.org<script>alert(1)</script></p>"));
+
+		Assert.Equal("Due", text.Find(".formatted-text strong").TextContent);
+		Assert.Empty(text.FindAll("script"));
+		Assert.Equal("https://example.org", text.Find("a").GetAttribute("href"));
+	}
 }
