@@ -1,6 +1,5 @@
 using System.Globalization;
 using Misadex.Web.Components.Controls;
-using Misadex.Web.Components.Data;
 using Misadex.Web.Components.Failures;
 using Misadex.Web.Components.Localization;
 using Microsoft.AspNetCore.Components;
