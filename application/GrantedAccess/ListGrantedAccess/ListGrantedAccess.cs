@@ -1,0 +1,32 @@
+using Misadex.Application.People;
+using Misadex.Application.Results;
+using Misadex.Application.Security;
+
+namespace Misadex.Application.GrantedAccess.ListGrantedAccess;
+
+/// <summary>Lists who holds which profiles, area by area; for those who may grant somewhere.</summary>
+public sealed class ListGrantedAccess(GrantingRules rules, GrantedAccessRecords records, PeopleRecords people)
+{
+	public Task<Result<ListGrantedAccessOutput>> ExecuteAsync(CancellationToken cancellationToken = default)
+	{
+		if (!rules.GrantsSomewhere)
+			return Task.FromResult(Result.Failure<ListGrantedAccessOutput>(GrantingRules.GrantsNothing));
+
+		IReadOnlyList<AccessProfile> declared = rules.Declared;
+		List<GrantedAccessEntry> entries = [];
+		foreach ((UserIdentity person, GrantRecord grant) in records.All())
+		{
+			PersonRecord? known = people.Find(person);
+			entries.Add(new GrantedAccessEntry(person, known?.Person.Name, grant.ChangedAt, grant.ChangedBy, grant.ChangedByName,
+				[.. declared.Where(profile => grant.Profiles.Contains(profile.Name))],
+				[.. grant.Profiles.Where(name => declared.All(profile => profile.Name != name)).Order(StringComparer.Ordinal)],
+				known?.Deactivation is not null));
+		}
+
+		return Task.FromResult(Result.Success(new ListGrantedAccessOutput(
+			[.. entries.OrderBy(entry => entry.Name ?? entry.Person.Value, StringComparer.CurrentCultureIgnoreCase)],
+			[.. rules.Areas.Select(area => new GrantedAccessArea(new AreaKey(area.Area), area.Profiles,
+				[.. area.Profiles.Where(profile => rules.MayGrant(profile.Name))]))],
+			declared)));
+	}
+}

@@ -1,0 +1,31 @@
+using Misadex.Application.Audit;
+using Misadex.Application.GrantedAccess;
+using Misadex.Application.Results;
+
+namespace Misadex.Application.People.ActivatePerson;
+
+/// <summary>Activates a deactivated person again, so that the access granted to them counts once more; for those who
+/// administer access.</summary>
+public sealed class ActivatePerson(GrantingRules rules, PeopleRecords people, AuditWriter audit)
+{
+	public Task<Result> ExecuteAsync(ActivatePersonInput input, CancellationToken cancellationToken = default)
+	{
+		ArgumentNullException.ThrowIfNull(input);
+		PersonRecord? record = people.Find(input.Person);
+		AuditSubject subject = new("Person", input.Person.Value);
+		AuditDetail[] details = [AuditDetail.Of("Deactivated", record?.Deactivation is not null, false)];
+		if (!rules.Administers)
+			return Task.FromResult(Result.Failure(audit.Refused(nameof(ActivatePerson), subject, GrantingRules.Refusal(
+				"People.MayNotDeactivate", "You may not deactivate or activate people."), details)));
+		if (record is null)
+			return Task.FromResult(Result.Failure(ReadPerson.ReadPerson.Unknown));
+
+		if (record.Deactivation is not null)
+		{
+			people.Put(record with { Deactivation = null });
+			audit.Performed(nameof(ActivatePerson), subject, AuditChangeKind.Changed, details);
+		}
+
+		return Task.FromResult(Result.Success());
+	}
+}

@@ -1,0 +1,32 @@
+using Misadex.Application.Audit;
+using Misadex.Application.GrantedAccess;
+using Misadex.Application.Results;
+
+namespace Misadex.Application.People.DeactivatePerson;
+
+/// <summary>Deactivates a person, so that the access granted to them counts for nothing until they are activated again;
+/// for those who administer access, and never for themselves.</summary>
+public sealed class DeactivatePerson(GrantingRules rules, PeopleRecords people, AuditWriter audit, TimeProvider time)
+{
+	public Task<Result> ExecuteAsync(DeactivatePersonInput input, CancellationToken cancellationToken = default)
+	{
+		ArgumentNullException.ThrowIfNull(input);
+		PersonRecord record = people.Find(input.Person) ?? new PersonRecord(new KnownPerson(input.Person, input.Name));
+		AuditSubject subject = new("Person", input.Person.Value);
+		AuditDetail[] details = [AuditDetail.Of("Deactivated", record.Deactivation is not null, true)];
+		if (!rules.Administers)
+			return Task.FromResult(Result.Failure(audit.Refused(nameof(DeactivatePerson), subject, GrantingRules.Refusal(
+				"People.MayNotDeactivate", "You may not deactivate or activate people."), details)));
+		if (input.Person == rules.Me)
+			return Task.FromResult(Result.Failure(audit.Refused(nameof(DeactivatePerson), subject, GrantingRules.Refusal(
+				"People.DeactivateSelf", "You may not deactivate yourself."), details)));
+
+		if (record.Deactivation is null)
+		{
+			people.Put(record with { Deactivation = new Deactivation(time.GetUtcNow(), rules.Me, people.NameOf(rules.Me)) });
+			audit.Performed(nameof(DeactivatePerson), subject, AuditChangeKind.Changed, details);
+		}
+
+		return Task.FromResult(Result.Success());
+	}
+}

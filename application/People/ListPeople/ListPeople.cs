@@ -1,0 +1,27 @@
+using Misadex.Application.GrantedAccess;
+using Misadex.Application.Results;
+using Misadex.Application.Security;
+
+namespace Misadex.Application.People.ListPeople;
+
+/// <summary>Lists everybody the application knows, with the profiles they hold; for those who may grant somewhere.</summary>
+public sealed class ListPeople(GrantingRules rules, GrantedAccessRecords records, PeopleRecords people)
+{
+	public Task<Result<ListPeopleOutput>> ExecuteAsync(CancellationToken cancellationToken = default)
+	{
+		if (!rules.GrantsSomewhere)
+			return Task.FromResult(Result.Failure<ListPeopleOutput>(GrantingRules.GrantsNothing));
+
+		IReadOnlyList<AccessProfile> declared = rules.Declared;
+		List<ListedPerson> listed = [];
+		foreach (PersonRecord record in people.All())
+		{
+			IReadOnlySet<string> held = records.Held(record.Person.Identity);
+			List<AccessProfile> profiles = [.. declared.Where(profile => held.Contains(profile.Name))];
+			listed.Add(new ListedPerson(record.Person, record.Deactivation is not null, profiles.Count == 0, record.LastSeen, profiles));
+		}
+
+		return Task.FromResult(Result.Success(new ListPeopleOutput(listed, true, true, true,
+			[.. rules.Areas.Select(area => new ListedArea(area.Area, area.Profiles))])));
+	}
+}
