@@ -1,0 +1,83 @@
+using Microsoft.Extensions.DependencyInjection;
+using Misadex.Application.GrantedAccess.ChangeAccess;
+using Misadex.Application.GrantedAccess.ListGrantablePeople;
+using Misadex.Application.People;
+using Misadex.Application.People.ActivatePerson;
+using Misadex.Application.People.ChangePreferences;
+using Misadex.Application.People.DeactivatePerson;
+using Misadex.Application.People.ListPeople;
+using Misadex.Application.People.ReadPerson;
+using Misadex.Application.Results;
+using Misadex.Application.Security;
+
+namespace Misadex.Tests.People;
+
+public sealed class PeopleTests : IDisposable
+{
+	private readonly SignedInPeople people = new();
+
+	public void Dispose() => people.Dispose();
+
+	[Fact]
+	public async Task A_person_who_signs_in_becomes_known_and_is_seen_again_later()
+	{
+		IServiceProvider ada = people.As("ada");
+		PersonOutput first = (await ada.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("ada"))).Value;
+		await Task.Delay(2);
+		await ada.GetRequiredService<SignInRecorder>().SeenAsync(ada.GetRequiredService<Misadex.Application.ICurrentPrincipal>().Principal!);
+
+		PersonOutput later = (await ada.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("ada"))).Value;
+		Assert.Equal(new KnownPerson(new UserIdentity("ada"), "ada name"), later.Person);
+		Assert.True(later.IsReader);
+		Assert.Equal(first.FirstSeen, later.FirstSeen);
+		Assert.True(later.LastSeen > first.LastSeen);
+	}
+
+	[Fact]
+	public async Task A_deactivated_person_is_flagged_in_the_list_left_out_of_those_to_grant_and_holds_no_permission_until_activated()
+	{
+		IServiceProvider owner = people.As("owner");
+		IServiceProvider bob = people.As("bob");
+		await owner.GetRequiredService<ChangeAccess>().ExecuteAsync(new(new("bob"), null, ["Clerk"], []));
+
+		Assert.True((await owner.GetRequiredService<DeactivatePerson>().ExecuteAsync(new(new("bob"), "bob name"))).IsSuccess);
+
+		ListedPerson listed = (await owner.GetRequiredService<ListPeople>().ExecuteAsync()).Value.People.Single(person => person.Person.Name == "bob name");
+		Assert.True(listed.Deactivated);
+		Assert.DoesNotContain((await owner.GetRequiredService<ListGrantablePeople>().ExecuteAsync()).Value, person => person.Name == "bob name");
+		Assert.False(bob.GetRequiredService<ICurrentUser>().HasPermission(new Permission("read-orders")));
+
+		await owner.GetRequiredService<ActivatePerson>().ExecuteAsync(new(new("bob")));
+		Assert.True(bob.GetRequiredService<ICurrentUser>().HasPermission(new Permission("read-orders")));
+		Assert.Null((await owner.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("bob"))).Value.Deactivation);
+	}
+
+	[Fact]
+	public async Task Only_those_who_administer_access_deactivate_and_never_themselves()
+	{
+		IServiceProvider owner = people.As("owner");
+		IServiceProvider bob = people.As("bob");
+
+		Assert.Equal("People.MayNotDeactivate", (await bob.GetRequiredService<DeactivatePerson>().ExecuteAsync(new(new("owner"), "owner name"))).Error?.Code);
+		Assert.Equal("People.DeactivateSelf", (await owner.GetRequiredService<DeactivatePerson>().ExecuteAsync(new(new("owner"), "owner name"))).Error?.Code);
+		Assert.Equal(ResultErrorKind.Refused, (await bob.GetRequiredService<ListPeople>().ExecuteAsync()).Error?.Kind);
+		Assert.Equal(ResultErrorKind.Refused, (await bob.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("owner"))).Error?.Kind);
+	}
+
+	[Fact]
+	public async Task A_person_changes_their_own_preferences_kept_for_their_next_browser()
+	{
+		IServiceProvider ada = people.As("ada");
+		ChangePreferences change = ada.GetRequiredService<ChangePreferences>();
+
+		await change.ExecuteAsync(new(new("ada"), "fr", "dark", true));
+		Result<PersonPreferences> onlyColours = await change.ExecuteAsync(new(new("ada"), null, "light", false));
+
+		Assert.Equal(new PersonPreferences("fr", "light"), onlyColours.Value);
+		Assert.Equal(onlyColours.Value, await ada.GetRequiredService<IPersonPreferencesStore>().ReadAsync(new UserIdentity("ada")));
+		Assert.Equal(new PersonPreferences(null, null), (await change.ExecuteAsync(new(new("ada"), null, null, true))).Value);
+		Assert.Equal("ColourMode", (await change.ExecuteAsync(new(new("ada"), null, "purple", true))).Error?.Field);
+		people.As("bob");
+		Assert.Equal(ResultErrorKind.Refused, (await change.ExecuteAsync(new(new("bob"), "fr", null, true))).Error?.Kind);
+	}
+}

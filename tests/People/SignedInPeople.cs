@@ -1,0 +1,47 @@
+using System.Security.Claims;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Misadex.Application;
+using Misadex.Application.GrantedAccess;
+using Misadex.Application.People;
+using Misadex.Application.Security;
+
+namespace Misadex.Tests.People;
+
+/// <summary>The application layer as a host joins it, with one area ("orders") and one bootstrap person ("owner"), and a
+/// scope for each person who signs in.</summary>
+public sealed class SignedInPeople : IDisposable
+{
+	public static readonly AccessProfile Clerk = new("Clerk", new Permission("read-orders"));
+	public static readonly AccessProfile Manager = new("Manager", new Permission("read-orders"), new Permission("grant-orders"));
+
+	private readonly ServiceProvider services;
+
+	public SignedInPeople()
+	{
+		ServiceCollection collection = new();
+		collection.AddSingleton(TimeProvider.System);
+		collection.AddScoped<TestPrincipal>();
+		collection.AddScoped<ICurrentPrincipal>(provider => provider.GetRequiredService<TestPrincipal>());
+		collection.AddSingleton(new GrantedAccessRegistration("orders", [Clerk, Manager], new Permission("grant-orders")));
+		collection.AddPeople(new ConfigurationBuilder().AddInMemoryCollection([new("Bootstrap:0", "owner")]).Build());
+		services = collection.BuildServiceProvider();
+	}
+
+	/// <summary>The services of a request of <paramref name="identity"/>, whose sign-in has been recorded.</summary>
+	public IServiceProvider As(string identity)
+	{
+		IServiceProvider scope = services.CreateScope().ServiceProvider;
+		ClaimsPrincipal principal = new(new ClaimsIdentity([new(ClaimTypes.NameIdentifier, identity), new(ClaimTypes.Name, $"{identity} name")], "test"));
+		scope.GetRequiredService<TestPrincipal>().Principal = principal;
+		scope.GetRequiredService<SignInRecorder>().SignedInAsync(principal).GetAwaiter().GetResult();
+		return scope;
+	}
+
+	public void Dispose() => services.Dispose();
+
+	private sealed class TestPrincipal : ICurrentPrincipal
+	{
+		public ClaimsPrincipal? Principal { get; set; }
+	}
+}
