@@ -1,5 +1,6 @@
 using Misadex.Application.GrantedAccess;
 using Misadex.Application.GrantedAccess.GrantAccess;
+using Misadex.Application.People;
 using Misadex.Application.Results;
 using Misadex.Application.Security;
 using Misadex.Web.Components.Dialogues;
@@ -43,7 +44,7 @@ public partial class GrantAccessForm : ComponentBase
     /// Those the choice of the person to grant access to is made from.
     /// </summary>
     [Parameter, EditorRequired]
-    public IReadOnlyList<GrantablePerson> PeopleToGrant { get; set; } = Array.Empty<GrantablePerson>();
+    public IReadOnlyList<KnownPerson> PeopleToGrant { get; set; } = Array.Empty<KnownPerson>();
 
     /// <summary>
     /// Those the choice of access profile is made from.
@@ -66,7 +67,7 @@ public partial class GrantAccessForm : ComponentBase
     [Parameter, EditorRequired]
     public Func<string, string> ProfileName { get; set; } = name => name;
 
-    private GrantablePerson? person;
+    private KnownPerson? person;
     private string? profile;
     private IReadOnlyList<ResultError>? errors;
     private bool busy;
@@ -89,7 +90,7 @@ public partial class GrantAccessForm : ComponentBase
     /// <summary>
     /// The words by which a person is offered, which are their name and what tells them apart.
     /// </summary>
-    private static string PersonText(GrantablePerson? candidate) =>
+    private static string PersonText(KnownPerson? candidate) =>
         candidate is null ? string.Empty :
         string.IsNullOrEmpty(candidate.Detail) ? candidate.Name :
         candidate.Name + " (" + candidate.Detail + ")";

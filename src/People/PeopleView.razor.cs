@@ -82,6 +82,10 @@ public sealed partial class PeopleView : ComponentBase
         return output!.ShowsAccess && row.HoldsNothingShown ? Text["People.NoAccess"] : string.Empty;
     }
 
+    /// <summary>The profiles a person holds, each after the name of its area where it has one. A person holding none shows a dash.</summary>
+    private string AccessText(ListedPerson row) => row.Profiles.Count == 0 ? "–" : string.Join(", ", row.Profiles.Select(profile =>
+        InNoArea(profile) ? ProfileTextOf(profile) : $"{AreaName(output!.Areas.First(area => area.All.Contains(profile)).Key)}: {ProfileTextOf(profile)}"));
+
     /// <summary>When a person was last seen, as a local date. A person never seen shows a dash.</summary>
     private string LastSeenText(ListedPerson row) =>
         row.LastSeen?.ToLocalTime().ToString("d", System.Globalization.CultureInfo.CurrentCulture) ?? "–";

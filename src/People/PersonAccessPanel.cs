@@ -172,10 +172,9 @@ public sealed class PersonAccessPanel : ComponentBase
     {
         builder.OpenComponent<RowList<AreaRow>>(0);
         builder.AddComponentParameter(1, "Items", (IReadOnlyList<AreaRow>)areas);
-        builder.AddComponentParameter(2, "Label", Text["Person.Access"].Value);
-        builder.AddComponentParameter(3, "Selectable", false);
+        builder.AddComponentParameter(2, "Caption", Text["Person.Access"].Value);
         // Rows are keyed by area key so the list keeps each row's state across reloads.
-        builder.AddComponentParameter(4, "KeyOf", (Func<AreaRow, object>)(row => row.Key));
+        builder.AddComponentParameter(4, "RowKey", (Func<AreaRow, object>)(row => row.Key));
         builder.AddComponentParameter(5, "ChildContent", (RenderFragment)RenderColumns);
         builder.AddComponentParameter(6, "Empty", (RenderFragment)RenderEmpty);
         builder.CloseComponent();
