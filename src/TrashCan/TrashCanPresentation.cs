@@ -11,8 +11,9 @@ public class TrashCanPresentation
 	/// <summary>The local name for a kind; by default the kind itself.</summary>
 	public virtual string KindName(string kind) => kind;
 
-	/// <summary>The local name for a member of <paramref name="kind"/>; by default the member itself.</summary>
-	public virtual string FieldName(string kind, string member) => member;
+	/// <summary>The local name for a member of <paramref name="kind"/>, or none where the member is not shown; by default the
+	/// member itself.</summary>
+	public virtual string? FieldName(string kind, string member) => member;
 
 	/// <summary>Where a record was deleted, or no address.</summary>
 	public virtual string? AddressOf(TrashCanReference record) => null;

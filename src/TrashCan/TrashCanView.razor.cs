@@ -484,17 +484,17 @@ public sealed class TrashCanView : ComponentBase
                 panel.AddElementReferenceCapture(13, element => listElement = element);
 
                 panel.OpenComponent<RowList<TrashCanListing>>(14);
-                // While loading, an empty array is passed together with Loading = true, so the
+                // While loading, an empty array is passed together with Busy = true, so the
                 // empty-state text does not show during a load.
                 panel.AddComponentParameter(15, "Items", Listings ?? Array.Empty<TrashCanListing>());
-                panel.AddComponentParameter(16, "Loading", Listings is null);
+                panel.AddComponentParameter(16, "Busy", Listings is null);
                 panel.AddComponentParameter(17, "FilterStart", FilterStart);
                 panel.AddComponentParameter(18, "Caption", Text["TrashCan.Caption"].Value);
                 // Rows are keyed by entry id, so they keep their identity when the list is read
                 // again.
-                panel.AddComponentParameter(19, "Key", (Func<TrashCanListing, object>)(each => each.Entry.Id));
+                panel.AddComponentParameter(19, "RowKey", (Func<TrashCanListing, object>)(each => each.Entry.Id));
                 panel.AddComponentParameter(20, "PageSize", PageSize);
-                panel.AddAttribute(21, "Columns", (RenderFragment)(columns =>
+                panel.AddAttribute(21, "ChildContent", (RenderFragment)(columns =>
                 {
                     columns.OpenComponent<LeadColumn<TrashCanListing>>(22);
                     columns.AddComponentParameter(23, "Heading", Text["TrashCan.Record"].Value);
