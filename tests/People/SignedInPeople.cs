@@ -5,6 +5,7 @@ using Misadex.Application;
 using Misadex.Application.GrantedAccess;
 using Misadex.Application.People;
 using Misadex.Application.Security;
+using Misadex.Web.Components.Localization;
 
 namespace Misadex.Tests.People;
 
@@ -21,6 +22,8 @@ public sealed class SignedInPeople : IDisposable
 	{
 		ServiceCollection collection = new();
 		collection.AddSingleton(TimeProvider.System);
+		collection.AddLogging();
+		collection.AddSingleton(new SupportedLanguages([new("en-GB", "English"), new("de-DE", "Deutsch")]));
 		collection.AddScoped<TestPrincipal>();
 		collection.AddScoped<ICurrentPrincipal>(provider => provider.GetRequiredService<TestPrincipal>());
 		collection.AddSingleton(new GrantedAccessRegistration("orders", [Clerk, Manager], new Permission("grant-orders")));
