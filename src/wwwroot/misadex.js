@@ -861,9 +861,11 @@ export function watchDonutCharts() {
             return `${name}: ${figure}, ${share}`;
         };
         const at = (plot, event) => {
+            // The ring is drawn in a 100 by 100 box, centred in the svg at its smaller side.
             const ring = plot.querySelector('svg').getBoundingClientRect();
-            const x = (event.clientX - ring.left) / ring.width * 100 - 50;
-            const y = (event.clientY - ring.top) / ring.height * 100 - 50;
+            const scale = Math.min(ring.width, ring.height) / 100;
+            const x = (event.clientX - ring.left - ring.width / 2) / scale;
+            const y = (event.clientY - ring.top - ring.height / 2) / scale;
             const reach = Math.hypot(x, y);
             if (reach < 22 || reach > 40) return null;
             const turn = (Math.atan2(x, -y) / (2 * Math.PI) + 1) % 1;
