@@ -28,11 +28,17 @@ public sealed class AuditWriter(AuditTrail trail, ICurrentUser user, PeopleRecor
 	private void Write(string operation, AuditOutcome outcome, AuditSubject subject, string? reason, AuditChangeKind? change,
 		IReadOnlyList<AuditDetail> details, KnownPerson? actor)
 	{
+		trail.Append(new AuditRecord(Guid.NewGuid(), operation, outcome, Actor(actor), subject, time.GetUtcNow(), reason, change), details);
+	}
+
+	/// <summary>Who acts: <paramref name="actor"/> where given, else the current user; as a record that tells of it names
+	/// them.</summary>
+	internal AuditActor Actor(KnownPerson? actor = null)
+	{
 		UserIdentity? identity = actor?.Identity ?? user.EffectiveIdentity;
 		string? name = actor?.Name ?? people.NameOf(identity);
-		AuditActor by = identity is null
+		return identity is null
 			? new AuditActor(Nobody, Nobody, null, null, Nobody.Value)
 			: new AuditActor(identity, identity, name, name);
-		trail.Append(new AuditRecord(Guid.NewGuid(), operation, outcome, by, subject, time.GetUtcNow(), reason, change), details);
 	}
 }
