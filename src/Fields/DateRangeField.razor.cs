@@ -153,9 +153,9 @@ public partial class DateRangeField : RangeFieldBase<DateRange>, IAsyncDisposabl
         }
 
         range = default;
-        // Text that fails to read is refused. The predicate passed here is given "*" and text
-        // starting with '<'.
-        return Refused(text, t => t == "*" || t.StartsWith('<'));
+        // Text that fails to read is refused: as a range that ends before it starts where both of
+        // its ends read as dates, otherwise as no period.
+        return Refused(text, end => SmartDate.Read(end, EffectiveToday, EffectiveFormat) is not null);
     }
 
     private protected override bool IsOpen(DateRange range) => range.IsOpen;

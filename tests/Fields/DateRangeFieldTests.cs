@@ -17,7 +17,7 @@ public sealed class DateRangeFieldTests : FieldContext
 			.Add(p => p.ValueChanged, read => changed(read)));
 
 	[Fact]
-	public void A_typed_range_or_named_period_is_read_and_an_unreadable_one_refused()
+	public void A_typed_range_or_named_period_is_read_and_an_unreadable_or_backwards_one_refused()
 	{
 		DateRange? period = null;
 		IRenderedComponent<DateRangeField> field = Period(read => period = read);
@@ -31,6 +31,9 @@ public sealed class DateRangeFieldTests : FieldContext
 		field.Find("input").Change("someday");
 		Assert.Equal(new DateRange(new(2025, 4, 1), new(2025, 4, 30)), period);
 		field.WaitForAssertion(() => Assert.Equal("Fields.NotAPeriod", field.Find(".field-announcement").TextContent));
+
+		field.Find("input").Change("10/5/2025 – 1/5/2025");
+		field.WaitForAssertion(() => Assert.Equal("Fields.EndBeforeStart", field.Find(".field-announcement").TextContent));
 	}
 
 	[Fact]
