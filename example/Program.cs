@@ -1,21 +1,52 @@
 // The example host: the start of the program. It registers the library's and the application layer's services, uses
 // their middlewares, maps their endpoints and lays its pages out in the library's shell.
 using Misadex.Example.Components;
+using Misadex.Application.People;
+using Misadex.Stubs;
+using Misadex.Web.Components;
+using Misadex.Web.Components.Localization;
+using Misadex.Web.Components.Shell;
 
 WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddRazorComponents()
 	.AddInteractiveServerComponents();
+builder.Services.AddLocalization();
+builder.Services.AddCascadingAuthenticationState();
+builder.Services.AddDevelopmentSignIn();
 builder.Services.AddSingleton(TimeProvider.System);
+
+// The library's services.
+builder.Services.AddInterfaceLanguages([new("en-GB", "English"), new("de-DE", "Deutsch")]);
+builder.Services.AddColourModes();
+builder.Services.AddPageAuthorization();
+builder.Services.AddSignedInPrincipal();
+builder.Services.AddDialogues();
+builder.Services.AddMessages();
+builder.Services.AddKeyboardShortcuts();
+
+// The application layer: the people who sign in and the access granted to them, which the ICurrentUser that page
+// authorization asks holds; the first to administer access are named in appsettings (GrantedAccess:Bootstrap).
+builder.Services.AddPeople(builder.Configuration.GetSection("GrantedAccess"));
 
 WebApplication app = builder.Build();
 
 if(!app.Environment.IsDevelopment())
 	app.UseExceptionHandler("/Error", createScopeForErrors: true);
 
+string[] cultures = [.. app.Services.GetRequiredService<SupportedLanguages>().All.Select(language => language.Culture)];
+app.UseRequestLocalization(options => options
+	.SetDefaultCulture(cultures[0])
+	.AddSupportedCultures(cultures)
+	.AddSupportedUICultures(cultures));
+app.UseAuthentication();
+app.UseAuthorization();
 app.UseAntiforgery();
 
 app.MapStaticAssets();
+app.MapDevelopmentSignIn();
+app.MapColourModeSelection();
+app.MapLanguageSelection();
 app.MapRazorComponents<App>()
 	.AddInteractiveServerRenderMode();
 

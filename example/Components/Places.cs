@@ -1,0 +1,14 @@
+using Misadex.Example.Components.Pages;
+using Misadex.Web.Components.Icons;
+using Misadex.Web.Components.Shell;
+
+namespace Misadex.Example.Components;
+
+/// <summary>The example's places: one entry for each of its pages, in the order the menu and the home page offer them.</summary>
+public static class Places
+{
+	public static IReadOnlyList<NavigationEntry> Entries { get; } =
+	[
+		NavigationEntry.ForPage<Home>(Glyph.Home, "Home"),
+	];
+}
