@@ -24,7 +24,7 @@ public sealed class ReadPerson(GrantingRules rules, GrantedAccessRecords records
 				[.. held.Where(name => !rules.Areas.Any(area => area.Profiles.Any(profile => profile.Name == name))).Order(StringComparer.Ordinal)],
 				AccessProfile.All)
 			: null;
-		List<PersonArea> areas = [.. rules.Areas.Where(area => showsAccess && rules.MayGrantIn(area))
+		List<PersonArea> areas = [.. rules.Areas.Where(rules.MayGrantIn)
 			.Select(area => new PersonArea(area.Area, [.. area.Profiles.Select(profile => profile.Name).Where(held.Contains)], area.Profiles))];
 
 		return Task.FromResult(Result.Success(new PersonOutput(record.Person, record.Deactivation, true, rules.Administers, isReader,
