@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
-using Misadex.Application;
-using Misadex.Application.Failures;
-using Misadex.Application.Results;
+using Microsoft.Extensions.Localization;
+using Misadex.Web.Components;
+using Misadex.Web.Components.Localization;
 
 namespace Misadex.Tests.Fields;
 
@@ -12,14 +12,12 @@ public abstract class FieldContext : BunitContext
 	{
 		JSInterop.Mode = JSRuntimeMode.Loose;
 		Services.AddLocalization();
-		Services.AddFailureTextFallback<OwnWords>();
+		Services.AddInterfaceLanguages([new("en-GB", "English")]);
 		Services.AddSingleton(TimeProvider.System);
 		SetRendererInfo(new Microsoft.AspNetCore.Components.RendererInfo("Server", isInteractive: true));
 	}
 
-	/// <summary>Leaves each error to its own message.</summary>
-	private sealed class OwnWords : IFailureTextFallback
-	{
-		public string? TextFor(ResultError error) => null;
-	}
+	/// <summary>The words the fields say for <paramref name="key"/>, whatever the texts hold.</summary>
+	protected string Words(string key, params object[] arguments) =>
+		Services.GetRequiredService<IStringLocalizer<ComponentText>>()[key, arguments];
 }

@@ -30,7 +30,7 @@ public sealed class FileUploadTests : FieldContext
 
 		upload.WaitForAssertion(() => Assert.Equal(["a.txt 5"], handed));
 		Assert.Equal(
-			["FileUpload.Done", "FileUpload.WrongKind", "FileUpload.TooLarge", "FileUpload.TooMany"],
+			[Words("FileUpload.Done"), Words("FileUpload.WrongKind", "TXT"), Words("FileUpload.TooLarge", "10 B"), Words("FileUpload.TooMany", 3)],
 			upload.FindAll(".file-upload__file").Select(file => file.QuerySelector(".file-upload__words")?.TextContent ?? file.QuerySelector(".file-upload__state-word")!.TextContent.Trim()));
 	}
 }

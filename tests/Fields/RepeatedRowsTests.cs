@@ -14,8 +14,9 @@ public sealed class RepeatedRowsTests : FieldContext
 
 	private static RenderFragment<RepeatedRow<Line>> Named => row => builder => builder.AddContent(0, row.Item.Name);
 
-	private static AngleSharp.Dom.IElement Control(IRenderedComponent<IComponent> rows, string words, int which = 0) =>
-		rows.FindAll("button").Where(button => button.TextContent.Contains(words)).ElementAt(which);
+	/// <summary>A row's controls: up, down and remove where the rows move, else remove alone.</summary>
+	private static AngleSharp.Dom.IElement Control(IRenderedComponent<IComponent> rows, int row, int which) =>
+		rows.FindAll(".repeated-row:not(.repeated-row--removed) .repeated-row__controls")[row].QuerySelectorAll("button")[which];
 
 	[Fact]
 	public void Rows_are_added_removed_and_moved()
@@ -28,9 +29,9 @@ public sealed class RepeatedRowsTests : FieldContext
 			.Add(p => p.Reorderable, true)
 			.Add(p => p.RowContent, Named));
 
-		Control(rows, "RepeatedRows.AddItem").Click();
-		Control(rows, "RepeatedRows.MoveDown").Click();
-		Control(rows, "RepeatedRows.RemoveItem", 2).Click();
+		rows.Find(".repeated-rows__add button").Click();
+		Control(rows, 0, 1).Click();
+		Control(rows, 2, 2).Click();
 
 		Assert.Equal(["Milk", "Bread"], lines.Select(line => line.Name));
 		Assert.Equal(["Milk", "Bread"], rows.FindAll(".repeated-row__content").Select(row => row.TextContent));
@@ -52,13 +53,13 @@ public sealed class RepeatedRowsTests : FieldContext
 				.Add(p => p.Changed, () => { })
 				.Add(p => p.RowContent, Named)));
 
-		Control(area, "RepeatedRows.AddItem").Click();
-		Control(area, "RepeatedRows.RemoveItem").Click();
+		area.Find(".repeated-rows__add button").Click();
+		Control(area, 0, 0).Click();
 
 		Assert.True(record.Changed);
 		Assert.Single(area.FindAll(".repeated-row--removed"));
 		Assert.Single(area.FindAll(".line-mark--new"));
-		Control(area, "RepeatedRows.RestoreItem").Click();
+		area.Find(".repeated-row--removed button").Click();
 		Assert.Equal(["Bread", "Milk", "Eggs"], record.Current.Lines.Select(line => line.Name));
 		Assert.Empty(area.FindAll(".repeated-row--removed"));
 	}
