@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
+using Misadex.Web.Components;
 using Misadex.Web.Components.Controls;
 using Misadex.Web.Components.Shortcuts;
 
@@ -13,7 +14,7 @@ public sealed class ButtonTests : BunitContext
 	public ButtonTests()
 	{
 		Services.AddLocalization();
-		Services.AddScoped<KeyboardShortcuts>();
+		Services.AddKeyboardShortcuts();
 		JSInterop.Mode = JSRuntimeMode.Loose;
 		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
 	}

@@ -63,4 +63,26 @@ public sealed class PanelTests : BunitContext
 			.Add(p => p.Tone, PanelTone.Failure)
 			.Add(p => p.ChildContent, "the list")));
 	}
+
+	[Fact]
+	public void Search_criteria_stand_as_a_line_on_the_board_and_as_a_foldable_panel_on_a_sheet()
+	{
+		IRenderedComponent<SearchCriteria> line = Render<SearchCriteria>(parameters => parameters
+			.Add(p => p.ChildContent, "fields")
+			.Add(p => p.Actions, "search"));
+		IRenderedComponent<SearchCriteria> sheet = Render<SearchCriteria>(parameters => parameters
+			.Add(p => p.Sheet, true)
+			.Add(p => p.Title, "Find people")
+			.Add(p => p.Level, 2)
+			.Add(p => p.Foldable, true)
+			.Add(p => p.ChildContent, "fields"));
+
+		Assert.Equal("search", line.Find(".search-criteria").GetAttribute("role"));
+		Assert.Equal("search", line.Find(".search-criteria__actions").TextContent);
+		sheet.Find(".panel__fold").Click();
+		Assert.Empty(sheet.FindAll(".search-criteria__fields"));
+		Assert.Throws<InvalidOperationException>(() => Render<SearchCriteria>(parameters => parameters
+			.Add(p => p.Title, "Find people")
+			.Add(p => p.ChildContent, "fields")));
+	}
 }

@@ -13,8 +13,7 @@ public sealed class DialogueTests : BunitContext
 	public DialogueTests()
 	{
 		Services.AddLocalization();
-		Services.AddScoped<DialogueService>();
-		Services.AddScoped<PageHelp>();
+		Services.AddDialogues();
 		JSInterop.Mode = JSRuntimeMode.Loose;
 		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
 		host = Render<DialogueHost>();
