@@ -5,6 +5,7 @@ using Misadex.Application.People;
 using Misadex.Stubs;
 using Misadex.Web.Components;
 using Misadex.Web.Components.Localization;
+using Misadex.Web.Components.People;
 using Misadex.Web.Components.Shell;
 
 WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
@@ -28,6 +29,8 @@ builder.Services.AddKeyboardShortcuts();
 // The application layer: the people who sign in and the access granted to them, which the ICurrentUser that page
 // authorization asks holds; the first to administer access are named in appsettings (GrantedAccess:Bootstrap).
 builder.Services.AddPeople(builder.Configuration.GetSection("GrantedAccess"));
+// People, granted access and the audit trail (app-people): the example's own area, its notes, with their profiles.
+builder.Services.AddSingleton(Access.Notes);
 
 WebApplication app = builder.Build();
 
@@ -41,6 +44,9 @@ app.UseRequestLocalization(options => options
 	.AddSupportedUICultures(cultures));
 app.UseAuthentication();
 app.UseAuthorization();
+// People (app-people): each signed-in request tells when the person was seen, and a new browser is given their preferences.
+app.UseSignInRecording();
+app.UsePersonPreferences();
 app.UseAntiforgery();
 
 app.MapStaticAssets();

@@ -10,5 +10,10 @@ public static class Places
 	public static IReadOnlyList<NavigationEntry> Entries { get; } =
 	[
 		NavigationEntry.ForPage<Home>(Glyph.Home, "Home"),
+		NavigationEntry.Group(Glyph.Access, "People and access",
+			NavigationEntry.ForPage<People>(Glyph.People, "People"),
+			NavigationEntry.ForPage<GrantedAccess>(Glyph.Access, "Granted access"),
+			NavigationEntry.ForPage<AuditTrail>(Glyph.Clock, "Audit trail")),
+		NavigationEntry.ForPage<Me>(Glyph.Preferences, "Your preferences"),
 	];
 }
