@@ -211,9 +211,9 @@ function tools(toolbar) {
 }
 
 /** One tool of the bar is in the tab order; the arrow keys, Home and End move the focus along the bar. */
-function rove(toolbar, to) {
+function rove(toolbar, to, focus = true) {
     tools(toolbar).forEach(tool => tool.tabIndex = tool === to ? 0 : -1);
-    to?.focus();
+    if (focus) to?.focus();
 }
 
 /** Places an opened link form or palette under the tool that opened it. */
@@ -261,7 +261,7 @@ export function create(editable, toolbar, field, options) {
     editors.set(editable, editor);
     document.execCommand('defaultParagraphSeparator', false, 'p');
     setEnabled(editable, options.enabled);
-    rove(toolbar, tools(toolbar)[0]);
+    rove(toolbar, tools(toolbar)[0], false);
 
     listen(editor, editable, 'input', () => edited(editor));
     listen(editor, editable, 'paste', event => paste(editable, editor, event));
