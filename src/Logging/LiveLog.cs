@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Globalization;
 using Misadex.Web.Components.Controls;
+using Misadex.Web.Components.Fields;
 using Misadex.Web.Components.Icons;
 using Misadex.Web.Components.Localization;
 using Misadex.Web.Components.Tables;
@@ -105,7 +106,7 @@ public sealed class LiveLog : ComponentBase, IAsyncDisposable
     [Inject] private IStringLocalizer<ComponentText> Text { get; set; } = default!;
     [Inject] private ILogger<LiveLog> Logger { get; set; } = default!;
 
-    private string Id { get; } = ComponentIds.New("livelog");
+    private string Id { get; } = FieldIds.Next();
     private string BoxId => Id + "-box";
     private string LevelsLabelId => Id + "-levels";
     private string FollowId => Id + "-follow";
