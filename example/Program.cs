@@ -29,6 +29,14 @@ builder.Services.AddKeyboardShortcuts();
 // authorization asks holds; the first to administer access are named in appsettings (GrantedAccess:Bootstrap).
 builder.Services.AddPeople(builder.Configuration.GetSection("GrantedAccess"));
 
+// Live log: the example's own log, handed on as it is written to the Live log page's LiveLog.
+Misadex.Example.Logging.LogFeed logFeed = new(TimeProvider.System);
+builder.Logging.AddProvider(logFeed);
+// Its requests too, which the console leaves out; not their Debug, which the page's own rendering writes.
+builder.Logging.AddFilter<Misadex.Example.Logging.LogFeed>("Microsoft.AspNetCore", LogLevel.Information);
+builder.Services.AddSingleton(logFeed);
+// /Live log
+
 WebApplication app = builder.Build();
 
 if(!app.Environment.IsDevelopment())

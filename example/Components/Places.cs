@@ -10,5 +10,6 @@ public static class Places
 	public static IReadOnlyList<NavigationEntry> Entries { get; } =
 	[
 		NavigationEntry.ForPage<Home>(Glyph.Home, "Home"),
+		NavigationEntry.ForPage<Log>(Glyph.Code, "Live log"),
 	];
 }
