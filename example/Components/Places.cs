@@ -15,5 +15,6 @@ public static class Places
 			NavigationEntry.ForPage<GrantedAccess>(Glyph.Access, "Granted access"),
 			NavigationEntry.ForPage<AuditTrail>(Glyph.Clock, "Audit trail")),
 		NavigationEntry.ForPage<Me>(Glyph.Preferences, "Your preferences"),
+		NavigationEntry.ForPage<Log>(Glyph.Code, "Live log"),
 	];
 }
