@@ -688,11 +688,13 @@ export function unreadPictures(list) {
     return unread(list);
 }
 
-/** Whether a master-detail shows its detail in place of its list, as on a narrow screen. */
+/** Whether a master-detail shows its detail in place of its list, as on a narrow screen: the list hidden, or covered. */
 function detailInstead(root) {
     const list = root.querySelector('.master-detail__list');
     const detail = root.querySelector('.master-detail__detail');
-    return !list || !detail || !shown(list) || detail.getBoundingClientRect().left < list.getBoundingClientRect().right - 1;
+    if (!list || !detail || !shown(list)) return true;
+    const [under, over] = [list.getBoundingClientRect(), detail.getBoundingClientRect()];
+    return over.left < under.right - 1 && under.left < over.right - 1 && over.top < under.bottom - 1 && under.top < over.bottom - 1;
 }
 
 /** MasterDetail: where the detail stands in the list's place, Escape inside it goes back to the list. */
