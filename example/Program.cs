@@ -2,10 +2,13 @@
 // their middlewares, maps their endpoints and lays its pages out in the library's shell.
 using Misadex.Example.Components;
 using Misadex.Application.People;
+using Misadex.Application.TrashCan;
+using Misadex.Example.Notes;
 using Misadex.Stubs;
 using Misadex.Web.Components;
 using Misadex.Web.Components.Localization;
 using Misadex.Web.Components.Shell;
+using Misadex.Web.Components.TrashCan;
 
 WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
 
@@ -28,6 +31,14 @@ builder.Services.AddKeyboardShortcuts();
 // The application layer: the people who sign in and the access granted to them, which the ICurrentUser that page
 // authorization asks holds; the first to administer access are named in appsettings (GrantedAccess:Bootstrap).
 builder.Services.AddPeople(builder.Configuration.GetSection("GrantedAccess"));
+
+// The trash can, and the example's own notes, which its notes page deletes into it and a restore brings back.
+builder.Services.AddTrashCan();
+builder.Services.AddTrashCanRestore<NoteRestore>();
+builder.Services.AddTrashCanPresentation<NotesTrashCanPresentation>();
+builder.Services.AddSingleton<NoteRecords>();
+builder.Services.AddScoped<NoteDeletion>();
+// (end of the trash can)
 
 WebApplication app = builder.Build();
 

@@ -10,5 +10,7 @@ public static class Places
 	public static IReadOnlyList<NavigationEntry> Entries { get; } =
 	[
 		NavigationEntry.ForPage<Home>(Glyph.Home, "Home"),
+		NavigationEntry.ForPage<NoteList>(Glyph.Edit, "Notes"),
+		NavigationEntry.ForPage<TrashCan>(Glyph.Delete, "Trash can"),
 	];
 }
