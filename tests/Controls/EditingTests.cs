@@ -1,4 +1,6 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Bunit.TestDoubles;
 using Microsoft.Extensions.DependencyInjection;
 using Misadex.Web.Components;
 using Misadex.Web.Components.Controls;
@@ -120,8 +122,10 @@ public sealed class EditingTests : BunitContext
 		Assert.Equal("Fields.ChangesUndone", actions.Find(".field-announcement").TextContent);
 	}
 
-	[Fact]
-	public void Leaving_with_unsaved_changes_asks_first_and_staying_keeps_the_page()
+	[Theory]
+	[InlineData(0, NavigationState.Prevented, "http://localhost/")]
+	[InlineData(1, NavigationState.Succeeded, "http://localhost/elsewhere")]
+	public async Task Leaving_with_unsaved_changes_asks_first_and_goes_only_when_told(int answer, NavigationState settled, string address)
 	{
 		NavigationManager navigation = Services.GetRequiredService<NavigationManager>();
 		IRenderedComponent<UnsavedChanges> unsaved = Render<UnsavedChanges>(parameters => parameters
@@ -130,14 +134,13 @@ public sealed class EditingTests : BunitContext
 
 		navigation.NavigateTo("/elsewhere");
 		unsaved.WaitForElement("dialog");
-		unsaved.FindAll("dialog button")[0].Click();
+		// The answer is taken in full before the browser reports the dialogue closed.
+		await unsaved.FindAll("dialog button")[answer].ClickAsync(new MouseEventArgs());
 		unsaved.Find("dialog").TriggerEvent("onclose", EventArgs.Empty);
-		Assert.Equal("http://localhost/", navigation.Uri);
 
-		navigation.NavigateTo("/elsewhere");
-		unsaved.WaitForElement("dialog");
-		unsaved.FindAll("dialog button")[1].Click();
-		unsaved.Find("dialog").TriggerEvent("onclose", EventArgs.Empty);
-		unsaved.WaitForAssertion(() => Assert.Equal("http://localhost/elsewhere", navigation.Uri));
+		// The navigation settles off the renderer once the handler has answered; its history says when.
+		var history = ((BunitNavigationManager)navigation).History;
+		Assert.True(SpinWait.SpinUntil(() => history.Count > 0 && navigation.Uri == address, TimeSpan.FromSeconds(5)));
+		Assert.Equal(settled, history.Single().State);
 	}
 }

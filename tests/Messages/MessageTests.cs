@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Time.Testing;
 using Misadex.Web.Components;
 using Misadex.Web.Components.Messages;
 
@@ -9,10 +10,12 @@ namespace Misadex.Tests.Messages;
 
 public sealed class MessageTests : BunitContext
 {
+	private readonly FakeTimeProvider time = new();
+
 	public MessageTests()
 	{
 		Services.AddLocalization();
-		Services.AddSingleton(TimeProvider.System);
+		Services.AddSingleton<TimeProvider>(time);
 		Services.AddMessages();
 	}
 
@@ -34,16 +37,17 @@ public sealed class MessageTests : BunitContext
 	{
 		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
 		IRenderedComponent<MessageHost> host = Render<MessageHost>();
-		Services.GetRequiredService<ToastService>().Show(ToastKind.Notice, "Copied.", TimeSpan.FromMilliseconds(50));
+		Services.GetRequiredService<ToastService>().Show(ToastKind.Notice, "Copied.");
 		host.WaitForElement(".misadex-toast");
 
 		host.Find(".misadex-toast").MouseEnter();
 		host.Find(".misadex-toast").FocusIn();
 		host.Find(".misadex-toast").MouseLeave();
-		Thread.Sleep(200);
+		time.Advance(TimeSpan.FromMinutes(1));
 		Assert.Single(host.FindAll(".misadex-toast"));
 
 		host.Find(".misadex-toast").FocusOut();
+		time.Advance(Toast.DefaultTimeout);
 		host.WaitForAssertion(() => Assert.Empty(host.FindAll(".misadex-toast")));
 	}
 
