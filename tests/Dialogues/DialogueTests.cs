@@ -53,7 +53,7 @@ public sealed class DialogueTests : BunitContext
 		Task<DialogueResult<string>> result = Open();
 
 		host.Find("#name").Change("Pat Doe");
-		host.FindAll(".misadex-dialogue__footer button").Single(button => button.TextContent.Contains("Fields.Cancel")).Click();
+		host.FindAll(".misadex-dialogue__footer button").Single(button => button.TextContent.Contains("Cancel")).Click();
 		BrowserCloses();
 
 		DialogueResult<string> cancelled = await result;
@@ -102,7 +102,7 @@ public sealed class DialogueTests : BunitContext
 
 		host.InvokeAsync(() => help.ShowAsync());
 
-		Assert.Equal("PageHelp.Entry", host.Find(".misadex-dialogue__title").TextContent);
+		Assert.Equal("Help", host.Find(".misadex-dialogue__title").TextContent);
 		host.Find(".misadex-dialogue__footer button").Click();
 		BrowserCloses();
 		Assert.Empty(host.FindAll("dialog"));

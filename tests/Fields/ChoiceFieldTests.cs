@@ -26,7 +26,7 @@ public sealed class ChoiceFieldTests : FieldContext
 		field.Find("input").Change(true);
 
 		Assert.True(answer);
-		Assert.Equal("Fields.Yes", field.Find(".field-toggle__state").TextContent);
+		Assert.Equal("Yes", field.Find(".field-toggle__state").TextContent);
 	}
 
 	[Fact]
@@ -57,10 +57,10 @@ public sealed class ChoiceFieldTests : FieldContext
 		field.Render(parameters => parameters.Add(p => p.Value, days).Add(p => p.ValueChanged, read => days = read));
 		Assert.Equal(["1", "2", ""], field.FindAll(".field-check-list__number").Select(number => number.TextContent));
 
-		field.FindAll("button").First(button => button.TextContent.Contains("CheckList.MoveUp") && !button.HasAttribute("disabled")).Click();
+		field.FindAll("button").First(button => button.TextContent.Contains("Move Mon up") && !button.HasAttribute("disabled")).Click();
 
 		Assert.Equal(["Mon", "Wed"], days);
-		Assert.Equal("CheckList.Placed", field.Find(".field-announcement").TextContent);
+		Assert.Equal("Mon, now 1 of 2", field.Find(".field-announcement").TextContent);
 	}
 
 	[Fact]
@@ -99,6 +99,6 @@ public sealed class ChoiceFieldTests : FieldContext
 
 		field.Render(parameters => parameters.Add(p => p.Value, category).Add(p => p.EditMode, false));
 		Assert.Empty(field.FindAll("input"));
-		Assert.Contains("CategoryField.Colour", field.Markup);
+		Assert.Contains("Colour 3", field.Markup);
 	}
 }

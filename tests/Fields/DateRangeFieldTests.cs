@@ -30,10 +30,10 @@ public sealed class DateRangeFieldTests : FieldContext
 
 		field.Find("input").Change("someday");
 		Assert.Equal(new DateRange(new(2025, 4, 1), new(2025, 4, 30)), period);
-		field.WaitForAssertion(() => Assert.Equal("Fields.NotAPeriod", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("Not a period: the earlier value is kept.", field.Find(".field-announcement").TextContent));
 
 		field.Find("input").Change("10/5/2025 – 1/5/2025");
-		field.WaitForAssertion(() => Assert.Equal("Fields.EndBeforeStart", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("The end is before the start: the earlier value is kept.", field.Find(".field-announcement").TextContent));
 	}
 
 	[Fact]

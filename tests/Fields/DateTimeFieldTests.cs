@@ -34,7 +34,7 @@ public sealed class DateTimeFieldTests : FieldContext
 
 		field.Find(".field-date input").Change("31/02/2025");
 		Assert.Equal(new DateTime(2025, 5, 20, 8, 30, 0, DateTimeKind.Utc), starts);
-		field.WaitForAssertion(() => Assert.Equal("Fields.NotADate", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("Not a date: the earlier value is kept.", field.Find(".field-announcement").TextContent));
 	}
 
 	[Fact]

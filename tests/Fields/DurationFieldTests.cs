@@ -28,10 +28,10 @@ public sealed class DurationFieldTests : FieldContext
 			.Add(p => p.ValueChanged, read => length = read));
 
 		field.Find("input").Change("a while");
-		field.WaitForAssertion(() => Assert.Equal("Fields.NotADuration", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("Not a duration: the earlier value is kept.", field.Find(".field-announcement").TextContent));
 
 		field.Find("input").Change("-1h");
-		field.WaitForAssertion(() => Assert.Equal("Fields.NotNegativeDuration", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("A duration can't be negative: the earlier value is kept.", field.Find(".field-announcement").TextContent));
 		Assert.Equal(TimeSpan.FromHours(2), length);
 		Assert.Equal("2h", field.Find("input").GetAttribute("value"));
 	}

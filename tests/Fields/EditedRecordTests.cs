@@ -40,9 +40,9 @@ public sealed class EditedRecordTests : FieldContext
 		page.Find("input").Input("Ava");
 		record.StoredMeanwhile(new("Ida"), "Bo");
 		page.Render(parameters => parameters.Add(p => p.Record, record));
-		Assert.Equal("Fields.ConflictNamed", page.Find(".field-conflict__words").TextContent.Trim());
+		Assert.Equal("Bo changed this to Ida meanwhile.", page.Find(".field-conflict__words").TextContent.Trim());
 
-		Press(page, "Fields.TakeTheirs");
+		Press(page, "Take theirs");
 		Assert.Equal("Ida", record.Current.Name);
 		Assert.False(record.HasConflicts);
 		Assert.Empty(page.FindAll(".field-conflict"));
@@ -50,7 +50,7 @@ public sealed class EditedRecordTests : FieldContext
 		page.Find("input").Input("Eva");
 		record.StoredMeanwhile(new("Una"), "Bo");
 		page.Render(parameters => parameters.Add(p => p.Record, record));
-		Press(page, "Fields.KeepMine");
+		Press(page, "Keep mine");
 		Assert.Equal("Eva", record.Current.Name);
 		Assert.False(record.HasConflicts);
 		Assert.Empty(page.FindAll(".field-conflict"));

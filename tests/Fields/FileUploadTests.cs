@@ -30,7 +30,7 @@ public sealed class FileUploadTests : FieldContext
 
 		upload.WaitForAssertion(() => Assert.Equal(["a.txt 5"], handed));
 		Assert.Equal(
-			["FileUpload.Done", "FileUpload.WrongKind", "FileUpload.TooLarge", "FileUpload.TooMany"],
+			["Uploaded", "Not one of these kinds: TXT.", "Larger than 10 B.", "More than 3 files."],
 			upload.FindAll(".file-upload__file").Select(file => file.QuerySelector(".file-upload__words")?.TextContent ?? file.QuerySelector(".file-upload__state-word")!.TextContent.Trim()));
 	}
 }

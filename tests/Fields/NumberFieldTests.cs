@@ -34,7 +34,7 @@ public sealed class NumberFieldTests : FieldContext
 		field.Find("input").Change("five");
 
 		Assert.Equal(5, count);
-		field.WaitForAssertion(() => Assert.Equal("Fields.NotANumber", field.Find(".field-refusal__words").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("Not a number: the earlier value is kept.", field.Find(".field-refusal__words").TextContent));
 		Assert.Contains(field.Find(".field-refusal__words").Id!, field.Find("input").GetAttribute("aria-describedby"));
 	}
 
@@ -49,12 +49,12 @@ public sealed class NumberFieldTests : FieldContext
 
 		field.Find("input").Change("0");
 		Assert.Equal(1, count);
-		field.WaitForAssertion(() => Assert.Equal("Fields.CorrectedToMin", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("Raised to the lowest allowed, 1.", field.Find(".field-announcement").TextContent));
 
 		field.Render(parameters => parameters.Add(p => p.Value, count));
 		field.Find("input").Change("-4");
 		Assert.Equal(1, count);
-		field.WaitForAssertion(() => Assert.Equal("Fields.NotNegative", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("Can't be negative: the earlier value is kept.", field.Find(".field-announcement").TextContent));
 	}
 
 	[Fact]
@@ -71,6 +71,6 @@ public sealed class NumberFieldTests : FieldContext
 		field.Render(parameters => parameters.Add(p => p.Value, range));
 		field.Find("input").Change("20 - 10");
 		Assert.Equal(new NumberRange(10m, 20.5m), range);
-		field.WaitForAssertion(() => Assert.Equal("Fields.EndBeforeStart", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("The end is before the start: the earlier value is kept.", field.Find(".field-announcement").TextContent));
 	}
 }

@@ -28,9 +28,9 @@ public sealed class RepeatedRowsTests : FieldContext
 			.Add(p => p.Reorderable, true)
 			.Add(p => p.RowContent, Named));
 
-		Control(rows, "RepeatedRows.AddItem").Click();
-		Control(rows, "RepeatedRows.MoveDown").Click();
-		Control(rows, "RepeatedRows.RemoveItem", 2).Click();
+		Control(rows, "Add line").Click();
+		Control(rows, "Move down").Click();
+		Control(rows, "Remove line", 2).Click();
 
 		Assert.Equal(["Milk", "Bread"], lines.Select(line => line.Name));
 		Assert.Equal(["Milk", "Bread"], rows.FindAll(".repeated-row__content").Select(row => row.TextContent));
@@ -52,13 +52,13 @@ public sealed class RepeatedRowsTests : FieldContext
 				.Add(p => p.Changed, () => { })
 				.Add(p => p.RowContent, Named)));
 
-		Control(area, "RepeatedRows.AddItem").Click();
-		Control(area, "RepeatedRows.RemoveItem").Click();
+		Control(area, "Add line").Click();
+		Control(area, "Remove line").Click();
 
 		Assert.True(record.Changed);
 		Assert.Single(area.FindAll(".repeated-row--removed"));
 		Assert.Single(area.FindAll(".line-mark--new"));
-		Control(area, "RepeatedRows.RestoreItem").Click();
+		Control(area, "Restore line").Click();
 		Assert.Equal(["Bread", "Milk", "Eggs"], record.Current.Lines.Select(line => line.Name));
 		Assert.Empty(area.FindAll(".repeated-row--removed"));
 	}

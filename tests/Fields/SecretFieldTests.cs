@@ -24,10 +24,10 @@ public sealed class SecretFieldTests : FieldContext
 		Assert.True(remove);
 		Assert.Null(value);
 		Assert.Equal("password", secret.Find("input").GetAttribute("type"));
-		Assert.Equal("Secret.RemovedOnSave", secret.Find(".field-secret__state span").TextContent);
+		Assert.Equal("Removed when you save", secret.Find(".field-secret__state span").TextContent);
 
 		secret.Find(".field-secret__state button").Click();
 		Assert.False(remove);
-		Assert.Equal("Secret.Stored", secret.Find(".field-secret__state span").TextContent);
+		Assert.Equal("Stored", secret.Find(".field-secret__state span").TextContent);
 	}
 }

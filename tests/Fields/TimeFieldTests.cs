@@ -23,7 +23,7 @@ public sealed class TimeFieldTests : FieldContext
 		Assert.Equal("9:30", field.Find("input").GetAttribute("value"));
 		field.Find("input").Change("25:00");
 		Assert.Equal(new TimeOnly(9, 30), start);
-		field.WaitForAssertion(() => Assert.Equal("Fields.NotATime", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("Not a time: the earlier value is kept.", field.Find(".field-announcement").TextContent));
 	}
 
 	[Fact]
@@ -40,7 +40,7 @@ public sealed class TimeFieldTests : FieldContext
 
 		field.Find("input").Change("22-6");
 		Assert.Equal(new TimeRange(new(9, 0), new(17, 0)), hours);
-		field.WaitForAssertion(() => Assert.Equal("Fields.EndBeforeStart", field.Find(".field-announcement").TextContent));
+		field.WaitForAssertion(() => Assert.Equal("The end is before the start: the earlier value is kept.", field.Find(".field-announcement").TextContent));
 
 		field.Render(parameters => parameters.Add(p => p.AcrossMidnight, true));
 		field.Find("input").Change("22-6");

@@ -14,7 +14,7 @@ public sealed class MenuSearchTests : ShellContext
 
 		search.WaitForAssertion(() => Assert.Equal("Alt+Q", search.Find("input.menu-search__box").GetAttribute("aria-keyshortcuts")));
 		Assert.Equal("Alt+Q", JSInterop.VerifyInvoke("watchMenuSearch").Arguments[1]);
-		Assert.Contains("MenuSearch.Label", shortcuts.Markup);
+		Assert.Contains("Search the menu", shortcuts.Markup);
 
 		search.Find("input.menu-search__box").Input("admin");
 		Assert.Equal(["People"], search.FindAll(".menu-search__label").Select(label => label.TextContent));

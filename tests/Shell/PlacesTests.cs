@@ -16,7 +16,7 @@ public sealed class PlacesTests : ShellContext
 
 		people.WaitForAssertion(() => Assert.Equal("people", people.Find("a.navigation-card").GetAttribute("href")));
 		Assert.Empty(audit.Markup.Trim());
-		Assert.Contains("Navigation.NotYetBuilt", later.Find("div.navigation-card--unavailable").TextContent);
+		Assert.Contains("Not built yet", later.Find("div.navigation-card--unavailable").TextContent);
 	}
 
 	[Fact]
