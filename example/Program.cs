@@ -2,11 +2,14 @@
 // their middlewares, maps their endpoints and lays its pages out in the library's shell.
 using Misadex.Example.Components;
 using Misadex.Application.People;
+using Misadex.Application.TrashCan;
+using Misadex.Example.Notes;
 using Misadex.Stubs;
 using Misadex.Web.Components;
 using Misadex.Web.Components.Localization;
 using Misadex.Web.Components.People;
 using Misadex.Web.Components.Shell;
+using Misadex.Web.Components.TrashCan;
 
 WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
 
@@ -39,6 +42,14 @@ builder.Logging.AddProvider(logFeed);
 builder.Logging.AddFilter<Misadex.Example.Logging.LogFeed>("Microsoft.AspNetCore", LogLevel.Information);
 builder.Services.AddSingleton(logFeed);
 // /Live log
+
+// The trash can, and the example's own notes, which its notes page deletes into it and a restore brings back.
+builder.Services.AddTrashCan();
+builder.Services.AddTrashCanRestore<NoteRestore>();
+builder.Services.AddTrashCanPresentation<NotesTrashCanPresentation>();
+builder.Services.AddSingleton<NoteRecords>();
+builder.Services.AddScoped<NoteDeletion>();
+// (end of the trash can)
 
 WebApplication app = builder.Build();
 

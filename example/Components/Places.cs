@@ -16,5 +16,7 @@ public static class Places
 			NavigationEntry.ForPage<AuditTrail>(Glyph.Clock, "Audit trail")),
 		NavigationEntry.ForPage<Me>(Glyph.Preferences, "Your preferences"),
 		NavigationEntry.ForPage<Log>(Glyph.Code, "Live log"),
+		NavigationEntry.ForPage<NoteList>(Glyph.Edit, "Notes"),
+		NavigationEntry.ForPage<TrashCan>(Glyph.Delete, "Trash can"),
 	];
 }
