@@ -45,28 +45,28 @@ public sealed class EditingTests : BunitContext
 	{
 		IRenderedComponent<EditablePanel> panel = Panel();
 
-		ButtonSaying(panel, "Fields.Edit").Click();
-		Assert.Equal("true", ButtonSaying(panel, "Fields.Save").GetAttribute("aria-disabled"));
+		ButtonSaying(panel, "Edit").Click();
+		Assert.Equal("true", ButtonSaying(panel, "Save").GetAttribute("aria-disabled"));
 
 		record.Current.Name = "Pat Doe";
 		panel.Render();
-		ButtonSaying(panel, "Fields.Save").Click();
+		ButtonSaying(panel, "Save").Click();
 
 		Assert.Equal(1, saves);
-		Assert.Contains("Fields.NotSaved", panel.Find(".edit-actions__unsaved").TextContent);
+		Assert.Contains("Not saved", panel.Find(".edit-actions__unsaved").TextContent);
 	}
 
 	[Fact]
 	public void Cancel_puts_the_draft_back_and_leaves_editing()
 	{
 		IRenderedComponent<EditablePanel> panel = Panel();
-		ButtonSaying(panel, "Fields.Edit").Click();
+		ButtonSaying(panel, "Edit").Click();
 		record.Current.Name = "Pat Doe";
 
-		ButtonSaying(panel, "Fields.Cancel").Click();
+		ButtonSaying(panel, "Cancel").Click();
 
 		Assert.Equal("Pat", record.Current.Name);
-		Assert.Single(panel.FindAll("button"), button => button.TextContent.Contains("Fields.Edit"));
+		Assert.Single(panel.FindAll("button"), button => button.TextContent.Contains("Edit"));
 		Assert.Equal(0, saves);
 	}
 
@@ -77,11 +77,11 @@ public sealed class EditingTests : BunitContext
 		IRenderedComponent<MessageHost> messages = Render<MessageHost>();
 		IRenderedComponent<EditablePanel> panel = Panel();
 
-		ButtonSaying(panel, "Fields.Edit").Click();
-		ButtonSaying(panel, "Fields.Edit").Click();
+		ButtonSaying(panel, "Edit").Click();
+		ButtonSaying(panel, "Edit").Click();
 
-		Assert.Equal(["Record.DeletedBeforeEdit"], messages.FindAll(".misadex-failure-message .misadex-message__message").Select(failure => failure.TextContent));
-		Assert.DoesNotContain(panel.FindAll("button"), button => button.TextContent.Contains("Fields.Save"));
+		Assert.Equal(["This record was deleted by someone else before you could edit it."], messages.FindAll(".misadex-failure-message .misadex-message__message").Select(failure => failure.TextContent));
+		Assert.DoesNotContain(panel.FindAll("button"), button => button.TextContent.Contains("Save"));
 	}
 
 	[Fact]
@@ -97,12 +97,12 @@ public sealed class EditingTests : BunitContext
 			.Add(p => p.OnReadAgain, () => readAgain++)
 			.Add(p => p.ChildContent, "fields"));
 
-		ButtonSaying(panel, "Fields.Edit").Click();
+		ButtonSaying(panel, "Edit").Click();
 
 		Assert.Equal("Pat Ng", record.Current.Name);
 		Assert.Equal(1, readAgain);
-		Assert.Contains("Record.ReadAgainBeforeEdit", messages.Find(".misadex-toast").TextContent);
-		Assert.Contains(panel.FindAll("button"), button => button.TextContent.Contains("Fields.Save"));
+		Assert.Contains("This record was changed by someone else. It has been read again: check it before you edit.", messages.Find(".misadex-toast").TextContent);
+		Assert.Contains(panel.FindAll("button"), button => button.TextContent.Contains("Save"));
 	}
 
 	[Fact]
@@ -112,14 +112,14 @@ public sealed class EditingTests : BunitContext
 			.Add(p => p.Edited, record)
 			.Add(p => p.OnUndo, () => record.Revert())
 			.Add(p => p.OnSave, () => saves++));
-		Assert.Equal("true", actions.FindAll("button").Single(button => button.TextContent.Contains("Fields.Save")).GetAttribute("aria-disabled"));
+		Assert.Equal("true", actions.FindAll("button").Single(button => button.TextContent.Contains("Save")).GetAttribute("aria-disabled"));
 
 		record.Current.Name = "Pat Doe";
 		actions.Render();
-		actions.FindAll("button").Single(button => button.TextContent.Contains("Fields.UndoChanges")).Click();
+		actions.FindAll("button").Single(button => button.TextContent.Contains("Undo changes")).Click();
 
 		Assert.Equal("Pat", record.Current.Name);
-		Assert.Equal("Fields.ChangesUndone", actions.Find(".field-announcement").TextContent);
+		Assert.Equal("Changes undone", actions.Find(".field-announcement").TextContent);
 	}
 
 	[Theory]
