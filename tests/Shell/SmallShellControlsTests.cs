@@ -25,7 +25,7 @@ public sealed class SmallShellControlsTests : ShellContext
 			.Add(p => p.Environment, "Staging"));
 
 		Assert.Equal("Staging", version.Find(".application-version__environment").TextContent);
-		Assert.NotNull(version.Find(".application-version__version"));
+		Assert.Equal("Version 1.2.3", version.Find(".application-version__version").TextContent);
 		Assert.Empty(Render<ApplicationVersion>(parameters => parameters.Add(p => p.Version, " ")).Markup);
 	}
 }
