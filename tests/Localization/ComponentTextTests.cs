@@ -36,14 +36,16 @@ public sealed class ComponentTextTests
 		"Fields.NotADuration", "Fields.NotNegativeDuration",
 	];
 
+	private static readonly Regex ConfirmedAction = new(@"OpenComponent<ConfirmedActionDialogue>|<ConfirmedActionDialogue\b");
+
+	private static readonly Regex ConfirmedActionLabel = new(@"\b(Label|ConfirmLabel)(?:""\s*,\s*|=""@)Text\[""([\w.]+)""");
+
 	private sealed record Ask(string Where, int? Arguments);
 
 	[Fact]
 	public void Every_key_the_code_asks_for_has_a_text_that_takes_the_arguments_its_callers_pass()
 	{
-		IStringLocalizer<ComponentText> text = new ServiceCollection().AddLogging().AddLocalization().BuildServiceProvider()
-			.GetRequiredService<IStringLocalizer<ComponentText>>();
-
+		IStringLocalizer<ComponentText> text = Texts();
 		Dictionary<string, List<Ask>> asked = AskedKeys();
 		List<string> wrong = [];
 		foreach ((string key, List<Ask> asks) in asked.OrderBy(pair => pair.Key, StringComparer.Ordinal))
@@ -61,6 +63,30 @@ public sealed class ComponentTextTests
 		Assert.True(asked.Count > 500, $"Only {asked.Count} keys were found in src/.");
 		Assert.Empty(wrong);
 	}
+
+	/// <summary>A confirmed action refuses a confirmation worded as its control ("Delete", then "Yes, delete").</summary>
+	[Fact]
+	public void A_confirmed_actions_confirmation_is_worded_apart_from_its_control()
+	{
+		IStringLocalizer<ComponentText> text = Texts();
+		List<string> pairs = [];
+		foreach ((string file, string code) in SourceFiles())
+			foreach (Match opening in ConfirmedAction.Matches(code))
+			{
+				int end = new[] { "CloseComponent(", "</ConfirmedActionDialogue>" }
+					.Select(closing => code.IndexOf(closing, opening.Index, StringComparison.Ordinal)).Where(at => at >= 0).Min();
+				Dictionary<string, string> labels = ConfirmedActionLabel.Matches(code[opening.Index..end])
+					.ToDictionary(label => label.Groups[1].Value, label => label.Groups[2].Value);
+				Assert.True(labels.Count == 2, $"The labels of the confirmed action at {file}:{Line(code, opening.Index)} were not found.");
+				Assert.NotEqual(text[labels["Label"]].Value, text[labels["ConfirmLabel"]].Value);
+				pairs.Add(labels["Label"]);
+			}
+
+		Assert.NotEmpty(pairs);
+	}
+
+	private static IStringLocalizer<ComponentText> Texts() =>
+		new ServiceCollection().AddLogging().AddLocalization().BuildServiceProvider().GetRequiredService<IStringLocalizer<ComponentText>>();
 
 	/// <summary>Whether a text formats with the given number of arguments: each {n} has its argument.</summary>
 	private static bool Takes(string words, int arguments)
@@ -86,11 +112,7 @@ public sealed class ComponentTextTests
 			asks.Add(new(where, arguments));
 		}
 
-		string src = Path.Combine(RepositoryRoot(), "src");
-		List<(string Where, string Code)> files = [.. Directory.EnumerateFiles(src, "*.*", SearchOption.AllDirectories)
-			.Where(path => path.EndsWith(".cs", StringComparison.Ordinal) || path.EndsWith(".razor", StringComparison.Ordinal))
-			.Where(path => !path.Contains($"{Path.DirectorySeparatorChar}obj{Path.DirectorySeparatorChar}", StringComparison.Ordinal))
-			.Select(path => (Path.GetRelativePath(src, path), WithoutComments(File.ReadAllText(path))))];
+		List<(string Where, string Code)> files = SourceFiles();
 
 		// The keys of each call: every literal in its first argument (a ternary names two), with the arguments after it.
 		foreach ((string file, string code) in files)
@@ -136,6 +158,16 @@ public sealed class ComponentTextTests
 			Add(meanwhile + "By", "RecordFailureWords, with who", 1);
 		}
 		return asked;
+	}
+
+	/// <summary>The library's .cs and .razor files, their comment lines blanked.</summary>
+	private static List<(string Where, string Code)> SourceFiles()
+	{
+		string src = Path.Combine(RepositoryRoot(), "src");
+		return [.. Directory.EnumerateFiles(src, "*.*", SearchOption.AllDirectories)
+			.Where(path => path.EndsWith(".cs", StringComparison.Ordinal) || path.EndsWith(".razor", StringComparison.Ordinal))
+			.Where(path => !path.Contains($"{Path.DirectorySeparatorChar}obj{Path.DirectorySeparatorChar}", StringComparison.Ordinal))
+			.Select(path => (Path.GetRelativePath(src, path), WithoutComments(File.ReadAllText(path))))];
 	}
 
 	/// <summary>
