@@ -34,8 +34,9 @@ public sealed class ChangeAccess(GrantingRules rules, GrantedAccessRecords recor
 		if (held.SetEquals(after))
 			return Result.Success();
 
-		if (input.Name is { } name && people.Find(input.Person) is null)
-			people.Put(new PersonRecord(new KnownPerson(input.Person, name)));
+		// A person not known yet becomes known by the name given; one who is, or who signs in meanwhile, stays as they are.
+		if (input.Name is { } name)
+			people.Change(input.Person, known => known is null ? new PersonRecord(new KnownPerson(input.Person, name)) : null);
 		records.Put(input.Person, after.Count == 0 ? null
 			: new GrantRecord(after.ToHashSet(StringComparer.Ordinal), time.GetUtcNow(), me, people.NameOf(me)));
 		audit.Performed(operation, subject,

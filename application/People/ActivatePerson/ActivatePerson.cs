@@ -20,11 +20,11 @@ public sealed class ActivatePerson(GrantingRules rules, PeopleRecords people, Au
 		if (record is null)
 			return Task.FromResult(Result.Failure(ReadPerson.ReadPerson.Unknown));
 
-		if (record.Deactivation is not null)
-		{
-			people.Put(record with { Deactivation = null });
+		// Taken from the record as it stands now, which a sign-in in another circuit may have moved since it was read.
+		PersonRecord? before = people.Change(input.Person,
+			known => known is { Deactivation: not null } ? known with { Deactivation = null } : null);
+		if (before?.Deactivation is not null)
 			audit.Performed(nameof(ActivatePerson), subject, AuditChangeKind.Changed, details);
-		}
 
 		return Task.FromResult(Result.Success());
 	}

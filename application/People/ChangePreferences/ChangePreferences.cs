@@ -35,7 +35,9 @@ public sealed class ChangePreferences(GrantingRules rules, PeopleRecords people,
 
 		if (after != before)
 		{
-			people.Put(record with { Preferences = after });
+			// Kept in the record as it stands now, which a sign-in or a deactivation in another circuit may have moved since
+			// it was read.
+			people.Change(input.Person, known => known is null ? null : known with { Preferences = after });
 			audit.Performed(nameof(ChangePreferences), subject, AuditChangeKind.Changed, details);
 		}
 

@@ -11,9 +11,8 @@ public sealed class DeactivatePerson(GrantingRules rules, PeopleRecords people, 
 	public Task<Result> ExecuteAsync(DeactivatePersonInput input, CancellationToken cancellationToken = default)
 	{
 		ArgumentNullException.ThrowIfNull(input);
-		PersonRecord record = people.Find(input.Person) ?? new PersonRecord(new KnownPerson(input.Person, input.Name));
 		AuditSubject subject = new("Person", input.Person.Value);
-		AuditDetail[] details = [AuditDetail.Of("Deactivated", record.Deactivation is not null, true)];
+		AuditDetail[] details = [AuditDetail.Of("Deactivated", people.Find(input.Person)?.Deactivation is not null, true)];
 		if (!rules.Administers)
 			return Task.FromResult(Result.Failure(audit.Refused(nameof(DeactivatePerson), subject, GrantingRules.Refusal(
 				"People.MayNotDeactivate", "You may not deactivate or activate people."), details)));
@@ -21,11 +20,13 @@ public sealed class DeactivatePerson(GrantingRules rules, PeopleRecords people, 
 			return Task.FromResult(Result.Failure(audit.Refused(nameof(DeactivatePerson), subject, GrantingRules.Refusal(
 				"People.DeactivateSelf", "You may not deactivate yourself."), details)));
 
-		if (record.Deactivation is null)
-		{
-			people.Put(record with { Deactivation = new Deactivation(time.GetUtcNow(), rules.Me, people.NameOf(rules.Me)) });
+		// Given to the record as it stands now, which a sign-in in another circuit may have moved since it was read; a person
+		// not known yet becomes known by the name given.
+		Deactivation deactivation = new(time.GetUtcNow(), rules.Me, people.NameOf(rules.Me));
+		PersonRecord? before = people.Change(input.Person, known => known?.Deactivation is not null ? null
+			: (known ?? new PersonRecord(new KnownPerson(input.Person, input.Name))) with { Deactivation = deactivation });
+		if (before?.Deactivation is null)
 			audit.Performed(nameof(DeactivatePerson), subject, AuditChangeKind.Changed, details);
-		}
 
 		return Task.FromResult(Result.Success());
 	}
