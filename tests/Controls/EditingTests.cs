@@ -1,4 +1,6 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Bunit.TestDoubles;
 using Microsoft.Extensions.DependencyInjection;
 using Misadex.Web.Components;
 using Misadex.Web.Components.Controls;
@@ -43,28 +45,28 @@ public sealed class EditingTests : BunitContext
 	{
 		IRenderedComponent<EditablePanel> panel = Panel();
 
-		ButtonSaying(panel, "Fields.Edit").Click();
-		Assert.Equal("true", ButtonSaying(panel, "Fields.Save").GetAttribute("aria-disabled"));
+		ButtonSaying(panel, "Edit").Click();
+		Assert.Equal("true", ButtonSaying(panel, "Save").GetAttribute("aria-disabled"));
 
 		record.Current.Name = "Pat Doe";
 		panel.Render();
-		ButtonSaying(panel, "Fields.Save").Click();
+		ButtonSaying(panel, "Save").Click();
 
 		Assert.Equal(1, saves);
-		Assert.Contains("Fields.NotSaved", panel.Find(".edit-actions__unsaved").TextContent);
+		Assert.Contains("Not saved", panel.Find(".edit-actions__unsaved").TextContent);
 	}
 
 	[Fact]
 	public void Cancel_puts_the_draft_back_and_leaves_editing()
 	{
 		IRenderedComponent<EditablePanel> panel = Panel();
-		ButtonSaying(panel, "Fields.Edit").Click();
+		ButtonSaying(panel, "Edit").Click();
 		record.Current.Name = "Pat Doe";
 
-		ButtonSaying(panel, "Fields.Cancel").Click();
+		ButtonSaying(panel, "Cancel").Click();
 
 		Assert.Equal("Pat", record.Current.Name);
-		Assert.Single(panel.FindAll("button"), button => button.TextContent.Contains("Fields.Edit"));
+		Assert.Single(panel.FindAll("button"), button => button.TextContent.Contains("Edit"));
 		Assert.Equal(0, saves);
 	}
 
@@ -75,11 +77,11 @@ public sealed class EditingTests : BunitContext
 		IRenderedComponent<MessageHost> messages = Render<MessageHost>();
 		IRenderedComponent<EditablePanel> panel = Panel();
 
-		ButtonSaying(panel, "Fields.Edit").Click();
-		ButtonSaying(panel, "Fields.Edit").Click();
+		ButtonSaying(panel, "Edit").Click();
+		ButtonSaying(panel, "Edit").Click();
 
-		Assert.Equal(["Record.DeletedBeforeEdit"], messages.FindAll(".misadex-failure-message .misadex-message__message").Select(failure => failure.TextContent));
-		Assert.DoesNotContain(panel.FindAll("button"), button => button.TextContent.Contains("Fields.Save"));
+		Assert.Equal(["This record was deleted by someone else before you could edit it."], messages.FindAll(".misadex-failure-message .misadex-message__message").Select(failure => failure.TextContent));
+		Assert.DoesNotContain(panel.FindAll("button"), button => button.TextContent.Contains("Save"));
 	}
 
 	[Fact]
@@ -95,12 +97,12 @@ public sealed class EditingTests : BunitContext
 			.Add(p => p.OnReadAgain, () => readAgain++)
 			.Add(p => p.ChildContent, "fields"));
 
-		ButtonSaying(panel, "Fields.Edit").Click();
+		ButtonSaying(panel, "Edit").Click();
 
 		Assert.Equal("Pat Ng", record.Current.Name);
 		Assert.Equal(1, readAgain);
-		Assert.Contains("Record.ReadAgainBeforeEdit", messages.Find(".misadex-toast").TextContent);
-		Assert.Contains(panel.FindAll("button"), button => button.TextContent.Contains("Fields.Save"));
+		Assert.Contains("This record was changed by someone else. It has been read again: check it before you edit.", messages.Find(".misadex-toast").TextContent);
+		Assert.Contains(panel.FindAll("button"), button => button.TextContent.Contains("Save"));
 	}
 
 	[Fact]
@@ -110,18 +112,20 @@ public sealed class EditingTests : BunitContext
 			.Add(p => p.Edited, record)
 			.Add(p => p.OnUndo, () => record.Revert())
 			.Add(p => p.OnSave, () => saves++));
-		Assert.Equal("true", actions.FindAll("button").Single(button => button.TextContent.Contains("Fields.Save")).GetAttribute("aria-disabled"));
+		Assert.Equal("true", actions.FindAll("button").Single(button => button.TextContent.Contains("Save")).GetAttribute("aria-disabled"));
 
 		record.Current.Name = "Pat Doe";
 		actions.Render();
-		actions.FindAll("button").Single(button => button.TextContent.Contains("Fields.UndoChanges")).Click();
+		actions.FindAll("button").Single(button => button.TextContent.Contains("Undo changes")).Click();
 
 		Assert.Equal("Pat", record.Current.Name);
-		Assert.Equal("Fields.ChangesUndone", actions.Find(".field-announcement").TextContent);
+		Assert.Equal("Changes undone", actions.Find(".field-announcement").TextContent);
 	}
 
-	[Fact]
-	public void Leaving_with_unsaved_changes_asks_first_and_staying_keeps_the_page()
+	[Theory]
+	[InlineData(0, NavigationState.Prevented, "http://localhost/")]
+	[InlineData(1, NavigationState.Succeeded, "http://localhost/elsewhere")]
+	public async Task Leaving_with_unsaved_changes_asks_first_and_goes_only_when_told(int answer, NavigationState settled, string address)
 	{
 		NavigationManager navigation = Services.GetRequiredService<NavigationManager>();
 		IRenderedComponent<UnsavedChanges> unsaved = Render<UnsavedChanges>(parameters => parameters
@@ -130,14 +134,13 @@ public sealed class EditingTests : BunitContext
 
 		navigation.NavigateTo("/elsewhere");
 		unsaved.WaitForElement("dialog");
-		unsaved.FindAll("dialog button")[0].Click();
+		// The answer is taken in full before the browser reports the dialogue closed.
+		await unsaved.FindAll("dialog button")[answer].ClickAsync(new MouseEventArgs());
 		unsaved.Find("dialog").TriggerEvent("onclose", EventArgs.Empty);
-		Assert.Equal("http://localhost/", navigation.Uri);
 
-		navigation.NavigateTo("/elsewhere");
-		unsaved.WaitForElement("dialog");
-		unsaved.FindAll("dialog button")[1].Click();
-		unsaved.Find("dialog").TriggerEvent("onclose", EventArgs.Empty);
-		unsaved.WaitForAssertion(() => Assert.Equal("http://localhost/elsewhere", navigation.Uri));
+		// The navigation settles off the renderer once the handler has answered; its history says when.
+		var history = ((BunitNavigationManager)navigation).History;
+		Assert.True(SpinWait.SpinUntil(() => history.Count > 0 && navigation.Uri == address, TimeSpan.FromSeconds(5)));
+		Assert.Equal(settled, history.Single().State);
 	}
 }

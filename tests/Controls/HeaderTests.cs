@@ -33,7 +33,7 @@ public sealed class HeaderTests : BunitContext
 		Assert.Equal("Pat Doe", header.Find("h1").TextContent.Trim());
 		Assert.Equal("people", header.Find("a[href=people]").GetAttribute("href"));
 
-		header.FindAll("button").Single(button => button.TextContent.Contains("PageHelp")).Click();
+		header.FindAll("button").Single(button => button.TextContent.Contains("Help")).Click();
 
 		Assert.Contains("Who Pat is and what Pat may do.", dialogues.Find(".page-help__text").TextContent);
 	}

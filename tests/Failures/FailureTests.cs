@@ -49,7 +49,7 @@ public sealed class FailureTests : BunitContext
 		IRenderedComponent<OperationFailure> failure = Render<OperationFailure>(parameters => parameters
 			.Add(p => p.Error, new ResultError("Record.ChangedMeanwhile", "changed", ResultErrorKind.Conflict)));
 
-		Assert.Equal("Record.ChangedMeanwhile", failure.Find("p").TextContent);
+		Assert.Equal("Someone else changed this record meanwhile.", failure.Find("p").TextContent);
 	}
 
 	[Fact]
