@@ -6,6 +6,7 @@ namespace Misadex.Application.GrantedAccess;
 public sealed class GrantedAccessRecords
 {
 	private readonly Lock gate = new();
+	private readonly Lock changing = new();
 	private readonly Dictionary<UserIdentity, GrantRecord> grants = [];
 	private GrantedAccessSettings settings = new(false);
 
@@ -32,6 +33,16 @@ public sealed class GrantedAccessRecords
 	{
 		lock (gate)
 			return [.. grants];
+	}
+
+	/// <summary>
+	/// Runs <paramref name="change"/>, which reads what a person holds and keeps what they are to hold, with no other such
+	/// change between its reading and its keeping: so two circuits changing one person's access at once both count.
+	/// </summary>
+	internal T InTurn<T>(Func<T> change)
+	{
+		lock (changing)
+			return change();
 	}
 
 	/// <summary>Keeps <paramref name="grant"/> for <paramref name="person"/>; null takes all they held away.</summary>

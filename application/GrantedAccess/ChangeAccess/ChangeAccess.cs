@@ -14,8 +14,11 @@ public sealed class ChangeAccess(GrantingRules rules, GrantedAccessRecords recor
 		return Task.FromResult(Change(nameof(ChangeAccess), input));
 	}
 
-	/// <summary>Makes the change, written in the audit trail as <paramref name="operation"/>.</summary>
-	internal Result Change(string operation, ChangeAccessInput input)
+	/// <summary>Makes the change, written in the audit trail as <paramref name="operation"/>; in turn with the others, so
+	/// that it reads what the one before it kept.</summary>
+	internal Result Change(string operation, ChangeAccessInput input) => records.InTurn(() => Changed(operation, input));
+
+	private Result Changed(string operation, ChangeAccessInput input)
 	{
 		IReadOnlySet<string> held = records.Held(input.Person);
 		List<string> after = [.. held.Union(input.Grant).Except(input.Revoke).Order(StringComparer.Ordinal)];
