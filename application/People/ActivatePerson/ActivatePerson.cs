@@ -18,7 +18,7 @@ public sealed class ActivatePerson(GrantingRules rules, PeopleRecords people, Au
 			return Task.FromResult(Result.Failure(audit.Refused(nameof(ActivatePerson), subject, GrantingRules.Refusal(
 				"People.MayNotDeactivate", "You may not deactivate or activate people."), details)));
 		if (record is null)
-			return Task.FromResult(Result.Failure(ReadPerson.ReadPerson.Unknown));
+			return Task.FromResult(Result.Failure(audit.Refused(nameof(ActivatePerson), subject, ReadPerson.ReadPerson.Unknown, details)));
 
 		// Taken from the record as it stands now, which a sign-in in another circuit may have moved since it was read.
 		PersonRecord? before = people.Change(input.Person,

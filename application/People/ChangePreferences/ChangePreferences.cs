@@ -25,13 +25,11 @@ public sealed class ChangePreferences(GrantingRules rules, PeopleRecords people,
 			AuditDetail.Of(nameof(after.ColourMode), before.ColourMode, after.ColourMode),
 		];
 		if (input.Person != rules.Me && !rules.Administers)
-			return Task.FromResult(Result.Failure<PersonPreferences>(audit.Refused(nameof(ChangePreferences), subject,
-				GrantingRules.Refusal("People.MayNotChangePreferences", "You may not change this person's preferences."), details)));
+			return Refused(GrantingRules.Refusal("People.MayNotChangePreferences", "You may not change this person's preferences."));
 		if (record is null)
-			return Task.FromResult(Result.Failure<PersonPreferences>(ReadPerson.ReadPerson.Unknown));
+			return Refused(ReadPerson.ReadPerson.Unknown);
 		if (after.ColourMode is { } mode && !ColourModes.Contains(mode))
-			return Task.FromResult(Result.Failure<PersonPreferences>(ResultError.Validation(
-				"People.NoSuchColourMode", "There is no such colour mode.", "ColourMode")));
+			return Refused(ResultError.Validation("People.NoSuchColourMode", "There is no such colour mode.", "ColourMode"));
 
 		if (after != before)
 		{
@@ -42,5 +40,8 @@ public sealed class ChangePreferences(GrantingRules rules, PeopleRecords people,
 		}
 
 		return Task.FromResult(Result.Success(after));
+
+		Task<Result<PersonPreferences>> Refused(ResultError error) =>
+			Task.FromResult(Result.Failure<PersonPreferences>(audit.Refused(nameof(ChangePreferences), subject, error, details)));
 	}
 }
