@@ -23,13 +23,7 @@ public readonly record struct DateRange(DateOnly? First, DateOnly? Last)
 		if (Named(text?.Trim() ?? "", today) is { } named)
 			return named;
 
-		var (start, end) = Interval.Split(text);
-		if (start is null && end is null)
-			return null;
-		DateOnly? first = null, last = null;
-		if (start is not null && (first = SmartDate.Read(start, today, format)) is null)
-			return null;
-		if (end is not null && (last = SmartDate.Read(end, today, format)) is null)
+		if (Interval.Read(text, end => SmartDate.Read(end, today, format)) is not var (first, last))
 			return null;
 		return first > last ? null : new DateRange(first, last);
 	}

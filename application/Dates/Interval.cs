@@ -44,6 +44,24 @@ public static class Interval
 		return (typed, typed);
 	}
 
+	/// <summary>
+	/// The two ends of a typed range, each read by <paramref name="read"/>, and null where left out; null where the text
+	/// holds no range, or an end that does not read.
+	/// </summary>
+	internal static (T? Start, T? End)? Read<T>(string? text, Func<string, T?> read)
+		where T : struct
+	{
+		var (start, end) = Split(text);
+		if (start is null && end is null)
+			return null;
+		T? first = null, last = null;
+		if (start is not null && (first = read(start)) is null)
+			return null;
+		if (end is not null && (last = read(end)) is null)
+			return null;
+		return (first, last);
+	}
+
 	/// <summary>Whether the text holds no range at all.</summary>
 	public static bool IsEmpty(string? text) => string.IsNullOrWhiteSpace(text);
 

@@ -17,13 +17,7 @@ public readonly record struct TimeRange(TimeOnly? From, TimeOnly? Until)
 	/// </summary>
 	public static TimeRange? Read(string? text, DateTimeOffset now, bool acrossMidnight)
 	{
-		var (start, end) = Interval.Split(text);
-		if (start is null && end is null)
-			return null;
-		TimeOnly? from = null, until = null;
-		if (start is not null && (from = SmartTime.Read(start, now)) is null)
-			return null;
-		if (end is not null && (until = SmartTime.Read(end, now)) is null)
+		if (Interval.Read(text, end => SmartTime.Read(end, now)) is not var (from, until))
 			return null;
 		return from > until && !acrossMidnight ? null : new TimeRange(from, until);
 	}

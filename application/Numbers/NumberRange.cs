@@ -14,13 +14,7 @@ public readonly record struct NumberRange(decimal? Min, decimal? Max)
 	/// <summary>The range the text holds; null where it holds none, where an end is not a number, or where it runs backwards.</summary>
 	public static NumberRange? Read(string? text)
 	{
-		var (start, end) = Dates.Interval.Split(text);
-		if (start is null && end is null)
-			return null;
-		decimal? min = null, max = null;
-		if (start is not null && (min = TypedNumber.Read(start)) is null)
-			return null;
-		if (end is not null && (max = TypedNumber.Read(end)) is null)
+		if (Dates.Interval.Read(text, TypedNumber.Read) is not var (min, max))
 			return null;
 		return min > max ? null : new NumberRange(min, max);
 	}
