@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Globalization;
 using Misadex.Web.Components.Controls;
-using Misadex.Web.Components.Fields;
 using Misadex.Web.Components.Icons;
 using Misadex.Web.Components.Localization;
 using Misadex.Web.Components.Tables;
@@ -106,7 +105,7 @@ public sealed class LiveLog : ComponentBase, IAsyncDisposable
     [Inject] private IStringLocalizer<ComponentText> Text { get; set; } = default!;
     [Inject] private ILogger<LiveLog> Logger { get; set; } = default!;
 
-    private string Id { get; } = FieldIds.Next();
+    private string Id { get; } = ElementIds.Next("livelog");
     private string BoxId => Id + "-box";
     private string LevelsLabelId => Id + "-levels";
     private string FollowId => Id + "-follow";
