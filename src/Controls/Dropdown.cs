@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
+using Misadex.Application.FormattedText;
 using Misadex.Web.Components;
 using Misadex.Web.Components.Icons;
 namespace Misadex.Web.Components.Controls;

@@ -1,3 +1,4 @@
+using Misadex.Application.FormattedText;
 using Misadex.Web.Components.Dialogues;
 using Misadex.Web.Components.Icons;
 using Misadex.Web.Components.Localization;
