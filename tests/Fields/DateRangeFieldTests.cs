@@ -1,4 +1,3 @@
-using System.Globalization;
 using Misadex.Application.Dates;
 using Misadex.Web.Components.Fields;
 
@@ -7,8 +6,6 @@ namespace Misadex.Tests.Fields;
 public sealed class DateRangeFieldTests : FieldContext
 {
 	private static readonly DateOnly Today = new(2025, 5, 14);
-
-	public DateRangeFieldTests() => CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
 
 	private IRenderedComponent<DateRangeField> Period(Action<DateRange?> changed) =>
 		Render<DateRangeField>(parameters => parameters

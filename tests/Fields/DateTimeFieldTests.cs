@@ -1,4 +1,3 @@
-using System.Globalization;
 using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
@@ -6,8 +5,6 @@ namespace Misadex.Tests.Fields;
 public sealed class DateTimeFieldTests : FieldContext
 {
 	private static readonly DateTimeOffset Now = new(2025, 5, 14, 8, 0, 0, TimeSpan.Zero);
-
-	public DateTimeFieldTests() => CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
 
 	private IRenderedComponent<DateTimeField<DateTime?>> Moment(Action<DateTime?> changed) =>
 		Render<DateTimeField<DateTime?>>(parameters => parameters

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Misadex.Web.Components;
@@ -5,11 +6,13 @@ using Misadex.Web.Components.Localization;
 
 namespace Misadex.Tests.Fields;
 
-/// <summary>What a host gives the fields: the texts, the failure words, the clock; scripts answer loosely.</summary>
+/// <summary>What a host gives the fields: the texts, the failure words, the clock, in its language (en-GB) whatever the
+/// machine's; scripts answer loosely.</summary>
 public abstract class FieldContext : BunitContext
 {
 	protected FieldContext()
 	{
+		CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
 		JSInterop.Mode = JSRuntimeMode.Loose;
 		Services.AddLocalization();
 		Services.AddInterfaceLanguages([new("en-GB", "English")]);

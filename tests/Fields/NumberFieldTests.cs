@@ -1,4 +1,3 @@
-using System.Globalization;
 using Misadex.Application.Numbers;
 using Misadex.Web.Components.Fields;
 
@@ -6,8 +5,6 @@ namespace Misadex.Tests.Fields;
 
 public sealed class NumberFieldTests : FieldContext
 {
-	public NumberFieldTests() => CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
-
 	[Fact]
 	public void A_number_is_read_as_the_field_is_left_and_rounded_to_its_decimals()
 	{
