@@ -23,14 +23,14 @@ public sealed class PeopleTests : IDisposable
 	{
 		IServiceProvider ada = people.As("ada");
 		PersonOutput first = (await ada.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("ada"))).Value;
-		await Task.Delay(2);
+		people.Clock.Advance(TimeSpan.FromMinutes(1));
 		await ada.GetRequiredService<SignInRecorder>().SeenAsync(ada.GetRequiredService<Misadex.Application.ICurrentPrincipal>().Principal!);
 
 		PersonOutput later = (await ada.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("ada"))).Value;
 		Assert.Equal(new KnownPerson(new UserIdentity("ada"), "ada name"), later.Person);
 		Assert.True(later.IsReader);
 		Assert.Equal(first.FirstSeen, later.FirstSeen);
-		Assert.True(later.LastSeen > first.LastSeen);
+		Assert.Equal(first.LastSeen + TimeSpan.FromMinutes(1), later.LastSeen);
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using System.Security.Claims;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Time.Testing;
 using Misadex.Application;
 using Misadex.Application.GrantedAccess;
 using Misadex.Application.People;
@@ -10,7 +11,7 @@ using Misadex.Web.Components.Localization;
 namespace Misadex.Tests.People;
 
 /// <summary>The application layer as a host joins it, with one area ("orders") and one bootstrap person ("owner"), and a
-/// scope for each person who signs in.</summary>
+/// scope for each person who signs in; its clock moves only when a test moves it.</summary>
 public sealed class SignedInPeople : IDisposable
 {
 	public static readonly AccessProfile Clerk = new("Clerk", new Permission("read-orders"));
@@ -18,10 +19,12 @@ public sealed class SignedInPeople : IDisposable
 
 	private readonly ServiceProvider services;
 
+	public FakeTimeProvider Clock { get; } = new(new DateTimeOffset(2025, 5, 14, 9, 0, 0, TimeSpan.Zero));
+
 	public SignedInPeople()
 	{
 		ServiceCollection collection = new();
-		collection.AddSingleton(TimeProvider.System);
+		collection.AddSingleton<TimeProvider>(Clock);
 		collection.AddLogging();
 		collection.AddSingleton(new SupportedLanguages([new("en-GB", "English"), new("de-DE", "Deutsch")]));
 		collection.AddScoped<TestPrincipal>();
