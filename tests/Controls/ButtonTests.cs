@@ -1,22 +1,17 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.Extensions.DependencyInjection;
 using Misadex.Web.Components;
 using Misadex.Web.Components.Controls;
 using Misadex.Web.Components.Shortcuts;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class ButtonTests : BunitContext
+public sealed class ButtonTests : PageContext
 {
 	private int presses;
 
-	public ButtonTests()
+	public ButtonTests() : base(services => services.AddKeyboardShortcuts())
 	{
-		Services.AddLocalization();
-		Services.AddKeyboardShortcuts();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
 	}
 
 	private EventCallback<MouseEventArgs> Press => EventCallback.Factory.Create<MouseEventArgs>(this, () => presses++);

@@ -1,19 +1,10 @@
-using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.DependencyInjection;
 using Misadex.Web.Components.Controls;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class ConfirmedActionDialogueTests : BunitContext
+public sealed class ConfirmedActionDialogueTests : PageContext
 {
 	private int confirmed;
-
-	public ConfirmedActionDialogueTests()
-	{
-		Services.AddLocalization();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
-	}
 
 	private IRenderedComponent<ConfirmedActionDialogue> Render() => Render<ConfirmedActionDialogue>(parameters => parameters
 		.Add(p => p.Kind, ButtonKind.Destructive)

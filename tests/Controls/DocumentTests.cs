@@ -1,22 +1,12 @@
-using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using Microsoft.Extensions.DependencyInjection;
 using Misadex.Web.Components.Controls;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class DocumentTests : BunitContext
+public sealed class DocumentTests : PageContext
 {
 	private const string Module = "./_content/Misadex.Web.Components/misadex.js";
-
-	public DocumentTests()
-	{
-		Services.AddLocalization();
-		Services.AddSingleton(TimeProvider.System);
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
-	}
 
 	private IRenderedComponent<DocumentPages> Pages() => Render<DocumentPages>(parameters => parameters
 		.Add(p => p.PageCount, 3)

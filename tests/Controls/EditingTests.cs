@@ -9,7 +9,7 @@ using Misadex.Web.Components.Messages;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class EditingTests : BunitContext
+public sealed class EditingTests : PageContext
 {
 	private sealed class Person
 	{
@@ -21,13 +21,8 @@ public sealed class EditingTests : BunitContext
 
 	private int saves;
 
-	public EditingTests()
+	public EditingTests() : base(services => services.AddMessages())
 	{
-		Services.AddLocalization();
-		Services.AddSingleton(TimeProvider.System);
-		Services.AddMessages();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
 	}
 
 	private IRenderedComponent<EditablePanel> Panel() => Render<EditablePanel>(parameters => parameters

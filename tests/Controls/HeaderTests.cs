@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.Extensions.DependencyInjection;
 using Misadex.Web.Components;
 using Misadex.Web.Components.Controls;
 using Misadex.Web.Components.Dialogues;
@@ -8,18 +7,11 @@ using Misadex.Web.Components.Shortcuts;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class HeaderTests : BunitContext
+public sealed class HeaderTests : PageContext
 {
 	private readonly IRenderedComponent<DialogueHost> dialogues;
 
-	public HeaderTests()
-	{
-		Services.AddLocalization();
-		Services.AddKeyboardShortcuts();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
-		dialogues = Render<DialogueHost>();
-	}
+	public HeaderTests() : base(services => services.AddKeyboardShortcuts()) => dialogues = Render<DialogueHost>();
 
 	[Fact]
 	public void A_content_header_names_the_page_leads_back_and_opens_its_help()

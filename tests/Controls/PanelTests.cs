@@ -1,16 +1,9 @@
-using Microsoft.Extensions.DependencyInjection;
 using Misadex.Web.Components.Controls;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class PanelTests : BunitContext
+public sealed class PanelTests : PageContext
 {
-	public PanelTests()
-	{
-		Services.AddLocalization();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-	}
-
 	[Fact]
 	public void A_panel_folds_to_its_summary_and_says_its_tone_and_count()
 	{

@@ -1,14 +1,11 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.DependencyInjection;
 using Misadex.Web.Components.Controls;
 using Misadex.Web.Components.Icons;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class PresentationTests : BunitContext
+public sealed class PresentationTests : PageContext
 {
-	public PresentationTests() => Services.AddLocalization();
-
 	[Fact]
 	public void A_marker_is_drawn_in_its_shape_and_tone()
 	{

@@ -1,20 +1,11 @@
-using Microsoft.Extensions.DependencyInjection;
 using Misadex.Application.Results;
-using Misadex.Web.Components;
 using Misadex.Web.Components.Controls;
-using Misadex.Web.Components.Localization;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class SensitiveValueTests : BunitContext
+public sealed class SensitiveValueTests : PageContext
 {
 	private int fetches;
-
-	public SensitiveValueTests()
-	{
-		Services.AddLocalization();
-		Services.AddInterfaceLanguages([new InterfaceLanguage("en", "English")]);
-	}
 
 	private IRenderedComponent<SensitiveValue<string>> Render(Result<string> answer) => Render<SensitiveValue<string>>(parameters => parameters
 		.Add(p => p.Label, "Show the address of Pat Doe")

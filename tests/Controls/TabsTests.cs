@@ -1,25 +1,15 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Misadex.Application.Results;
-using Misadex.Web.Components;
 using Misadex.Web.Components.Fields;
-using Misadex.Web.Components.Localization;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class TabsTests : BunitContext
+public sealed class TabsTests : PageContext
 {
 	private readonly EditedRecord<PersonTabs.Person> record =
 		new EditedRecord<PersonTabs.Person>(new PersonTabs.Person { Name = "Pat" }, person => new PersonTabs.Person { Name = person.Name })
 			.Member("Name", person => person.Name);
-
-	public TabsTests()
-	{
-		Services.AddLocalization();
-		Services.AddInterfaceLanguages([new InterfaceLanguage("en", "English")]);
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
-	}
 
 	private NavigationManager Navigation => Services.GetRequiredService<NavigationManager>();
 

@@ -1,13 +1,10 @@
 using System.Text.RegularExpressions;
-using Microsoft.Extensions.DependencyInjection;
 using Misadex.Web.Components.Controls;
 
 namespace Misadex.Tests.Controls;
 
-public sealed class TextTests : BunitContext
+public sealed class TextTests : PageContext
 {
-	public TextTests() => Services.AddLocalization();
-
 	[Fact]
 	public void Plain_text_finds_its_links_and_the_rules_given_it()
 	{

@@ -6,18 +6,11 @@ using Misadex.Web.Components.Dialogues;
 
 namespace Misadex.Tests.Dialogues;
 
-public sealed class DialogueTests : BunitContext
+public sealed class DialogueTests : PageContext
 {
 	private readonly IRenderedComponent<DialogueHost> host;
 
-	public DialogueTests()
-	{
-		Services.AddLocalization();
-		Services.AddDialogues();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
-		host = Render<DialogueHost>();
-	}
+	public DialogueTests() : base(services => services.AddDialogues()) => host = Render<DialogueHost>();
 
 	private DialogueService Dialogues => Services.GetRequiredService<DialogueService>();
 

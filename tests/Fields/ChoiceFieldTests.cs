@@ -2,7 +2,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class ChoiceFieldTests : FieldContext
+public sealed class ChoiceFieldTests : PageContext
 {
 	private static readonly string[] Days = ["Mon", "Tue", "Wed"];
 

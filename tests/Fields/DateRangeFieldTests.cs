@@ -3,7 +3,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class DateRangeFieldTests : FieldContext
+public sealed class DateRangeFieldTests : PageContext
 {
 	private static readonly DateOnly Today = new(2025, 5, 14);
 

@@ -2,7 +2,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class DateTimeFieldTests : FieldContext
+public sealed class DateTimeFieldTests : PageContext
 {
 	private static readonly DateTimeOffset Now = new(2025, 5, 14, 8, 0, 0, TimeSpan.Zero);
 

@@ -2,7 +2,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class DurationFieldTests : FieldContext
+public sealed class DurationFieldTests : PageContext
 {
 	[Fact]
 	public void A_span_is_read_as_typed_and_written_back_in_hours_and_minutes()

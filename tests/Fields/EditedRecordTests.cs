@@ -7,7 +7,7 @@ public sealed class EditedPerson(string? name)
 	public string? Name { get; set; } = name;
 }
 
-public sealed class EditedRecordTests : FieldContext
+public sealed class EditedRecordTests : PageContext
 {
 	private static EditedRecord<EditedPerson> Record(string name) =>
 		new EditedRecord<EditedPerson>(new(name), person => new(person.Name))

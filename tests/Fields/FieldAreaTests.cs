@@ -2,7 +2,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class FieldAreaTests : FieldContext
+public sealed class FieldAreaTests : PageContext
 {
 	[Fact]
 	public void A_field_area_in_edit_mode_gives_its_fields_controls()

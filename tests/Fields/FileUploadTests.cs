@@ -3,7 +3,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class FileUploadTests : FieldContext
+public sealed class FileUploadTests : PageContext
 {
 	[Fact]
 	public void Chosen_files_are_handed_over_unless_refused_by_count_ending_or_size()

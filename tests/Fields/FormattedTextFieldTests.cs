@@ -3,7 +3,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class FormattedTextFieldTests : FieldContext
+public sealed class FormattedTextFieldTests : PageContext
 {
 	[Fact]
 	public void The_editors_text_is_taken_sanitised_when_it_pauses_and_shown_formatted_when_not_edited()

@@ -5,7 +5,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class MarkupFieldTests : FieldContext
+public sealed class MarkupFieldTests : PageContext
 {
 	/// <summary>The editor's buffer, as its script hands it back.</summary>
 	internal sealed class Buffer(string text) : IJSStreamReference

@@ -3,7 +3,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class NumberFieldTests : FieldContext
+public sealed class NumberFieldTests : PageContext
 {
 	[Fact]
 	public void A_number_is_read_as_the_field_is_left_and_rounded_to_its_decimals()

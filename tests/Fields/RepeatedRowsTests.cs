@@ -3,7 +3,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class RepeatedRowsTests : FieldContext
+public sealed class RepeatedRowsTests : PageContext
 {
 	private sealed record Line(Guid Id, string Name);
 

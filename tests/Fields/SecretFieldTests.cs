@@ -2,7 +2,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class SecretFieldTests : FieldContext
+public sealed class SecretFieldTests : PageContext
 {
 	[Fact]
 	public void A_stored_secret_is_shown_when_asked_removed_and_kept()

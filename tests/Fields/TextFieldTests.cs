@@ -2,7 +2,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class TextFieldTests : FieldContext
+public sealed class TextFieldTests : PageContext
 {
 	[Fact]
 	public void A_text_field_takes_each_keystroke_and_a_text_area_too()

@@ -3,7 +3,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class TimeFieldTests : FieldContext
+public sealed class TimeFieldTests : PageContext
 {
 	private static readonly DateTimeOffset Now = new(2025, 5, 1, 14, 0, 0, TimeSpan.Zero);
 

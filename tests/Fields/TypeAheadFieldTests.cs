@@ -2,7 +2,7 @@ using Misadex.Web.Components.Fields;
 
 namespace Misadex.Tests.Fields;
 
-public sealed class TypeAheadFieldTests : FieldContext
+public sealed class TypeAheadFieldTests : PageContext
 {
 	[Fact]
 	public void Typing_narrows_the_options_and_the_keys_choose_one()

@@ -7,16 +7,9 @@ using Misadex.Web.Components.Shortcuts;
 
 namespace Misadex.Tests.Shell;
 
-public sealed class RecordSearchTests : BunitContext
+public sealed class RecordSearchTests : PageContext
 {
 	private static readonly RecordKind People = new("People", Glyph.Person);
-
-	public RecordSearchTests()
-	{
-		Services.AddLocalization();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
-	}
 
 	[Fact]
 	public void A_record_found_by_its_words_is_gone_to_with_Enter()

@@ -5,16 +5,12 @@ using Misadex.Web.Components.Shortcuts;
 
 namespace Misadex.Tests.Shortcuts;
 
-public sealed class KeyboardShortcutsTests : BunitContext
+public sealed class KeyboardShortcutsTests : PageContext
 {
 	private static readonly KeyboardShortcut Archive = new(KeyCombination.ControlShift("K"), "Archive");
 
-	public KeyboardShortcutsTests()
+	public KeyboardShortcutsTests() : base(services => services.AddKeyboardShortcuts())
 	{
-		Services.AddLocalization();
-		Services.AddKeyboardShortcuts();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
 	}
 
 	private KeyboardShortcuts Shortcuts => Services.GetRequiredService<KeyboardShortcuts>();

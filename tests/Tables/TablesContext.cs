@@ -1,5 +1,4 @@
 using System.Globalization;
-using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Misadex.Web.Components.Localization;
@@ -7,20 +6,13 @@ using Misadex.Web.Components.Localization;
 namespace Misadex.Tests.Tables;
 
 /// <summary>
-/// The context the tables, calendars and charts render in: the invariant culture, an interactive renderer,
-/// JS in loose mode, the host's TimeProvider, and texts that give back their key and arguments, so a test
-/// reads what was said.
+/// The page the tables, calendars and charts render in, in the invariant culture, with texts that give back their key
+/// and arguments, so a test reads what was said.
 /// </summary>
-public abstract class TablesContext : BunitContext
+public abstract class TablesContext : PageContext
 {
-	protected TablesContext()
-	{
+	protected TablesContext() : base(services => services.AddSingleton<IStringLocalizer<ComponentText>, KeyText>()) =>
 		CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		Services.AddSingleton(TimeProvider.System);
-		Services.AddSingleton<IStringLocalizer<ComponentText>, KeyText>();
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
-	}
 
 	/// <summary>The text of a key: the key with its arguments, as "RowList.ShowMore(3)".</summary>
 	private sealed class KeyText : IStringLocalizer<ComponentText>
