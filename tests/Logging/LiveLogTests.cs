@@ -23,7 +23,7 @@ public sealed class LiveLogTests : TablesContext
 	}
 
 	[Fact]
-	public void Trace_and_debug_are_hidden_at_first_and_showing_a_level_brings_its_entries_back()
+	public async Task Trace_and_debug_are_hidden_at_first_and_showing_a_level_brings_its_entries_back()
 	{
 		IRenderedComponent<LiveLog> live = RenderLog();
 
@@ -31,7 +31,8 @@ public sealed class LiveLogTests : TablesContext
 		Write(LogLevel.Information, "Started");
 		live.WaitForAssertion(() => Assert.Equal(["Started"], Messages(live)));
 
-		live.Find("input[id$='-level-debug']").Change(true);
+		// Awaited: while the stream's reader holds the renderer, a change not awaited is handled after the test looks.
+		await live.Find("input[id$='-level-debug']").ChangeAsync(true);
 		Assert.Equal(["Narration", "Started"], Messages(live));
 	}
 
