@@ -15,7 +15,7 @@ public sealed class GrantingRules(
 	internal IReadOnlyList<GrantedAccessRegistration> Areas { get; } = [.. areas];
 
 	/// <summary>Every profile declared.</summary>
-	internal IReadOnlyList<AccessProfile> Declared => GrantedAccessRegistration.Declared(Areas);
+	internal IReadOnlyList<AccessProfile> Declared { get; } = GrantedAccessRegistration.Declared(areas);
 
 	/// <summary>The current user; null where nobody is signed in.</summary>
 	internal UserIdentity? Me => user.EffectiveIdentity;
@@ -40,14 +40,26 @@ public sealed class GrantingRules(
 			return Bootstraps || (Administers && records.Settings.SupersMayGrantSuper);
 		if (AccessProfile.All.Any(administration => administration.Name == profile))
 			return Administers;
-		return Areas.FirstOrDefault(area => area.Profiles.Any(declared => declared.Name == profile)) is { } inArea
-			&& MayGrantIn(inArea);
+		return AreaOf(profile) is { } inArea && MayGrantIn(inArea);
 	}
 
 	/// <summary>Whether the current user may take the profile named <paramref name="profile"/> away: one they may grant, or
 	/// an undeclared one where they administer access.</summary>
-	internal bool MayRevoke(string profile) =>
-		MayGrant(profile) || (Administers && Declared.All(declared => declared.Name != profile));
+	internal bool MayRevoke(string profile) => MayGrant(profile) || (Administers && !IsDeclared(profile));
+
+	/// <summary>The area that declares the profile named <paramref name="profile"/>; null where none does.</summary>
+	internal GrantedAccessRegistration? AreaOf(string profile) =>
+		Areas.FirstOrDefault(area => area.Profiles.Any(declared => declared.Name == profile));
+
+	/// <summary>The declared profiles among those named in <paramref name="held"/>, in the order declared.</summary>
+	internal IReadOnlyList<AccessProfile> DeclaredAmong(IReadOnlySet<string> held) =>
+		[.. Declared.Where(profile => held.Contains(profile.Name))];
+
+	/// <summary>The names in <paramref name="held"/> that no profile declared bears (any more), in order.</summary>
+	internal IReadOnlyList<string> Undeclared(IEnumerable<string> held) =>
+		[.. held.Where(name => !IsDeclared(name)).Order(StringComparer.Ordinal)];
+
+	private bool IsDeclared(string profile) => Declared.Any(declared => declared.Name == profile);
 
 	/// <summary>The refusal of something the current user may not do.</summary>
 	internal static ResultError Refusal(string code, string message, IReadOnlyDictionary<string, object>? arguments = null) =>

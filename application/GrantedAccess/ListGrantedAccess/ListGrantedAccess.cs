@@ -12,14 +12,12 @@ public sealed class ListGrantedAccess(GrantingRules rules, GrantedAccessRecords 
 		if (!rules.GrantsSomewhere)
 			return Task.FromResult(Result.Failure<ListGrantedAccessOutput>(GrantingRules.GrantsNothing));
 
-		IReadOnlyList<AccessProfile> declared = rules.Declared;
 		List<GrantedAccessEntry> entries = [];
 		foreach ((UserIdentity person, GrantRecord grant) in records.All())
 		{
 			PersonRecord? known = people.Find(person);
 			entries.Add(new GrantedAccessEntry(person, known?.Person.Name, grant.ChangedAt, grant.ChangedBy, grant.ChangedByName,
-				[.. declared.Where(profile => grant.Profiles.Contains(profile.Name))],
-				[.. grant.Profiles.Where(name => declared.All(profile => profile.Name != name)).Order(StringComparer.Ordinal)],
+				rules.DeclaredAmong(grant.Profiles), rules.Undeclared(grant.Profiles),
 				known?.Deactivation is not null));
 		}
 
@@ -27,6 +25,6 @@ public sealed class ListGrantedAccess(GrantingRules rules, GrantedAccessRecords 
 			[.. entries.OrderBy(entry => entry.Name ?? entry.Person.Value, StringComparer.CurrentCultureIgnoreCase)],
 			[.. rules.Areas.Select(area => new GrantedAccessArea(new AreaKey(area.Area), area.Profiles,
 				[.. area.Profiles.Where(profile => rules.MayGrant(profile.Name))]))],
-			declared)));
+			rules.Declared)));
 	}
 }

@@ -12,12 +12,10 @@ public sealed class ListPeople(GrantingRules rules, GrantedAccessRecords records
 		if (!rules.GrantsSomewhere)
 			return Task.FromResult(Result.Failure<ListPeopleOutput>(GrantingRules.GrantsNothing));
 
-		IReadOnlyList<AccessProfile> declared = rules.Declared;
 		List<ListedPerson> listed = [];
 		foreach (PersonRecord record in people.All())
 		{
-			IReadOnlySet<string> held = records.Held(record.Person.Identity);
-			List<AccessProfile> profiles = [.. declared.Where(profile => held.Contains(profile.Name))];
+			IReadOnlyList<AccessProfile> profiles = rules.DeclaredAmong(records.Held(record.Person.Identity));
 			listed.Add(new ListedPerson(record.Person, record.Deactivation is not null, profiles.Count == 0, record.LastSeen, profiles));
 		}
 

@@ -18,18 +18,15 @@ public sealed class ReadPerson(GrantingRules rules, GrantedAccessRecords records
 			return Task.FromResult(Result.Failure<PersonOutput>(Unknown));
 
 		IReadOnlySet<string> held = records.Held(person);
-		IReadOnlyList<AccessProfile> declared = rules.Declared;
 		PersonArea? administration = rules.Administers
-			? new PersonArea(string.Empty,
-				[.. held.Where(name => !rules.Areas.Any(area => area.Profiles.Any(profile => profile.Name == name))).Order(StringComparer.Ordinal)],
-				AccessProfile.All)
+			? new PersonArea(string.Empty, [.. held.Where(name => rules.AreaOf(name) is null).Order(StringComparer.Ordinal)], AccessProfile.All)
 			: null;
 		List<PersonArea> areas = [.. rules.Areas.Where(rules.MayGrantIn)
 			.Select(area => new PersonArea(area.Area, [.. area.Profiles.Select(profile => profile.Name).Where(held.Contains)], area.Profiles))];
 
 		return Task.FromResult(Result.Success(new PersonOutput(record.Person, record.Deactivation, true, rules.Administers, isReader,
 			true, record.FirstSeen, record.LastSeen, showsAccess, administration, areas,
-			[.. held.Where(name => declared.All(profile => profile.Name != name)).Order(StringComparer.Ordinal)],
+			rules.Undeclared(held),
 			true, isReader || rules.Administers, record.Preferences)));
 	}
 
