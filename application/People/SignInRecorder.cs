@@ -20,7 +20,7 @@ public sealed class SignInRecorder(PeopleRecords people, AuditWriter audit, Time
 		if (KnownPerson.Of(principal) is { } person)
 		{
 			bool first = people.Seen(person, time.GetUtcNow());
-			audit.Performed("SignIn", new AuditSubject("Person", person.Identity.Value),
+			audit.Performed("SignIn", AuditSubject.Of(person.Identity),
 				first ? AuditChangeKind.Created : AuditChangeKind.Changed, [], person);
 		}
 

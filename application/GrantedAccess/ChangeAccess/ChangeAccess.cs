@@ -22,7 +22,7 @@ public sealed class ChangeAccess(GrantingRules rules, GrantedAccessRecords recor
 	{
 		IReadOnlySet<string> held = records.Held(input.Person);
 		List<string> after = [.. held.Union(input.Grant).Except(input.Revoke).Order(StringComparer.Ordinal)];
-		AuditSubject subject = new("Person", input.Person.Value);
+		AuditSubject subject = AuditSubject.Of(input.Person);
 		AuditDetail[] details = [AuditDetail.Of("Profiles", held.Order(StringComparer.Ordinal), after)];
 
 		// Only what would change is asked about: a profile held already, or not held at all, is left as it is.

@@ -12,11 +12,11 @@ public sealed class ActivatePerson(GrantingRules rules, PeopleRecords people, Au
 	{
 		ArgumentNullException.ThrowIfNull(input);
 		PersonRecord? record = people.Find(input.Person);
-		AuditSubject subject = new("Person", input.Person.Value);
+		AuditSubject subject = AuditSubject.Of(input.Person);
 		AuditDetail[] details = [AuditDetail.Of("Deactivated", record?.Deactivation is not null, false)];
 		if (!rules.Administers)
-			return Task.FromResult(Result.Failure(audit.Refused(nameof(ActivatePerson), subject, GrantingRules.Refusal(
-				"People.MayNotDeactivate", "You may not deactivate or activate people."), details)));
+			return Task.FromResult(Result.Failure(audit.Refused(nameof(ActivatePerson), subject,
+				DeactivatePerson.DeactivatePerson.MayNotDeactivate, details)));
 		if (record is null)
 			return Task.FromResult(Result.Failure(audit.Refused(nameof(ActivatePerson), subject, ReadPerson.ReadPerson.Unknown, details)));
 

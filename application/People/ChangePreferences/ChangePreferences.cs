@@ -18,7 +18,7 @@ public sealed class ChangePreferences(GrantingRules rules, PeopleRecords people,
 		PersonPreferences after = input.Whole
 			? new PersonPreferences(input.Language, input.ColourMode)
 			: new PersonPreferences(input.Language ?? before.Language, input.ColourMode ?? before.ColourMode);
-		AuditSubject subject = new("Person", input.Person.Value);
+		AuditSubject subject = AuditSubject.Of(input.Person);
 		AuditDetail[] details =
 		[
 			AuditDetail.Of(nameof(after.Language), before.Language, after.Language),

@@ -11,11 +11,10 @@ public sealed class DeactivatePerson(GrantingRules rules, PeopleRecords people, 
 	public Task<Result> ExecuteAsync(DeactivatePersonInput input, CancellationToken cancellationToken = default)
 	{
 		ArgumentNullException.ThrowIfNull(input);
-		AuditSubject subject = new("Person", input.Person.Value);
+		AuditSubject subject = AuditSubject.Of(input.Person);
 		AuditDetail[] details = [AuditDetail.Of("Deactivated", people.Find(input.Person)?.Deactivation is not null, true)];
 		if (!rules.Administers)
-			return Task.FromResult(Result.Failure(audit.Refused(nameof(DeactivatePerson), subject, GrantingRules.Refusal(
-				"People.MayNotDeactivate", "You may not deactivate or activate people."), details)));
+			return Task.FromResult(Result.Failure(audit.Refused(nameof(DeactivatePerson), subject, MayNotDeactivate, details)));
 		if (input.Person == rules.Me)
 			return Task.FromResult(Result.Failure(audit.Refused(nameof(DeactivatePerson), subject, GrantingRules.Refusal(
 				"People.DeactivateSelf", "You may not deactivate yourself."), details)));
@@ -30,4 +29,8 @@ public sealed class DeactivatePerson(GrantingRules rules, PeopleRecords people, 
 
 		return Task.FromResult(Result.Success());
 	}
+
+	/// <summary>The refusal of a reader who does not administer access, and so may neither deactivate nor activate.</summary>
+	internal static ResultError MayNotDeactivate { get; } =
+		GrantingRules.Refusal("People.MayNotDeactivate", "You may not deactivate or activate people.");
 }
