@@ -16,8 +16,8 @@ public sealed class FormattedTextRules
 		"color", "background-color",
 	};
 
-	/// <summary>The schemes a link may use.</summary>
-	public IReadOnlyList<string> Schemes { get; init; } = ["http", "https", "mailto"];
+	/// <summary>The schemes a link may use: by default those of <see cref="LinkAddress.IsSafe"/>.</summary>
+	public IReadOnlyList<string> Schemes { get; init; } = LinkAddress.Schemes;
 
 	/// <summary>The most bytes a picture held in the text may take; a larger one is left out.</summary>
 	public long MaxImageBytes { get; init; } = 1024 * 1024;

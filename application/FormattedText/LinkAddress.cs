@@ -5,7 +5,8 @@ namespace Misadex.Application.FormattedText;
 /// <summary>Which addresses a link may lead to.</summary>
 public static partial class LinkAddress
 {
-	private static readonly string[] SafeSchemes = ["http", "https", "mailto"];
+	/// <summary>The schemes a link may use: the web's and mail's.</summary>
+	internal static IReadOnlyList<string> Schemes { get; } = ["http", "https", "mailto"];
 
 	/// <summary>
 	/// Whether a link may lead to <paramref name="address"/>: a web or mail address, or one within this application; never a
@@ -16,7 +17,7 @@ public static partial class LinkAddress
 		if (string.IsNullOrWhiteSpace(address) || address.Any(letter => char.IsWhiteSpace(letter) || char.IsControl(letter)))
 			return false;
 		return Scheme().Match(address) is not { Success: true } scheme
-			|| SafeSchemes.Contains(scheme.Groups["name"].Value, StringComparer.OrdinalIgnoreCase);
+			|| Schemes.Contains(scheme.Groups["name"].Value, StringComparer.OrdinalIgnoreCase);
 	}
 
 	[GeneratedRegex(@"^(?<name>[A-Za-z][A-Za-z0-9+.-]*):")]
