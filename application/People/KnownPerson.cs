@@ -14,12 +14,12 @@ public sealed record KnownPerson(UserIdentity Identity, string Name, string? Det
 	/// their identifier) and their e-mail address; null for a principal that is not signed in or names nobody.</summary>
 	internal static KnownPerson? Of(ClaimsPrincipal? principal)
 	{
-		if(principal?.Identity?.IsAuthenticated != true)
+		if (principal?.Identity?.IsAuthenticated != true)
 			return null;
 
 		string? name = principal.FindFirst(ClaimTypes.Name)?.Value ?? principal.Identity.Name;
 		string? identity = principal.FindFirst(ClaimTypes.NameIdentifier)?.Value ?? name;
-		if(string.IsNullOrWhiteSpace(identity))
+		if (string.IsNullOrWhiteSpace(identity))
 			return null;
 
 		return new(new UserIdentity(identity), string.IsNullOrWhiteSpace(name) ? identity : name,
