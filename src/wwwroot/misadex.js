@@ -871,10 +871,8 @@ export function watchDonutCharts() {
             const reach = Math.hypot(x, y);
             if (reach < 22 || reach > 40) return null;
             const turn = (Math.atan2(x, -y) / (2 * Math.PI) + 1) % 1;
-            const step = drawn(plot).findIndex(index => {
-                const [start, end] = pointsOf(plot)[index];
-                return turn >= start && turn < end;
-            });
+            const points = pointsOf(plot);
+            const step = drawn(plot).findIndex(index => turn >= points[index][0] && turn < points[index][1]);
             return step < 0 ? null : step;
         };
         watchPlots('.donut-chart__plot[data-points]', plot => drawn(plot).length, at, show,
