@@ -32,7 +32,7 @@ builder.Services.AddKeyboardShortcuts();
 // The application layer: the people who sign in and the access granted to them, which the ICurrentUser that page
 // authorization asks holds; the first to administer access are named in appsettings (GrantedAccess:Bootstrap).
 builder.Services.AddPeople(builder.Configuration.GetSection("GrantedAccess"));
-// People, granted access and the audit trail (app-people): the example's own area, its notes, with their profiles.
+// The example's own area, its notes, with their profiles.
 builder.Services.AddSingleton(Access.Notes);
 
 // Live log: the example's own log, handed on as it is written to the Live log page's LiveLog.
@@ -41,7 +41,6 @@ builder.Logging.AddProvider(logFeed);
 // Its requests too, which the console leaves out; not their Debug, which the page's own rendering writes.
 builder.Logging.AddFilter<Misadex.Example.Logging.LogFeed>("Microsoft.AspNetCore", LogLevel.Information);
 builder.Services.AddSingleton(logFeed);
-// /Live log
 
 // The trash can, and the example's own notes, which its notes page deletes into it and a restore brings back.
 builder.Services.AddTrashCan();
@@ -49,12 +48,8 @@ builder.Services.AddTrashCanRestore<NoteRestore>();
 builder.Services.AddTrashCanPresentation<NotesTrashCanPresentation>();
 builder.Services.AddSingleton<NoteRecords>();
 builder.Services.AddScoped<NoteDeletion>();
-// (end of the trash can)
 
 WebApplication app = builder.Build();
-
-if(!app.Environment.IsDevelopment())
-	app.UseExceptionHandler("/Error", createScopeForErrors: true);
 
 string[] cultures = [.. app.Services.GetRequiredService<SupportedLanguages>().All.Select(language => language.Culture)];
 app.UseRequestLocalization(options => options
@@ -63,7 +58,7 @@ app.UseRequestLocalization(options => options
 	.AddSupportedUICultures(cultures));
 app.UseAuthentication();
 app.UseAuthorization();
-// People (app-people): each signed-in request tells when the person was seen, and a new browser is given their preferences.
+// Each signed-in request tells when the person was seen, and a new browser is given their preferences.
 app.UseSignInRecording();
 app.UsePersonPreferences();
 app.UseAntiforgery();
