@@ -613,11 +613,18 @@ export function watchRepeatedTables() {
 /**
  * TypeAheadField: shows the list of a type-ahead box while the box says it is expanded, under the box, and hides
  * it when not; the marked option is kept in view. Opened by a click rather than by typing (no data-typed), the
- * box's words are selected, so that typing replaces them.
+ * box's words are selected, so that typing replaces them. Enter on a marked option only chooses it, which the
+ * field's own key handler does: it does not also submit the form the box stands in.
  */
 export function watchTypeAheads() {
     once('type-aheads', () => {
         followActiveOptions();
+        document.addEventListener('keydown', event => {
+            if (event.key === 'Enter' && event.target instanceof Element
+                && event.target.matches('.field-typeahead > input[aria-activedescendant]')) {
+                event.preventDefault();
+            }
+        });
         const follow = box => {
             const list = box.matches('.field-typeahead > input') && document.getElementById(box.getAttribute('aria-controls'));
             if (!list) return;
