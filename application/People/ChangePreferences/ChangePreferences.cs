@@ -18,20 +18,18 @@ public sealed class ChangePreferences(GrantingRules rules, PeopleRecords people,
 		PersonPreferences after = input.Whole
 			? new PersonPreferences(input.Language, input.ColourMode)
 			: new PersonPreferences(input.Language ?? before.Language, input.ColourMode ?? before.ColourMode);
-		AuditSubject subject = new("Person", input.Person.Value);
+		AuditSubject subject = AuditSubject.Of(input.Person);
 		AuditDetail[] details =
 		[
 			AuditDetail.Of(nameof(after.Language), before.Language, after.Language),
 			AuditDetail.Of(nameof(after.ColourMode), before.ColourMode, after.ColourMode),
 		];
 		if (input.Person != rules.Me && !rules.Administers)
-			return Task.FromResult(Result.Failure<PersonPreferences>(audit.Refused(nameof(ChangePreferences), subject,
-				GrantingRules.Refusal("People.MayNotChangePreferences", "You may not change this person's preferences."), details)));
+			return Refused(GrantingRules.Refusal("People.MayNotChangePreferences", "You may not change this person's preferences."));
 		if (record is null)
-			return Task.FromResult(Result.Failure<PersonPreferences>(ReadPerson.ReadPerson.Unknown));
+			return Refused(ReadPerson.ReadPerson.Unknown);
 		if (after.ColourMode is { } mode && !ColourModes.Contains(mode))
-			return Task.FromResult(Result.Failure<PersonPreferences>(ResultError.Validation(
-				"People.NoSuchColourMode", "There is no such colour mode.", "ColourMode")));
+			return Refused(ResultError.Validation("People.NoSuchColourMode", "There is no such colour mode.", "ColourMode"));
 
 		if (after != before)
 		{
@@ -42,5 +40,8 @@ public sealed class ChangePreferences(GrantingRules rules, PeopleRecords people,
 		}
 
 		return Task.FromResult(Result.Success(after));
+
+		Task<Result<PersonPreferences>> Refused(ResultError error) =>
+			Task.FromResult(Result.Failure<PersonPreferences>(audit.Refused(nameof(ChangePreferences), subject, error, details)));
 	}
 }
