@@ -613,11 +613,18 @@ export function watchRepeatedTables() {
 /**
  * TypeAheadField: shows the list of a type-ahead box while the box says it is expanded, under the box, and hides
  * it when not; the marked option is kept in view. Opened by a click rather than by typing (no data-typed), the
- * box's words are selected, so that typing replaces them.
+ * box's words are selected, so that typing replaces them. Enter on a marked option only chooses it, which the
+ * field's own key handler does: it does not also submit the form the box stands in.
  */
 export function watchTypeAheads() {
     once('type-aheads', () => {
         followActiveOptions();
+        document.addEventListener('keydown', event => {
+            if (event.key === 'Enter' && event.target instanceof Element
+                && event.target.matches('.field-typeahead > input[aria-activedescendant]')) {
+                event.preventDefault();
+            }
+        });
         const follow = box => {
             const list = box.matches('.field-typeahead > input') && document.getElementById(box.getAttribute('aria-controls'));
             if (!list) return;
@@ -871,10 +878,8 @@ export function watchDonutCharts() {
             const reach = Math.hypot(x, y);
             if (reach < 22 || reach > 40) return null;
             const turn = (Math.atan2(x, -y) / (2 * Math.PI) + 1) % 1;
-            const step = drawn(plot).findIndex(index => {
-                const [start, end] = pointsOf(plot)[index];
-                return turn >= start && turn < end;
-            });
+            const points = pointsOf(plot);
+            const step = drawn(plot).findIndex(index => turn >= points[index][0] && turn < points[index][1]);
             return step < 0 ? null : step;
         };
         watchPlots('.donut-chart__plot[data-points]', plot => drawn(plot).length, at, show,
