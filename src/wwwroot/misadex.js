@@ -425,12 +425,16 @@ export function openFormDialogue(dialog, form) {
 }
 
 /**
- * DialogueView: puts the view up as a modal dialogue. A body longer than the dialogue takes the focus, so that the
- * keys scroll it from the top; else the close button in the footer (data-misadex-close) does.
+ * DialogueView: puts the view up as a modal dialogue. The element its body marks with the class focus takes the focus;
+ * else a body longer than the dialogue does, so that the keys scroll it from the top; else the close button in the
+ * footer (data-misadex-close) does.
  */
 export function openViewDialogue(dialog, body, footer) {
     openDialogue(dialog);
-    if (body.scrollHeight > body.clientHeight) {
+    const marked = body.querySelector('.focus');
+    if (marked) {
+        marked.focus();
+    } else if (body.scrollHeight > body.clientHeight) {
         body.tabIndex = 0;
         body.focus();
     } else {

@@ -216,12 +216,6 @@ function rove(toolbar, to, focus = true) {
     if (focus) to?.focus();
 }
 
-/** Places an opened link form or palette under the tool that opened it. */
-function placeUnder(popover, tool) {
-    const room = tool.getBoundingClientRect();
-    Object.assign(popover.style, { position: 'fixed', margin: '0', inset: 'auto', left: room.left + 'px', top: room.bottom + 'px' });
-}
-
 /** The link form: opened with the address of the link the selection stands in; an address of a scheme the rules refuse is refused. */
 function link(editable, editor, form, event) {
     const address = form.querySelector('input[name=address]');
@@ -307,10 +301,6 @@ export function create(editable, toolbar, field, options) {
         }
     });
     listen(editor, toolbar, 'toggle', event => {
-        if (event.newState === 'open') {
-            const opener = toolbar.querySelector(`[popovertarget="${CSS.escape(event.target.id)}"]`);
-            if (opener) placeUnder(event.target, opener);
-        }
         if (event.target.matches('form')) link(editable, editor, event.target, event);
     }, true);
     listen(editor, toolbar, 'submit', event => link(editable, editor, event.target, event));
