@@ -35,11 +35,10 @@ builder.Services.AddPeople(builder.Configuration.GetSection("GrantedAccess"));
 // The example's own area, its notes, with their profiles.
 builder.Services.AddSingleton(Access.Notes);
 
-// Live log: the example's own log, handed on as it is written to the Live log page's LiveLog.
+// Live log: the example's own log, handed on as it is written to the Live log page's LiveLog, at the levels of the log
+// settings, which give it the requests' Information that the console leaves out (appsettings.json).
 Misadex.Example.Logging.LogFeed logFeed = new(TimeProvider.System);
 builder.Logging.AddProvider(logFeed);
-// Its requests too, which the console leaves out; not their Debug, which the page's own rendering writes.
-builder.Logging.AddFilter<Misadex.Example.Logging.LogFeed>("Microsoft.AspNetCore", LogLevel.Information);
 builder.Services.AddSingleton(logFeed);
 
 // The trash can, and the example's own notes, which its notes page deletes into it and a restore brings back.

@@ -8,7 +8,7 @@ namespace Misadex.Example.Components;
 public static class Access
 {
 	private static readonly Permission ReadNotes = new("read-notes");
-	private static readonly Permission ChangeNotes = new("change-notes");
+	internal static readonly Permission ChangeNotes = new("change-notes");
 	private static readonly Permission GrantNotes = new("grant-notes");
 
 	/// <summary>The notes: read by readers, changed by writers, and granted by their keepers.</summary>
