@@ -25,7 +25,8 @@ public static partial class SmartDate
 		if (Relative().Match(typed.ToLowerInvariant()) is { Success: true } relative)
 			return Moved(today, relative);
 
-		string[] numbers = Numbers().Split(typed);
+        // A trailing dot, as in the German "3.4.", ends the date rather than leaving an empty part.
+        string[] numbers = Numbers().Split(typed.TrimEnd('.'));
 		if (numbers.Length is < 1 or > 3 || numbers.Any(number => number.Length == 0 || !number.All(char.IsAsciiDigit)))
 			return null;
 

@@ -82,6 +82,9 @@ public static class TypedNumber
 		string group = culture.NumberFormat.NumberGroupSeparator;
 		if (group.Length == 1 && char.IsWhiteSpace(group[0]))
 			typed = new([.. typed.Select(letter => char.IsWhiteSpace(letter) ? group[0] : letter)]);
-		return decimal.TryParse(typed, NumberStyles.Number, culture, out decimal number) ? number : null;
+        // Every group of thousands after the first holds three digits, as in the reading without a culture.
+        string[] groups = typed.Split(culture.NumberFormat.NumberDecimalSeparator)[0].Split(group);
+        return groups.Skip(1).All(digits => digits.Length == 3)
+            && decimal.TryParse(typed, NumberStyles.Number, culture, out decimal number) ? number : null;
 	}
 }

@@ -45,6 +45,7 @@ public sealed class DatesTests
 
 		Assert.Equal(new DateOnly(2025, 6, 5), SmartDate.Read("05/06/2025", Today, "dd/MM/yyyy"));
 		Assert.Equal(new DateOnly(2025, 6, 5), SmartDate.Read("5.6", Today, "dd/MM/yyyy"));
+        Assert.Equal(new DateOnly(2025, 4, 3), SmartDate.Read("3.4.", Today, "dd/MM/yyyy"));
 		Assert.Equal(new DateOnly(2025, 5, 21), SmartDate.Read("+1w", Today, "dd/MM/yyyy"));
 		Assert.Null(SmartDate.Read("31/02", Today, "dd/MM/yyyy"));
 	}
@@ -55,6 +56,7 @@ public sealed class DatesTests
 		CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
 
 		Assert.Equal(new DateRange(new(2025, 5, 1), new(2025, 5, 31)), DateRange.Read("1/5/2025 – 31/5/2025", Today, "dd/MM/yyyy"));
+        Assert.Equal(new DateRange(new(2025, 5, 1), new(2025, 5, 10)), DateRange.Read("1.5. - 10.5.", Today, "dd/MM/yyyy"));
 		Assert.Equal(new DateRange(new(2025, 4, 1), new(2025, 4, 30)), DateRange.Read("lm", Today, "dd/MM/yyyy"));
 		Assert.Equal(new DateRange(new(2025, 5, 12), new(2025, 5, 18)), DateRange.Named("tw", Today));
 		Assert.True(DateRange.Read("1/5/2025 -", Today, "dd/MM/yyyy")!.Value.IsOpen);

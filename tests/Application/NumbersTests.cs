@@ -25,6 +25,8 @@ public sealed class NumbersTests
 		Assert.Equal("1.5", TypedNumber.Write(1.500m, CultureInfo.InvariantCulture, false));
 		Assert.Equal(1234.5m, TypedNumber.Read("1 234,5", french));
 		Assert.Null(TypedNumber.Read("1.5.0", french));
+        Assert.Null(TypedNumber.Read("1,5", CultureInfo.GetCultureInfo("en-GB")));
+        Assert.Equal(1500m, TypedNumber.Read("1,500", CultureInfo.GetCultureInfo("en-GB")));
 	}
 
 	[Fact]

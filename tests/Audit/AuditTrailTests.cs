@@ -36,6 +36,7 @@ public sealed class AuditTrailTests : IDisposable
 		AuditDetail profiles = Assert.Single((await owner.GetRequiredService<ReadAuditDetails>().ExecuteAsync(new(first.Records[0].Id))).Value);
 		Assert.Equal(["Clerk"], ((IReadOnlyList<AuditValue>)profiles.Before!.Value).Select(value => value.Value));
 		Assert.Equal(["Manager"], ((IReadOnlyList<AuditValue>)profiles.After!.Value).Select(value => value.Value));
+        Assert.Null(Assert.Single((await owner.GetRequiredService<ReadAuditDetails>().ExecuteAsync(new(first.Records[1].Id))).Value).Before);
 	}
 
 	[Fact]

@@ -52,6 +52,16 @@ public sealed class PeopleTests : IDisposable
 		Assert.Null((await owner.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("bob"))).Value.Deactivation);
 	}
 
+    [Fact]
+    public async Task A_bootstrap_person_is_listed_and_read_holding_super_administrator_without_a_grant()
+    {
+        IServiceProvider owner = people.As("owner");
+
+        ListedPerson listed = (await owner.GetRequiredService<ListPeople>().ExecuteAsync()).Value.People.Single(person => person.Person.Name == "owner name");
+        Assert.Equal([AccessProfile.SuperAdmin], listed.Profiles);
+        Assert.Equal(["SuperAdmin"], (await owner.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("owner"))).Value.Administration!.Held);
+    }
+
 	[Fact]
 	public async Task Only_those_who_administer_access_deactivate_and_never_themselves()
 	{

@@ -5,7 +5,7 @@ using Misadex.Application.Security;
 namespace Misadex.Application.People.ListPeople;
 
 /// <summary>Lists everybody the application knows, with the profiles they hold; for those who may grant somewhere.</summary>
-public sealed class ListPeople(GrantingRules rules, GrantedAccessRecords records, PeopleRecords people)
+public sealed class ListPeople(GrantingRules rules, PeopleRecords people)
 {
 	public Task<Result<ListPeopleOutput>> ExecuteAsync(CancellationToken cancellationToken = default)
 	{
@@ -15,7 +15,7 @@ public sealed class ListPeople(GrantingRules rules, GrantedAccessRecords records
 		List<ListedPerson> listed = [];
 		foreach (PersonRecord record in people.All())
 		{
-			IReadOnlyList<AccessProfile> profiles = rules.DeclaredAmong(records.Held(record.Person.Identity));
+            IReadOnlyList<AccessProfile> profiles = rules.DeclaredAmong(rules.Held(record.Person.Identity));
 			listed.Add(new ListedPerson(record.Person, record.Deactivation is not null, profiles.Count == 0, record.LastSeen, profiles));
 		}
 

@@ -5,7 +5,7 @@ using Misadex.Application.Security;
 namespace Misadex.Application.People.ReadPerson;
 
 /// <summary>Reads one person: for themselves, and for those who may grant somewhere.</summary>
-public sealed class ReadPerson(GrantingRules rules, GrantedAccessRecords records, PeopleRecords people)
+public sealed class ReadPerson(GrantingRules rules, PeopleRecords people)
 {
 	public Task<Result<PersonOutput>> ExecuteAsync(UserIdentity person, CancellationToken cancellationToken = default)
 	{
@@ -17,7 +17,7 @@ public sealed class ReadPerson(GrantingRules rules, GrantedAccessRecords records
 		if (people.Find(person) is not { } record)
 			return Task.FromResult(Result.Failure<PersonOutput>(Unknown));
 
-		IReadOnlySet<string> held = records.Held(person);
+        IReadOnlySet<string> held = rules.Held(person);
 		PersonArea? administration = rules.Administers
 			? new PersonArea(string.Empty, [.. held.Where(name => rules.AreaOf(name) is null).Order(StringComparer.Ordinal)], AccessProfile.All)
 			: null;
