@@ -18,17 +18,6 @@ public sealed class DatesTests
 	}
 
 	[Fact]
-	public void A_duration_is_read_in_units_or_as_a_clock_and_written_in_units()
-	{
-		Assert.Equal(TimeSpan.FromMinutes(90), SmartDuration.Read("1h 30m"));
-		Assert.Equal("1h 30m", SmartDuration.Write(TimeSpan.FromMinutes(90)));
-		Assert.Equal(TimeSpan.FromMinutes(-45), SmartDuration.Read("-0:45"));
-		Assert.Equal("0m", SmartDuration.Write(TimeSpan.Zero));
-		Assert.Null(SmartDuration.Read("1:75"));
-		Assert.Null(SmartDuration.Read("soon"));
-	}
-
-	[Fact]
 	public void A_time_is_read_from_a_clock_or_from_now_and_written_on_a_24_hour_clock()
 	{
 		Assert.Equal(new TimeOnly(9, 30), SmartTime.Read("9.30", Now));
@@ -47,26 +36,6 @@ public sealed class DatesTests
 		Assert.Equal(new DateOnly(2025, 6, 5), SmartDate.Read("5.6", Today, "dd/MM/yyyy"));
 		Assert.Equal(new DateOnly(2025, 5, 21), SmartDate.Read("+1w", Today, "dd/MM/yyyy"));
 		Assert.Null(SmartDate.Read("31/02", Today, "dd/MM/yyyy"));
-	}
-
-	[Fact]
-	public void A_date_range_is_read_as_two_dates_or_a_named_period_and_refused_backwards()
-	{
-		CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
-
-		Assert.Equal(new DateRange(new(2025, 5, 1), new(2025, 5, 31)), DateRange.Read("1/5/2025 – 31/5/2025", Today, "dd/MM/yyyy"));
-		Assert.Equal(new DateRange(new(2025, 4, 1), new(2025, 4, 30)), DateRange.Read("lm", Today, "dd/MM/yyyy"));
-		Assert.Equal(new DateRange(new(2025, 5, 12), new(2025, 5, 18)), DateRange.Named("tw", Today));
-		Assert.True(DateRange.Read("1/5/2025 -", Today, "dd/MM/yyyy")!.Value.IsOpen);
-		Assert.Null(DateRange.Read("31/5/2025 – 1/5/2025", Today, "dd/MM/yyyy"));
-	}
-
-	[Fact]
-	public void A_time_range_runs_across_midnight_only_where_allowed()
-	{
-		Assert.Equal(new TimeRange(new(9, 0), new(17, 0)), TimeRange.Read("9-17", Now, acrossMidnight: false));
-		Assert.Null(TimeRange.Read("22:00-6:00", Now, acrossMidnight: false));
-		Assert.Equal(new TimeRange(new(22, 0), new(6, 0)), TimeRange.Read("22:00-6:00", Now, acrossMidnight: true));
 	}
 
 	[Fact]

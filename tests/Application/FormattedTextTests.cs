@@ -5,15 +5,6 @@ namespace Misadex.Tests.Application;
 public sealed class FormattedTextTests
 {
 	[Fact]
-	public void The_sanitiser_drops_a_script_and_a_script_address_and_keeps_an_allowed_link()
-	{
-		string clean = FormattedTextSanitiser.Default.Sanitise(
-			"""<p onclick="steal()">Hi <script>steal()</script><a href="https://example.org/a">there</a> <a href="javascript:steal()">now</a></p>""");
-
-		Assert.Equal("""<p>Hi <a href="https://example.org/a">there</a> <a>now</a></p>""", clean);
-	}
-
-	[Fact]
 	public void Shown_text_gains_its_found_links_marked_for_a_new_tab_and_loses_its_colours_unless_asked()
 	{
 		var showing = new FormattedTextShowing

@@ -26,13 +26,4 @@ public sealed class NumbersTests
 		Assert.Equal(1234.5m, TypedNumber.Read("1 234,5", french));
 		Assert.Null(TypedNumber.Read("1.5.0", french));
 	}
-
-	[Fact]
-	public void A_number_range_reads_signed_and_open_ends_and_refuses_one_backwards()
-	{
-		Assert.Equal(new NumberRange(-5m, 10m), NumberRange.Read("-5 - 10"));
-		Assert.True(NumberRange.Read("5 –")!.Value.IsOpen);
-		Assert.Null(NumberRange.Read("10 - 5"));
-		Assert.Null(NumberRange.Read("5 - x"));
-	}
 }

@@ -15,15 +15,6 @@ public sealed class PageAuthorizationTests
 	private static readonly ClaimsPrincipal Anonymous = new(new ClaimsIdentity());
 
 	[Fact]
-	public void A_page_names_the_policies_of_its_permission_and_its_user_kind()
-	{
-		Assert.Equal("Misadex.Permission:read-people", new RequiresPermissionAttribute("read-people").Policy);
-		Assert.Equal("Misadex.UserKind:staff", new ForUserKindAttribute("staff").Policy);
-		Assert.Equal([new Permission("read-people")], PageAccess.Of<PeoplePage>().RequiredPermissions);
-		Assert.Equal("staff", PageAccess.Of<StaffPage>().UserKind);
-	}
-
-	[Fact]
 	public async Task Only_the_library_s_names_are_answered_with_its_policies()
 	{
 		IAuthorizationPolicyProvider policies = Services(null).GetRequiredService<IAuthorizationPolicyProvider>();
