@@ -14,7 +14,7 @@ namespace Misadex.Tests;
 public abstract class PageContext : BunitContext
 {
 	/// <param name="register">What the test class adds to the host's services: the renderer, made here, takes them all.</param>
-	protected PageContext(Action<IServiceCollection>? register = null)
+	protected PageContext(Action<BunitServiceProvider>? register = null)
 	{
 		CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
 		JSInterop.Mode = JSRuntimeMode.Loose;

@@ -1,3 +1,5 @@
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Misadex.Application.GrantedAccess.ChangeAccess;
 using Misadex.Application.GrantedAccess.ListGrantablePeople;
@@ -9,6 +11,7 @@ using Misadex.Application.People.ListPeople;
 using Misadex.Application.People.ReadPerson;
 using Misadex.Application.Results;
 using Misadex.Application.Security;
+using Misadex.Web.Components.People;
 
 namespace Misadex.Tests.People;
 
@@ -19,18 +22,18 @@ public sealed class PeopleTests : IDisposable
 	public void Dispose() => people.Dispose();
 
 	[Fact]
-	public async Task A_person_who_signs_in_becomes_known_and_is_seen_again_later()
+	public async Task A_signed_in_request_makes_the_person_known_and_a_later_one_moves_when_they_were_last_seen()
 	{
-		IServiceProvider ada = people.As("ada");
-		PersonOutput first = (await ada.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("ada"))).Value;
-		people.Clock.Advance(TimeSpan.FromMinutes(1));
-		await ada.GetRequiredService<SignInRecorder>().SeenAsync(ada.GetRequiredService<Misadex.Application.ICurrentPrincipal>().Principal!);
+		IServiceProvider owner = people.As("owner");
+		RequestDelegate pipeline = new ApplicationBuilder(owner).UseSignInRecording().Build();
 
-		PersonOutput later = (await ada.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("ada"))).Value;
-		Assert.Equal(new KnownPerson(new UserIdentity("ada"), "ada name"), later.Person);
-		Assert.True(later.IsReader);
-		Assert.Equal(first.FirstSeen, later.FirstSeen);
-		Assert.Equal(first.LastSeen + TimeSpan.FromMinutes(1), later.LastSeen);
+		await pipeline(new DefaultHttpContext { RequestServices = owner, User = SignedInPeople.Principal("ada") });
+		people.Clock.Advance(TimeSpan.FromMinutes(1));
+		await pipeline(new DefaultHttpContext { RequestServices = owner, User = SignedInPeople.Principal("ada") });
+
+		PersonOutput ada = (await owner.GetRequiredService<ReadPerson>().ExecuteAsync(new UserIdentity("ada"))).Value;
+		Assert.Equal(new KnownPerson(new UserIdentity("ada"), "ada name"), ada.Person);
+		Assert.Equal(ada.FirstSeen + TimeSpan.FromMinutes(1), ada.LastSeen);
 	}
 
 	[Fact]

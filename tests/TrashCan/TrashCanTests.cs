@@ -9,31 +9,31 @@ using Misadex.Application.TrashCan.PurgeFromTrashCan;
 using Misadex.Application.TrashCan.PutInTrashCan;
 using Misadex.Application.TrashCan.ReadTrashCanEntry;
 using Misadex.Application.TrashCan.RestoreFromTrashCan;
+using Misadex.Web.Components;
+using Misadex.Web.Components.TrashCan;
 
 namespace Misadex.Tests.TrashCan;
 
-/// <summary>The trash can as a host joins it: notes that its deletes put in and a restore brings back, with the audit
-/// trail the use cases write.</summary>
-public sealed class TrashCanTests : IDisposable
+/// <summary>The trash can as a host joins it to its pages: notes that its deletes put in and a restore brings back, with
+/// the audit trail the use cases write.</summary>
+public sealed class TrashCanTests : PageContext
 {
 	private static readonly TrashCanReference Order = new("order", "7");
 
-	private readonly ServiceProvider services;
 	private readonly IServiceProvider scope;
-	private readonly Dictionary<string, Note> notes = [];
+	private readonly Dictionary<string, Note> notes;
 
-	public TrashCanTests()
+	public TrashCanTests() : base(services =>
 	{
-		ServiceCollection collection = new();
-		collection.AddSingleton(TimeProvider.System);
-		collection.AddSingleton<ICurrentUser>(new Ada());
-		collection.AddSingleton(notes);
-		collection.AddTrashCan().AddTrashCanRestore<Notes>();
-		services = collection.BuildServiceProvider();
-		scope = services.CreateScope().ServiceProvider;
+		services.AddMessages();
+		services.AddSingleton<ICurrentUser>(new Ada());
+		services.AddSingleton(new Dictionary<string, Note>());
+		services.AddTrashCan().AddTrashCanRestore<Notes>();
+	})
+	{
+		scope = Services;
+		notes = scope.GetRequiredService<Dictionary<string, Note>>();
 	}
-
-	public void Dispose() => services.Dispose();
 
 	[Fact]
 	public async Task A_deleted_record_is_listed_among_all_of_its_kind_and_of_the_record_it_belongs_to()
@@ -123,6 +123,25 @@ public sealed class TrashCanTests : IDisposable
 
 		Assert.Equal("TrashCan.Unreadable", restored.Error?.Code);
 		Assert.Single(await ListAsync(null, null));
+	}
+
+	[Fact]
+	public async Task The_view_restores_one_entry_and_purges_another_once_the_question_is_answered()
+	{
+		await DeleteAsync("1", "Shopping");
+		await DeleteAsync("2", "Chores");
+		IRenderedComponent<TrashCanView> view = Render<TrashCanView>();
+
+		view.Find("tbody tr").Click();
+		view.Find(".form-actions button").Click();
+		Assert.Equal(["Chores"], notes.Values.Select(note => note.Name));
+
+		view.Find("tbody tr").Click();
+		view.FindAll(".form-actions button")[1].Click();
+		Assert.Equal(Words("TrashCan.PurgeQuestion", "Shopping"), view.Find("dialog .misadex-dialogue__question").TextContent);
+		view.FindAll("dialog button")[1].Click();
+		Assert.Empty(await ListAsync(null, null));
+		Assert.Equal(Words("TrashCan.Empty"), view.Find(".empty-state").TextContent);
 	}
 
 	private async Task<TrashCanEntry> DeleteAsync(string id, string name, IReadOnlyList<DeletedDocument>? with = null,
