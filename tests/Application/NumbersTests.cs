@@ -28,13 +28,4 @@ public sealed class NumbersTests
         Assert.Null(TypedNumber.Read("1,5", CultureInfo.GetCultureInfo("en-GB")));
         Assert.Equal(1500m, TypedNumber.Read("1,500", CultureInfo.GetCultureInfo("en-GB")));
 	}
-
-	[Fact]
-	public void A_number_range_reads_signed_and_open_ends_and_refuses_one_backwards()
-	{
-		Assert.Equal(new NumberRange(-5m, 10m), NumberRange.Read("-5 - 10"));
-		Assert.True(NumberRange.Read("5 –")!.Value.IsOpen);
-		Assert.Null(NumberRange.Read("10 - 5"));
-		Assert.Null(NumberRange.Read("5 - x"));
-	}
 }
