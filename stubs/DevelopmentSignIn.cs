@@ -50,7 +50,7 @@ public static class DevelopmentSignIn
 					: string.Empty;
 				return Results.Content($"""
 					<!DOCTYPE html>
-					<html lang="en"><head><meta charset="utf-8"><title>Development sign-in</title></head>
+					<html lang="en"><head><meta charset="utf-8"><title>Development sign-in</title><link rel="icon" href="data:,"></head>
 					<body>
 					<h1>Development sign-in</h1>
 					{signedInAs}
