@@ -51,6 +51,7 @@ public class TextAreaField : FieldBase<string>
             // Each keystroke binds at once through ChangeAsync, so the bound value follows the
             // text area while the user types, not only when focus leaves it.
             __builder2.AddAttribute(17, "oninput", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.ChangeEventArgs>(this, TypeAsync));
+            __builder2.SetUpdatesAttributeName("value");
             __builder2.CloseElement();
         }));
         __builder.CloseComponent();

@@ -45,6 +45,7 @@ public class TextField : FieldBase<string>
             // Input is read on every keystroke rather than on change, so the value follows the
             // text while it is typed.
             __builder2.AddAttribute(18, "oninput", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.ChangeEventArgs>(this, TypeAsync));
+            __builder2.SetUpdatesAttributeName("value");
             __builder2.CloseElement();
         }));
         __builder.CloseComponent();

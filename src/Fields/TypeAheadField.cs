@@ -165,6 +165,7 @@ namespace Misadex.Web.Components.Fields
             builder.AddAttribute(19, "disabled", Disabled);
             // Every keystroke filters again and opens the list.
             builder.AddAttribute(20, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, Type));
+            builder.SetUpdatesAttributeName("value");
             builder.AddAttribute(21, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Open));
             builder.AddAttribute(22, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, PressAsync));
             // Leaving the field ends the typing and may clear the value when that is allowed.

@@ -778,6 +778,7 @@ public sealed class LiveLog : ComponentBase, IAsyncDisposable
         builder.AddAttribute(107, "aria-controls", BoxId);
         builder.AddAttribute(108, "aria-describedby", StatusId);
         builder.AddAttribute(109, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, TypeFilter));
+        builder.SetUpdatesAttributeName("value");
         builder.AddAttribute(110, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, FilterKey));
         builder.CloseElement();
         builder.CloseElement();

@@ -288,6 +288,7 @@ public sealed class MenuSearch : ComponentBase, IAsyncDisposable
         builder.AddAttribute(22, "aria-activedescendant", IsOpen && matches.Count > 0 ? OptionId(selected) : null);
         builder.AddAttribute(23, "value", typed);
         builder.AddAttribute(24, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, Type));
+        builder.SetUpdatesAttributeName("value");
         builder.AddAttribute(25, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, PressAsync));
         builder.AddAttribute(26, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, Returned));
         builder.AddAttribute(27, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, Left));

@@ -680,6 +680,7 @@ public sealed class RecordSearch : ComponentBase, IAsyncDisposable
         builder.AddAttribute(42, "aria-describedby", NoteId);
         builder.AddAttribute(43, "value", this.typed);
         builder.AddAttribute(44, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, this.TypeAsync));
+        builder.SetUpdatesAttributeName("value");
         builder.AddAttribute(45, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, this.PressAsync));
         builder.AddElementReferenceCapture(46, element => this.box = element);
         builder.CloseElement();

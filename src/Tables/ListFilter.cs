@@ -230,6 +230,7 @@ internal sealed class ListFilterField : ComponentBase, IDisposable
         }
 
         builder.AddAttribute(20, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, Type));
+        builder.SetUpdatesAttributeName("value");
         builder.AddAttribute(21, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, Key));
         builder.AddElementReferenceCapture(22, element => input = element);
         builder.CloseElement();
