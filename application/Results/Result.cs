@@ -31,17 +31,8 @@ public class Result
 	public static Result<T> Success<T>(T value) => new(value, []);
 
 	/// <summary>Not done, for the errors given; there is at least one.</summary>
-	public static Result Failure(params IReadOnlyList<ResultError> errors) => new(Checked(errors));
+	public static Result Failure(params IReadOnlyList<ResultError> errors) => new(errors);
 
 	/// <summary>Not done, for the errors given, where a value was asked for; there is at least one.</summary>
-	public static Result<T> Failure<T>(params IReadOnlyList<ResultError> errors) => new(default!, Checked(errors));
-
-	private static IReadOnlyList<ResultError> Checked(IReadOnlyList<ResultError> errors)
-	{
-		ArgumentNullException.ThrowIfNull(errors);
-		// A failure with no error would read as a success.
-		if (errors.Count == 0 || errors.Any(error => error is null))
-			throw new ArgumentException("A failure names at least one error, and no null.", nameof(errors));
-		return [.. errors];
-	}
+	public static Result<T> Failure<T>(params IReadOnlyList<ResultError> errors) => new(default!, errors);
 }

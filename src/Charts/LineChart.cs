@@ -27,17 +27,8 @@ public sealed class LineChart<TItem> : ComponentBase
     /// <summary>The day each row's points stand at.</summary>
     [Parameter, EditorRequired] public Func<TItem, DateOnly> Date { get; set; } = default!;
 
-    /// <summary>What the axis measures, in words, written above it.</summary>
-    [Parameter] public string? Unit { get; set; }
-
-    /// <summary>How many places a figure carries, the same the tables over the same measures carry.</summary>
-    [Parameter] public int Decimals { get; set; }
-
     /// <summary>The series, each a <see cref="LineSeries{TItem}"/> naming its own value.</summary>
     [Parameter, EditorRequired] public RenderFragment ChildContent { get; set; } = default!;
-
-    /// <summary>Any further attributes, set on the chart's figure.</summary>
-    [Parameter(CaptureUnmatchedValues = true)] public IReadOnlyDictionary<string, object>? AdditionalAttributes { get; set; }
 
     /// <summary>The words a screen reader gives the chart, and the caption of its table.</summary>
     [Parameter, EditorRequired] public string Label { get; set; } = string.Empty;
@@ -82,8 +73,6 @@ public sealed class LineChart<TItem> : ComponentBase
         {
             throw new InvalidOperationException("A line chart's axis is time: give it Date.");
         }
-
-        FigureFormat.RefuseThreeDecimals(Decimals, "A line chart");
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -165,8 +154,8 @@ public sealed class LineChart<TItem> : ComponentBase
             [.. rows.Select(row => new TableRow(row.Day.ToString("d", culture), [.. row.Values.Select(Written)]))]);
     }
 
-    /// <summary>A figure written to the chart's decimals; a dash where there is none.</summary>
-    private string Written(decimal? value) => value is decimal figure ? FigureFormat.Figure(figure, Decimals) : "–";
+    /// <summary>A whole figure; a dash where there is none.</summary>
+    private static string Written(decimal? value) => value is decimal figure ? FigureFormat.Figure(figure, 0) : "–";
 
     private static string Position(double percent) => Math.Round(percent, 3).ToString("0.###", CultureInfo.InvariantCulture);
 
@@ -185,7 +174,7 @@ public sealed class LineChart<TItem> : ComponentBase
     private void Chart(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "figure");
-        builder.AddMultipleAttributes(1, ClassAttributes.With(AdditionalAttributes, "line-chart"));
+        builder.AddAttribute(1, "class", "line-chart");
         builder.AddAttribute(2, "id", Id);
 
         if (Draw() is not { } drawing)
@@ -214,15 +203,6 @@ public sealed class LineChart<TItem> : ComponentBase
 
             builder.OpenElement(13, "div");
             builder.AddAttribute(14, "class", "line-chart__frame");
-
-            if (!string.IsNullOrWhiteSpace(Unit))
-            {
-                builder.OpenElement(15, "p");
-                builder.AddAttribute(16, "class", "line-chart__unit");
-                builder.AddAttribute(17, "aria-hidden", "true");
-                builder.AddContent(18, Unit);
-                builder.CloseElement();
-            }
 
             builder.OpenElement(19, "div");
             builder.AddAttribute(20, "class", "line-chart__values");
@@ -335,7 +315,7 @@ public sealed class LineChart<TItem> : ComponentBase
         builder.AddAttribute(1, "class", "line-chart__table");
         builder.OpenElement(2, "table");
         builder.OpenElement(3, "caption");
-        builder.AddContent(4, string.IsNullOrWhiteSpace(Unit) ? Label : Label + " (" + Unit + ")");
+        builder.AddContent(4, Label);
         builder.CloseElement();
         builder.OpenElement(5, "thead");
         builder.OpenElement(6, "tr");
