@@ -14,7 +14,7 @@ using Misadex.Web.Components.TrashCan;
 WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddRazorComponents()
-	.AddInteractiveServerComponents();
+    .AddInteractiveServerComponents();
 builder.Services.AddLocalization();
 builder.Services.AddCascadingAuthenticationState();
 builder.Services.AddDevelopmentSignIn();
@@ -52,9 +52,9 @@ WebApplication app = builder.Build();
 
 string[] cultures = [.. app.Services.GetRequiredService<SupportedLanguages>().All.Select(language => language.Culture)];
 app.UseRequestLocalization(options => options
-	.SetDefaultCulture(cultures[0])
-	.AddSupportedCultures(cultures)
-	.AddSupportedUICultures(cultures));
+    .SetDefaultCulture(cultures[0])
+    .AddSupportedCultures(cultures)
+    .AddSupportedUICultures(cultures));
 app.UseAuthentication();
 app.UseAuthorization();
 // Each signed-in request tells when the person was seen, and a new browser is given their preferences.
@@ -67,6 +67,6 @@ app.MapDevelopmentSignIn();
 app.MapColourModeSelection();
 app.MapLanguageSelection();
 app.MapRazorComponents<App>()
-	.AddInteractiveServerRenderMode();
+    .AddInteractiveServerRenderMode();
 
 app.Run();

@@ -13,19 +13,19 @@ namespace Misadex.Tests;
 /// </summary>
 public abstract class PageContext : BunitContext
 {
-	/// <param name="register">What the test class adds to the host's services: the renderer, made here, takes them all.</param>
-	protected PageContext(Action<BunitServiceProvider>? register = null)
-	{
-		CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		Services.AddLocalization();
-		Services.AddInterfaceLanguages([new("en-GB", "English")]);
-		Services.AddSingleton(TimeProvider.System);
-		register?.Invoke(Services);
-		SetRendererInfo(new RendererInfo("Server", isInteractive: true));
-	}
+    /// <param name="register">What the test class adds to the host's services: the renderer, made here, takes them all.</param>
+    protected PageContext(Action<BunitServiceProvider>? register = null)
+    {
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        Services.AddLocalization();
+        Services.AddInterfaceLanguages([new("en-GB", "English")]);
+        Services.AddSingleton(TimeProvider.System);
+        register?.Invoke(Services);
+        SetRendererInfo(new RendererInfo("Server", isInteractive: true));
+    }
 
-	/// <summary>The words the components say for <paramref name="key"/>, whatever the texts hold.</summary>
-	protected string Words(string key, params object[] arguments) =>
-		Services.GetRequiredService<IStringLocalizer<ComponentText>>()[key, arguments];
+    /// <summary>The words the components say for <paramref name="key"/>, whatever the texts hold.</summary>
+    protected string Words(string key, params object[] arguments) =>
+        Services.GetRequiredService<IStringLocalizer<ComponentText>>()[key, arguments];
 }

@@ -9,10 +9,10 @@ namespace Misadex.Tests;
 /// </summary>
 internal static class ThreadPoolMinimum
 {
-	[ModuleInitializer]
-	internal static void Raise()
-	{
-		ThreadPool.GetMinThreads(out int workers, out int completions);
-		ThreadPool.SetMinThreads(Math.Max(workers, Environment.ProcessorCount * 4), completions);
-	}
+    [ModuleInitializer]
+    internal static void Raise()
+    {
+        ThreadPool.GetMinThreads(out int workers, out int completions);
+        ThreadPool.SetMinThreads(Math.Max(workers, Environment.ProcessorCount * 4), completions);
+    }
 }

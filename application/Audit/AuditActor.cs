@@ -9,8 +9,8 @@ namespace Misadex.Application.Audit;
 /// <param name="EffectiveName">The name of the person acted as, as it was known then.</param>
 /// <param name="SystemCaller">The part of the system that acted where no person did; null where a person did.</param>
 public sealed record AuditActor(
-	UserIdentity ActingIdentity,
-	UserIdentity EffectiveIdentity,
-	string? ActingName,
-	string? EffectiveName,
-	string? SystemCaller = null);
+    UserIdentity ActingIdentity,
+    UserIdentity EffectiveIdentity,
+    string? ActingName,
+    string? EffectiveName,
+    string? SystemCaller = null);

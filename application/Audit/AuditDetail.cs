@@ -7,7 +7,7 @@ namespace Misadex.Application.Audit;
 /// <param name="After">What it holds after; null where it holds nothing.</param>
 public sealed record AuditDetail(string Member, bool Secret, AuditValue? Before, AuditValue? After)
 {
-	/// <summary>The detail of a member that held <paramref name="before"/> and holds <paramref name="after"/>.</summary>
-	internal static AuditDetail Of(string member, object? before, object? after) =>
-		new(member, false, AuditValue.Of(before), AuditValue.Of(after));
+    /// <summary>The detail of a member that held <paramref name="before"/> and holds <paramref name="after"/>.</summary>
+    internal static AuditDetail Of(string member, object? before, object? after) =>
+        new(member, false, AuditValue.Of(before), AuditValue.Of(after));
 }

@@ -11,11 +11,11 @@ namespace Misadex.Application.Audit;
 /// <param name="Reason">Why it was refused; null where it was done.</param>
 /// <param name="Change">What it did to the subject; null where it was refused.</param>
 public sealed record AuditRecord(
-	Guid Id,
-	string Operation,
-	AuditOutcome Outcome,
-	AuditActor Actor,
-	AuditSubject Subject,
-	DateTimeOffset OccurredAt,
-	string? Reason,
-	AuditChangeKind? Change);
+    Guid Id,
+    string Operation,
+    AuditOutcome Outcome,
+    AuditActor Actor,
+    AuditSubject Subject,
+    DateTimeOffset OccurredAt,
+    string? Reason,
+    AuditChangeKind? Change);

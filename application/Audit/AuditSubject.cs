@@ -7,7 +7,7 @@ namespace Misadex.Application.Audit;
 /// <param name="Identifier">The one concerned; null where the record concerns the kind as a whole.</param>
 public sealed record AuditSubject(string Kind, string? Identifier)
 {
-	/// <summary>The subject of a record that tells of <paramref name="person"/>: their sign-in, access, deactivation or
-	/// preferences.</summary>
-	internal static AuditSubject Of(UserIdentity person) => new("Person", person.Value);
+    /// <summary>The subject of a record that tells of <paramref name="person"/>: their sign-in, access, deactivation or
+    /// preferences.</summary>
+    internal static AuditSubject Of(UserIdentity person) => new("Person", person.Value);
 }

@@ -7,18 +7,18 @@ namespace Misadex.Application.Audit;
 /// <param name="Value">The value, of the type its kind names.</param>
 public sealed record AuditValue(AuditValueKind Kind, object Value)
 {
-	/// <summary>The value of <paramref name="value"/>'s own kind; null for null. A collection is a set of its items.</summary>
-	internal static AuditValue? Of(object? value) => value switch
-	{
-		null => null,
-		string text => new(AuditValueKind.Text, text),
-		decimal figure => new(AuditValueKind.Decimal, figure),
-		bool flag => new(AuditValueKind.Flag, flag),
-		DateOnly day => new(AuditValueKind.Calendar, day),
-		TimeOnly time => new(AuditValueKind.TimeOfDay, time),
-		DateTimeOffset instant => new(AuditValueKind.Instant, instant),
-		TimeSpan span => new(AuditValueKind.Span, span),
-		IEnumerable items => new(AuditValueKind.Set, items.Cast<object?>().Select(Of).OfType<AuditValue>().ToList()),
-		_ => new(AuditValueKind.Text, value.ToString() ?? string.Empty),
-	};
+    /// <summary>The value of <paramref name="value"/>'s own kind; null for null. A collection is a set of its items.</summary>
+    internal static AuditValue? Of(object? value) => value switch
+    {
+        null => null,
+        string text => new(AuditValueKind.Text, text),
+        decimal figure => new(AuditValueKind.Decimal, figure),
+        bool flag => new(AuditValueKind.Flag, flag),
+        DateOnly day => new(AuditValueKind.Calendar, day),
+        TimeOnly time => new(AuditValueKind.TimeOfDay, time),
+        DateTimeOffset instant => new(AuditValueKind.Instant, instant),
+        TimeSpan span => new(AuditValueKind.Span, span),
+        IEnumerable items => new(AuditValueKind.Set, items.Cast<object?>().Select(Of).OfType<AuditValue>().ToList()),
+        _ => new(AuditValueKind.Text, value.ToString() ?? string.Empty),
+    };
 }

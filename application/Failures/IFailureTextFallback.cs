@@ -6,6 +6,6 @@ namespace Misadex.Application.Failures;
 /// <remarks>Registered through <see cref="DependencyInjection.AddFailureTextFallback{T}"/>; asked in the order registered.</remarks>
 public interface IFailureTextFallback
 {
-	/// <summary>The words for <paramref name="error"/>; null where this fallback has none, so that the next one may answer.</summary>
-	string? TextFor(ResultError error);
+    /// <summary>The words for <paramref name="error"/>; null where this fallback has none, so that the next one may answer.</summary>
+    string? TextFor(ResultError error);
 }

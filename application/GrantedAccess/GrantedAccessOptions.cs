@@ -5,11 +5,11 @@ namespace Misadex.Application.GrantedAccess;
 /// <summary>The host's settings for granted access, from its configuration section "GrantedAccess".</summary>
 public sealed class GrantedAccessOptions
 {
-	/// <summary>The identities of the people who hold <see cref="AccessProfile.SuperAdmin"/> by this setting, with no grant
-	/// needed, and who alone may grant it whatever <see cref="GrantedAccessSettings.SupersMayGrantSuper"/> says, and change
-	/// that setting: so the first person gets the right to grant.</summary>
-	public string[] Bootstrap { get; set; } = [];
+    /// <summary>The identities of the people who hold <see cref="AccessProfile.SuperAdmin"/> by this setting, with no grant
+    /// needed, and who alone may grant it whatever <see cref="GrantedAccessSettings.SupersMayGrantSuper"/> says, and change
+    /// that setting: so the first person gets the right to grant.</summary>
+    public string[] Bootstrap { get; set; } = [];
 
-	/// <summary>Whether <paramref name="person"/> is one of the <see cref="Bootstrap"/> people.</summary>
-	internal bool Bootstraps(UserIdentity? person) => person is not null && Bootstrap.Contains(person.Value, StringComparer.Ordinal);
+    /// <summary>Whether <paramref name="person"/> is one of the <see cref="Bootstrap"/> people.</summary>
+    internal bool Bootstraps(UserIdentity? person) => person is not null && Bootstrap.Contains(person.Value, StringComparer.Ordinal);
 }

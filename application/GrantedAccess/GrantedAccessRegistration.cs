@@ -9,14 +9,14 @@ namespace Misadex.Application.GrantedAccess;
 /// <param name="GrantedWith">The permission that allows granting and revoking the area's profiles.</param>
 public sealed record GrantedAccessRegistration(string Area, IReadOnlyList<AccessProfile> Profiles, Permission GrantedWith)
 {
-	/// <summary>Whether <paramref name="user"/> may grant any of the area's profiles.</summary>
-	public bool MayGrantSomewhere(ICurrentUser user)
-	{
-		ArgumentNullException.ThrowIfNull(user);
-		return user.HasPermission(GrantedWith) || user.HasPermission(AccessProfile.AdministerAccess);
-	}
+    /// <summary>Whether <paramref name="user"/> may grant any of the area's profiles.</summary>
+    public bool MayGrantSomewhere(ICurrentUser user)
+    {
+        ArgumentNullException.ThrowIfNull(user);
+        return user.HasPermission(GrantedWith) || user.HasPermission(AccessProfile.AdministerAccess);
+    }
 
-	/// <summary>Every profile declared: the administration profiles, then those of each area.</summary>
-	internal static IReadOnlyList<AccessProfile> Declared(IEnumerable<GrantedAccessRegistration> areas) =>
-		[.. AccessProfile.All, .. areas.SelectMany(area => area.Profiles)];
+    /// <summary>Every profile declared: the administration profiles, then those of each area.</summary>
+    internal static IReadOnlyList<AccessProfile> Declared(IEnumerable<GrantedAccessRegistration> areas) =>
+        [.. AccessProfile.All, .. areas.SelectMany(area => area.Profiles)];
 }

@@ -10,19 +10,23 @@ namespace Misadex.Application.People;
 /// nothing does.</param>
 public sealed record KnownPerson(UserIdentity Identity, string Name, string? Detail = null)
 {
-	/// <summary>The person a signed-in principal's claims name: their identifier (else their name), their name (else
-	/// their identifier) and their e-mail address; null for a principal that is not signed in or names nobody.</summary>
-	internal static KnownPerson? Of(ClaimsPrincipal? principal)
-	{
-		if (principal?.Identity?.IsAuthenticated != true)
-			return null;
+    /// <summary>The person a signed-in principal's claims name: their identifier (else their name), their name (else
+    /// their identifier) and their e-mail address; null for a principal that is not signed in or names nobody.</summary>
+    internal static KnownPerson? Of(ClaimsPrincipal? principal)
+    {
+        if (principal?.Identity?.IsAuthenticated != true)
+        {
+            return null;
+        }
 
-		string? name = principal.FindFirst(ClaimTypes.Name)?.Value ?? principal.Identity.Name;
-		string? identity = principal.FindFirst(ClaimTypes.NameIdentifier)?.Value ?? name;
-		if (string.IsNullOrWhiteSpace(identity))
-			return null;
+        string? name = principal.FindFirst(ClaimTypes.Name)?.Value ?? principal.Identity.Name;
+        string? identity = principal.FindFirst(ClaimTypes.NameIdentifier)?.Value ?? name;
+        if (string.IsNullOrWhiteSpace(identity))
+        {
+            return null;
+        }
 
-		return new(new UserIdentity(identity), string.IsNullOrWhiteSpace(name) ? identity : name,
-			principal.FindFirst(ClaimTypes.Email)?.Value);
-	}
+        return new(new UserIdentity(identity), string.IsNullOrWhiteSpace(name) ? identity : name,
+            principal.FindFirst(ClaimTypes.Email)?.Value);
+    }
 }

@@ -7,8 +7,8 @@ namespace Misadex.Application.People;
 /// <param name="Deactivation">Their deactivation, while it stands.</param>
 /// <param name="Preferences">The preferences they chose; null where they chose none.</param>
 internal sealed record PersonRecord(
-	KnownPerson Person,
-	DateTimeOffset? FirstSeen = null,
-	DateTimeOffset? LastSeen = null,
-	Deactivation? Deactivation = null,
-	PersonPreferences? Preferences = null);
+    KnownPerson Person,
+    DateTimeOffset? FirstSeen = null,
+    DateTimeOffset? LastSeen = null,
+    Deactivation? Deactivation = null,
+    PersonPreferences? Preferences = null);

@@ -7,13 +7,13 @@ namespace Misadex.Application.Results;
 /// <param name="Field">The field an input error concerns, by its name; null where it concerns the whole.</param>
 /// <param name="Arguments">The values the words of the failure name, by their names.</param>
 public sealed record ResultError(
-	string Code,
-	string Message,
-	ResultErrorKind Kind,
-	string? Field = null,
-	IReadOnlyDictionary<string, object>? Arguments = null)
+    string Code,
+    string Message,
+    ResultErrorKind Kind,
+    string? Field = null,
+    IReadOnlyDictionary<string, object>? Arguments = null)
 {
-	/// <summary>An entry that is not acceptable, in the field named.</summary>
-	public static ResultError Validation(string code, string message, string? field) =>
-		new(code, message, ResultErrorKind.Input, field);
+    /// <summary>An entry that is not acceptable, in the field named.</summary>
+    public static ResultError Validation(string code, string message, string? field) =>
+        new(code, message, ResultErrorKind.Input, field);
 }

@@ -7,24 +7,26 @@ namespace Misadex.Application.Security;
 /// <summary>The signed-in person, as <see cref="ICurrentPrincipal"/> gives them, with the permissions of the profiles
 /// granted to them; a deactivated person holds none.</summary>
 public sealed class CurrentUser(
-	ICurrentPrincipal principal,
-	PeopleRecords people,
-	GrantedAccessRecords records,
-	IEnumerable<GrantedAccessRegistration> areas,
-	IOptions<GrantedAccessOptions> options) : ICurrentUser
+    ICurrentPrincipal principal,
+    PeopleRecords people,
+    GrantedAccessRecords records,
+    IEnumerable<GrantedAccessRegistration> areas,
+    IOptions<GrantedAccessOptions> options) : ICurrentUser
 {
-	public UserIdentity? EffectiveIdentity => KnownPerson.Of(principal.Principal)?.Identity;
+    public UserIdentity? EffectiveIdentity => KnownPerson.Of(principal.Principal)?.Identity;
 
-	public bool HasPermission(Permission permission)
-	{
-		ArgumentNullException.ThrowIfNull(permission);
-		if (EffectiveIdentity is not { } person || people.Find(person)?.Deactivation is not null)
-			return false;
+    public bool HasPermission(Permission permission)
+    {
+        ArgumentNullException.ThrowIfNull(permission);
+        if (EffectiveIdentity is not { } person || people.Find(person)?.Deactivation is not null)
+        {
+            return false;
+        }
 
-		IReadOnlySet<string> held = records.Held(person);
-		// The bootstrap people hold the administration of access by the host's setting, granted or not.
-		return GrantedAccessRegistration.Declared(areas)
-			.Where(profile => held.Contains(profile.Name) || (profile == AccessProfile.SuperAdmin && options.Value.Bootstraps(person)))
-			.Any(profile => profile.Permissions.Contains(permission));
-	}
+        IReadOnlySet<string> held = records.Held(person);
+        // The bootstrap people hold the administration of access by the host's setting, granted or not.
+        return GrantedAccessRegistration.Declared(areas)
+            .Where(profile => held.Contains(profile.Name) || (profile == AccessProfile.SuperAdmin && options.Value.Bootstraps(person)))
+            .Any(profile => profile.Permissions.Contains(permission));
+    }
 }

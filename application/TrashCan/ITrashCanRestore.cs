@@ -7,13 +7,13 @@ namespace Misadex.Application.TrashCan;
 /// </summary>
 public interface ITrashCanRestore
 {
-	/// <summary>The kind whose records this brings back, as the deletes name it.</summary>
-	string Kind { get; }
+    /// <summary>The kind whose records this brings back, as the deletes name it.</summary>
+    string Kind { get; }
 
-	/// <summary>Whether a record of the kind holds <paramref name="id"/> now.</summary>
-	Task<bool> HoldsAsync(string id, CancellationToken cancellationToken);
+    /// <summary>Whether a record of the kind holds <paramref name="id"/> now.</summary>
+    Task<bool> HoldsAsync(string id, CancellationToken cancellationToken);
 
-	/// <summary>Puts the record back as <paramref name="document"/> holds it; false where it can't read the document as a
-	/// record of its kind, and then it puts nothing back.</summary>
-	Task<bool> RestoreAsync(DeletedDocument document, CancellationToken cancellationToken);
+    /// <summary>Puts the record back as <paramref name="document"/> holds it; false where it can't read the document as a
+    /// record of its kind, and then it puts nothing back.</summary>
+    Task<bool> RestoreAsync(DeletedDocument document, CancellationToken cancellationToken);
 }

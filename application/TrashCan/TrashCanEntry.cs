@@ -11,10 +11,10 @@ namespace Misadex.Application.TrashCan;
 /// <param name="With">The records deleted together with it, its dependants; they come back and go with it.</param>
 /// <param name="BelongsTo">The record it was deleted from, which was not deleted; null where it belongs to none.</param>
 public sealed record TrashCanEntry(
-	string Id,
-	string Title,
-	TrashCanReference Record,
-	DateTimeOffset DeletedAt,
-	AuditActor DeletedBy,
-	IReadOnlyList<TrashCanReference> With,
-	TrashCanReference? BelongsTo);
+    string Id,
+    string Title,
+    TrashCanReference Record,
+    DateTimeOffset DeletedAt,
+    AuditActor DeletedBy,
+    IReadOnlyList<TrashCanReference> With,
+    TrashCanReference? BelongsTo);

@@ -11,17 +11,17 @@ namespace Misadex.Tests.Tables;
 /// </summary>
 public abstract class TablesContext : PageContext
 {
-	protected TablesContext() : base(services => services.AddSingleton<IStringLocalizer<ComponentText>, KeyText>()) =>
-		CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+    protected TablesContext() : base(services => services.AddSingleton<IStringLocalizer<ComponentText>, KeyText>()) =>
+        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
 
-	/// <summary>The text of a key: the key with its arguments, as "RowList.ShowMore(3)".</summary>
-	private sealed class KeyText : IStringLocalizer<ComponentText>
-	{
-		public LocalizedString this[string name] => new(name, name);
+    /// <summary>The text of a key: the key with its arguments, as "RowList.ShowMore(3)".</summary>
+    private sealed class KeyText : IStringLocalizer<ComponentText>
+    {
+        public LocalizedString this[string name] => new(name, name);
 
-		public LocalizedString this[string name, params object[] arguments] =>
-			new(name, $"{name}({string.Join(", ", arguments)})");
+        public LocalizedString this[string name, params object[] arguments] =>
+            new(name, $"{name}({string.Join(", ", arguments)})");
 
-		public IEnumerable<LocalizedString> GetAllStrings(bool includeParentCultures) => [];
-	}
+        public IEnumerable<LocalizedString> GetAllStrings(bool includeParentCultures) => [];
+    }
 }

@@ -7,9 +7,9 @@ namespace Misadex.Application.GrantedAccess.ListGrantablePeople;
 /// grant somewhere.</summary>
 public sealed class ListGrantablePeople(GrantingRules rules, PeopleRecords people)
 {
-	public Task<Result<IReadOnlyList<KnownPerson>>> ExecuteAsync(CancellationToken cancellationToken = default) =>
-		Task.FromResult(rules.GrantsSomewhere
-			? Result.Success<IReadOnlyList<KnownPerson>>(
-				[.. people.All().Where(record => record.Deactivation is null).Select(record => record.Person)])
-			: Result.Failure<IReadOnlyList<KnownPerson>>(GrantingRules.GrantsNothing));
+    public Task<Result<IReadOnlyList<KnownPerson>>> ExecuteAsync(CancellationToken cancellationToken = default) =>
+        Task.FromResult(rules.GrantsSomewhere
+            ? Result.Success<IReadOnlyList<KnownPerson>>(
+                [.. people.All().Where(record => record.Deactivation is null).Select(record => record.Person)])
+            : Result.Failure<IReadOnlyList<KnownPerson>>(GrantingRules.GrantsNothing));
 }

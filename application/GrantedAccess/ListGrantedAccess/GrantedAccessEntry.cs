@@ -12,11 +12,11 @@ namespace Misadex.Application.GrantedAccess.ListGrantedAccess;
 /// <param name="UnknownProfiles">The names of the profiles they hold that are declared no more.</param>
 /// <param name="Deactivated">Whether they are deactivated, so that their access counts for nothing.</param>
 public sealed record GrantedAccessEntry(
-	UserIdentity Person,
-	string? Name,
-	DateTimeOffset ChangedAt,
-	UserIdentity ChangedBy,
-	string? ChangedByName,
-	IReadOnlyList<AccessProfile> Profiles,
-	IReadOnlyList<string> UnknownProfiles,
-	bool Deactivated);
+    UserIdentity Person,
+    string? Name,
+    DateTimeOffset ChangedAt,
+    UserIdentity ChangedBy,
+    string? ChangedByName,
+    IReadOnlyList<AccessProfile> Profiles,
+    IReadOnlyList<string> UnknownProfiles,
+    bool Deactivated);

@@ -7,6 +7,6 @@ namespace Misadex.Application.GrantedAccess.ListGrantedAccess;
 /// <param name="Areas">The host's areas, in the order declared.</param>
 /// <param name="DeclaredProfiles">Every profile declared, the administration profiles first.</param>
 public sealed record ListGrantedAccessOutput(
-	IReadOnlyList<GrantedAccessEntry> Entries,
-	IReadOnlyList<GrantedAccessArea> Areas,
-	IReadOnlyList<AccessProfile> DeclaredProfiles);
+    IReadOnlyList<GrantedAccessEntry> Entries,
+    IReadOnlyList<GrantedAccessArea> Areas,
+    IReadOnlyList<AccessProfile> DeclaredProfiles);

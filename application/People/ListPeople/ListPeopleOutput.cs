@@ -7,8 +7,8 @@ namespace Misadex.Application.People.ListPeople;
 /// <param name="KeepsDeactivations">Whether people are deactivated here.</param>
 /// <param name="Areas">The host's areas, in the order declared.</param>
 public sealed record ListPeopleOutput(
-	IReadOnlyList<ListedPerson> People,
-	bool ShowsAccess,
-	bool KnowsLastSeen,
-	bool KeepsDeactivations,
-	IReadOnlyList<ListedArea> Areas);
+    IReadOnlyList<ListedPerson> People,
+    bool ShowsAccess,
+    bool KnowsLastSeen,
+    bool KeepsDeactivations,
+    IReadOnlyList<ListedArea> Areas);

@@ -9,4 +9,4 @@ namespace Misadex.Application.People.ListPeople;
 /// <param name="LastSeen">When they were last seen; null where they never signed in.</param>
 /// <param name="Profiles">The declared profiles they hold.</param>
 public sealed record ListedPerson(KnownPerson Person, bool Deactivated, bool HoldsNothingShown, DateTimeOffset? LastSeen,
-	IReadOnlyList<AccessProfile> Profiles);
+    IReadOnlyList<AccessProfile> Profiles);

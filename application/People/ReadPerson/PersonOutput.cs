@@ -17,18 +17,18 @@ namespace Misadex.Application.People.ReadPerson;
 /// <param name="MayChangePreferences">Whether the reader may change their preferences.</param>
 /// <param name="Preferences">The preferences they chose; null where they chose none.</param>
 public sealed record PersonOutput(
-	KnownPerson Person,
-	Deactivation? Deactivation,
-	bool KeepsDeactivations,
-	bool MayDeactivate,
-	bool IsReader,
-	bool KnowsSeen,
-	DateTimeOffset? FirstSeen,
-	DateTimeOffset? LastSeen,
-	bool ShowsAccess,
-	PersonArea? Administration,
-	IReadOnlyList<PersonArea> Areas,
-	IReadOnlyList<string> UnknownProfiles,
-	bool KeepsPreferences,
-	bool MayChangePreferences,
-	PersonPreferences? Preferences);
+    KnownPerson Person,
+    Deactivation? Deactivation,
+    bool KeepsDeactivations,
+    bool MayDeactivate,
+    bool IsReader,
+    bool KnowsSeen,
+    DateTimeOffset? FirstSeen,
+    DateTimeOffset? LastSeen,
+    bool ShowsAccess,
+    PersonArea? Administration,
+    IReadOnlyList<PersonArea> Areas,
+    IReadOnlyList<string> UnknownProfiles,
+    bool KeepsPreferences,
+    bool MayChangePreferences,
+    PersonPreferences? Preferences);

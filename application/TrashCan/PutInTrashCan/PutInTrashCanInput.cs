@@ -6,7 +6,7 @@ namespace Misadex.Application.TrashCan.PutInTrashCan;
 /// <param name="With">The snapshots of the records deleted together with it; none where it had no dependants.</param>
 /// <param name="BelongsTo">The record it was deleted from, which stays; null where it belongs to none.</param>
 public sealed record PutInTrashCanInput(
-	string Title,
-	DeletedDocument Document,
-	IReadOnlyList<DeletedDocument>? With = null,
-	TrashCanReference? BelongsTo = null);
+    string Title,
+    DeletedDocument Document,
+    IReadOnlyList<DeletedDocument>? With = null,
+    TrashCanReference? BelongsTo = null);

@@ -6,13 +6,15 @@ namespace Misadex.Application.TrashCan.ReadTrashCanEntry;
 /// restoring it.</summary>
 public sealed class ReadTrashCanEntry(TrashCanRecords records, TrashCanRestores restores)
 {
-	public async Task<Result<TrashCanEntryView>> ExecuteAsync(ReadTrashCanEntryInput input, CancellationToken cancellationToken = default)
-	{
-		ArgumentNullException.ThrowIfNull(input);
-		if (records.Find(input.Id) is not { } contents)
-			return Result.Failure<TrashCanEntryView>(TrashCanFailures.EntryGone(input.Id));
+    public async Task<Result<TrashCanEntryView>> ExecuteAsync(ReadTrashCanEntryInput input, CancellationToken cancellationToken = default)
+    {
+        ArgumentNullException.ThrowIfNull(input);
+        if (records.Find(input.Id) is not { } contents)
+        {
+            return Result.Failure<TrashCanEntryView>(TrashCanFailures.EntryGone(input.Id));
+        }
 
-		IReadOnlyList<ResultError> obstacles = await restores.ObstaclesAsync(contents, cancellationToken);
-		return Result.Success(new TrashCanEntryView(contents, obstacles, restores.Registered(contents), MayPurge: true));
-	}
+        IReadOnlyList<ResultError> obstacles = await restores.ObstaclesAsync(contents, cancellationToken);
+        return Result.Success(new TrashCanEntryView(contents, obstacles, restores.Registered(contents), MayPurge: true));
+    }
 }
