@@ -1,4 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
+using Misadex.Application.Audit;
+using Misadex.Application.Audit.AuditDetails;
+using Misadex.Application.Audit.ReadAuditTrail;
 using Misadex.Application.GrantedAccess;
 using Misadex.Application.GrantedAccess.ChangeAccess;
 using Misadex.Application.GrantedAccess.ChangeGrantedAccessSettings;
@@ -46,6 +49,8 @@ public sealed class GrantedAccessTests : IDisposable
         Assert.True((await owner.GetRequiredService<RevokeAccess>().ExecuteAsync(new(new("ada"), "Clerk"))).IsSuccess);
 
         Assert.Empty((await owner.GetRequiredService<ListGrantedAccess>().ExecuteAsync()).Value.Entries);
+        AuditRecord revoked = (await owner.GetRequiredService<ReadAuditTrail>().ExecuteAsync(new(0, 1))).Value.Records[0];
+        Assert.Null(Assert.Single((await owner.GetRequiredService<ReadAuditDetails>().ExecuteAsync(new(revoked.Id))).Value).After);
         Assert.True((await owner.GetRequiredService<ListPeople>().ExecuteAsync()).Value.People.Single(person => person.Person.Name == "ada name").HoldsNothingShown);
     }
 
