@@ -7,7 +7,8 @@ namespace Misadex.Application.Audit;
 /// <param name="Value">The value, of the type its kind names.</param>
 public sealed record AuditValue(AuditValueKind Kind, object Value)
 {
-    /// <summary>The value of <paramref name="value"/>'s own kind; null for null. A collection is a set of its items.</summary>
+    /// <summary>The value of <paramref name="value"/>'s own kind; null for null. A collection is a set of its items, and
+    /// null where it holds none, as a member that holds nothing.</summary>
     internal static AuditValue? Of(object? value) => value switch
     {
         null => null,
@@ -18,7 +19,9 @@ public sealed record AuditValue(AuditValueKind Kind, object Value)
         TimeOnly time => new(AuditValueKind.TimeOfDay, time),
         DateTimeOffset instant => new(AuditValueKind.Instant, instant),
         TimeSpan span => new(AuditValueKind.Span, span),
-        IEnumerable items => new(AuditValueKind.Set, items.Cast<object?>().Select(Of).OfType<AuditValue>().ToList()),
+        IEnumerable items => items.Cast<object?>().Select(Of).OfType<AuditValue>().ToList() is { Count: > 0 } set
+            ? new(AuditValueKind.Set, set)
+            : null,
         _ => new(AuditValueKind.Text, value.ToString() ?? string.Empty),
     };
 }

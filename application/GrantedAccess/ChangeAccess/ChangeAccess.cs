@@ -23,8 +23,7 @@ public sealed class ChangeAccess(GrantingRules rules, GrantedAccessRecords recor
         IReadOnlySet<string> held = records.Held(input.Person);
         List<string> after = [.. held.Union(input.Grant).Except(input.Revoke).Order(StringComparer.Ordinal)];
         AuditSubject subject = AuditSubject.Of(input.Person);
-        AuditDetail[] details =
-            [AuditDetail.Of("Profiles", held.Count == 0 ? null : held.Order(StringComparer.Ordinal), after.Count == 0 ? null : after)];
+        AuditDetail[] details = [AuditDetail.Of("Profiles", held.Order(StringComparer.Ordinal), after)];
 
         // Only what would change is asked about: a profile held already, or not held at all, is left as it is.
         string? refused = input.Grant.Where(profile => !held.Contains(profile) && !input.Revoke.Contains(profile))
