@@ -12,4 +12,10 @@ public sealed class GrantedAccessOptions
 
     /// <summary>Whether <paramref name="person"/> is one of the <see cref="Bootstrap"/> people.</summary>
     internal bool Bootstraps(UserIdentity? person) => person is not null && Bootstrap.Contains(person.Value, StringComparer.Ordinal);
+
+    /// <summary>The names of the profiles <paramref name="person"/> holds in <paramref name="records"/>, with
+    /// <see cref="AccessProfile.SuperAdmin"/> where this setting bootstraps them, granted or not.</summary>
+    internal IReadOnlySet<string> Held(UserIdentity person, GrantedAccessRecords records) => Bootstraps(person)
+        ? new HashSet<string>(records.Held(person), StringComparer.Ordinal) { AccessProfile.SuperAdmin.Name }
+        : records.Held(person);
 }

@@ -55,11 +55,8 @@ public sealed class GrantingRules(
     internal GrantedAccessRegistration? AreaOf(string profile) =>
         Areas.FirstOrDefault(area => area.Profiles.Any(declared => declared.Name == profile));
 
-    /// <summary>The names of the profiles <paramref name="person"/> holds, with <see cref="AccessProfile.SuperAdmin"/>
-    /// where the host's setting bootstraps them, as <see cref="CurrentUser"/> counts it.</summary>
-    internal IReadOnlySet<string> Held(UserIdentity person) => options.Value.Bootstraps(person)
-        ? new HashSet<string>(records.Held(person), StringComparer.Ordinal) { AccessProfile.SuperAdmin.Name }
-        : records.Held(person);
+    /// <summary>The names of the profiles <paramref name="person"/> holds, the bootstrap setting's included.</summary>
+    internal IReadOnlySet<string> Held(UserIdentity person) => options.Value.Held(person, records);
 
     /// <summary>The declared profiles among those named in <paramref name="held"/>, in the order declared.</summary>
     internal IReadOnlyList<AccessProfile> DeclaredAmong(IReadOnlySet<string> held) =>

@@ -23,10 +23,10 @@ public sealed class CurrentUser(
             return false;
         }
 
-        IReadOnlySet<string> held = records.Held(person);
         // The bootstrap people hold the administration of access by the host's setting, granted or not.
+        IReadOnlySet<string> held = options.Value.Held(person, records);
         return GrantedAccessRegistration.Declared(areas)
-            .Where(profile => held.Contains(profile.Name) || (profile == AccessProfile.SuperAdmin && options.Value.Bootstraps(person)))
+            .Where(profile => held.Contains(profile.Name))
             .Any(profile => profile.Permissions.Contains(permission));
     }
 }
