@@ -20,7 +20,6 @@ public sealed class TrashCanTests : PageContext
 {
     private static readonly TrashCanReference Order = new("order", "7");
 
-    private readonly IServiceProvider scope;
     private readonly Dictionary<string, Note> notes;
 
     public TrashCanTests() : base(services =>
@@ -31,8 +30,7 @@ public sealed class TrashCanTests : PageContext
         services.AddTrashCan().AddTrashCanRestore<Notes>();
     })
     {
-        scope = Services;
-        notes = scope.GetRequiredService<Dictionary<string, Note>>();
+        notes = Services.GetRequiredService<Dictionary<string, Note>>();
     }
 
     [Fact]
@@ -56,7 +54,7 @@ public sealed class TrashCanTests : PageContext
     {
         TrashCanEntry entry = await DeleteAsync("1", "Shopping", with: [Snapshot("2", "Milk")]);
 
-        TrashCanEntryView view = (await scope.GetRequiredService<ReadTrashCanEntry>().ExecuteAsync(new(entry.Id))).Value;
+        TrashCanEntryView view = (await Services.GetRequiredService<ReadTrashCanEntry>().ExecuteAsync(new(entry.Id))).Value;
 
         Assert.Equal([new("note", "1"), new("note", "2")], view.Contents.Documents.Select(document => document.Record));
         Assert.Equal(["Shopping", "Eggs"], view.Contents.Documents[0].Fields.Select(field => field.Value));
@@ -70,7 +68,7 @@ public sealed class TrashCanTests : PageContext
     {
         TrashCanEntry entry = await DeleteAsync("1", "Shopping", with: [Snapshot("2", "Milk")]);
 
-        Result<TrashCanReference> restored = await scope.GetRequiredService<RestoreFromTrashCan>().ExecuteAsync(new(entry.Id));
+        Result<TrashCanReference> restored = await Services.GetRequiredService<RestoreFromTrashCan>().ExecuteAsync(new(entry.Id));
 
         Assert.Equal(new TrashCanReference("note", "1"), restored.Value);
         Assert.Equal(["Shopping", "Milk"], notes.Values.Select(note => note.Name));
@@ -84,14 +82,14 @@ public sealed class TrashCanTests : PageContext
     {
         TrashCanEntry entry = await DeleteAsync("1", "Shopping");
 
-        Result purged = await scope.GetRequiredService<PurgeFromTrashCan>().ExecuteAsync(new(entry.Id));
-        Result<TrashCanReference> restored = await scope.GetRequiredService<RestoreFromTrashCan>().ExecuteAsync(new(entry.Id));
+        Result purged = await Services.GetRequiredService<PurgeFromTrashCan>().ExecuteAsync(new(entry.Id));
+        Result<TrashCanReference> restored = await Services.GetRequiredService<RestoreFromTrashCan>().ExecuteAsync(new(entry.Id));
 
         Assert.True(purged.IsSuccess);
         Assert.Empty(await ListAsync(null, null));
         Assert.Empty(notes);
         Assert.Equal(("TrashCan.EntryGone", ResultErrorKind.NotFound), (restored.Error?.Code, restored.Error?.Kind));
-        Assert.False((await scope.GetRequiredService<ReadTrashCanEntry>().ExecuteAsync(new(entry.Id))).IsSuccess);
+        Assert.False((await Services.GetRequiredService<ReadTrashCanEntry>().ExecuteAsync(new(entry.Id))).IsSuccess);
         Assert.Equal([(AuditOutcome.Refused, "RestoreFromTrashCan"), (AuditOutcome.Performed, "PurgeFromTrashCan")],
             (await TrailAsync()).Take(2).Select(record => (record.Outcome, record.Operation)));
     }
@@ -105,10 +103,10 @@ public sealed class TrashCanTests : PageContext
         TrashCanEntry orphan = await DeleteAsync("3", "Line", belongsTo: new("note", "4"));
 
         Assert.Equal(["TrashCan.KindNotRegistered"], await ObstaclesAsync(invoice));
-        Assert.False((await scope.GetRequiredService<ReadTrashCanEntry>().ExecuteAsync(new(invoice.Id))).Value.MayRestore);
+        Assert.False((await Services.GetRequiredService<ReadTrashCanEntry>().ExecuteAsync(new(invoice.Id))).Value.MayRestore);
         Assert.Equal(["TrashCan.IdTaken"], await ObstaclesAsync(taken));
         Assert.Equal(["TrashCan.NotRestorable"], await ObstaclesAsync(orphan));
-        ResultError refused = (await scope.GetRequiredService<RestoreFromTrashCan>().ExecuteAsync(new(taken.Id))).Error!;
+        ResultError refused = (await Services.GetRequiredService<RestoreFromTrashCan>().ExecuteAsync(new(taken.Id))).Error!;
         Assert.Equal((ResultErrorKind.Conflict, "note", "2"), (refused.Kind, refused.Arguments!["kind"], refused.Arguments["id"]));
         Assert.Equal("Again", notes["2"].Name);
         Assert.Equal(3, (await ListAsync(null, null)).Count);
@@ -117,9 +115,9 @@ public sealed class TrashCanTests : PageContext
     [Fact]
     public async Task A_record_its_restore_cannot_read_is_refused_and_stays_in_the_trash_can()
     {
-        TrashCanEntry entry = await scope.GetRequiredService<PutInTrashCan>().ExecuteAsync(new("Blank", new(new("note", "1"), [])));
+        TrashCanEntry entry = await Services.GetRequiredService<PutInTrashCan>().ExecuteAsync(new("Blank", new(new("note", "1"), [])));
 
-        Result<TrashCanReference> restored = await scope.GetRequiredService<RestoreFromTrashCan>().ExecuteAsync(new(entry.Id));
+        Result<TrashCanReference> restored = await Services.GetRequiredService<RestoreFromTrashCan>().ExecuteAsync(new(entry.Id));
 
         Assert.Equal("TrashCan.Unreadable", restored.Error?.Code);
         Assert.Single(await ListAsync(null, null));
@@ -146,16 +144,16 @@ public sealed class TrashCanTests : PageContext
 
     private async Task<TrashCanEntry> DeleteAsync(string id, string name, IReadOnlyList<DeletedDocument>? with = null,
         TrashCanReference? belongsTo = null) =>
-        await scope.GetRequiredService<PutInTrashCan>().ExecuteAsync(new(name, Snapshot(id, name), with, belongsTo));
+        await Services.GetRequiredService<PutInTrashCan>().ExecuteAsync(new(name, Snapshot(id, name), with, belongsTo));
 
     private async Task<IReadOnlyList<TrashCanListing>> ListAsync(string? kind, TrashCanReference? belongsTo) =>
-        (await scope.GetRequiredService<ListTrashCan>().ExecuteAsync(new(kind, belongsTo))).Value;
+        (await Services.GetRequiredService<ListTrashCan>().ExecuteAsync(new(kind, belongsTo))).Value;
 
     private async Task<IEnumerable<string>> ObstaclesAsync(TrashCanEntry entry) =>
-        (await scope.GetRequiredService<ReadTrashCanEntry>().ExecuteAsync(new(entry.Id))).Value.Obstacles.Select(error => error.Code);
+        (await Services.GetRequiredService<ReadTrashCanEntry>().ExecuteAsync(new(entry.Id))).Value.Obstacles.Select(error => error.Code);
 
     private async Task<IReadOnlyList<AuditRecord>> TrailAsync() =>
-        (await scope.GetRequiredService<ReadAuditTrail>().ExecuteAsync(new(0, 25))).Value.Records;
+        (await Services.GetRequiredService<ReadAuditTrail>().ExecuteAsync(new(0, 25))).Value.Records;
 
     private static DeletedDocument Snapshot(string id, string name) =>
         new(new("note", id), [new("Name", Value: name), new("Text", Value: "Eggs")]);
