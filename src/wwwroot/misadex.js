@@ -616,9 +616,9 @@ export function watchRepeatedTables() {
 
 /**
  * TypeAheadField: shows the list of a type-ahead box while the box says it is expanded, under the box, and hides
- * it when not; the marked option is kept in view. Opened by a click rather than by typing (no data-typed), the
- * box's words are selected, so that typing replaces them. Enter on a marked option only chooses it, which the
- * field's own key handler does: it does not also submit the form the box stands in.
+ * it when not; the marked option is kept in view. Clicked while its list is closed and nothing is typed (no
+ * data-typed), the box's words are selected at the click, so that typing replaces them. Enter on a marked option
+ * only chooses it, which the field's own key handler does: it does not also submit the form the box stands in.
  */
 export function watchTypeAheads() {
     once('type-aheads', () => {
@@ -629,6 +629,11 @@ export function watchTypeAheads() {
                 event.preventDefault();
             }
         });
+        document.addEventListener('click', event => {
+            const box = event.target;
+            if (box instanceof HTMLInputElement && box.matches('.field-typeahead > input:not([data-typed])')
+                && !document.getElementById(box.getAttribute('aria-controls'))?.matches(':popover-open')) box.select();
+        });
         const follow = box => {
             const list = box.matches('.field-typeahead > input') && document.getElementById(box.getAttribute('aria-controls'));
             if (!list) return;
@@ -636,7 +641,6 @@ export function watchTypeAheads() {
             if (open && !list.matches(':popover-open')) {
                 list.showPopover();
                 placeUnder(list, box);
-                if (!box.hasAttribute('data-typed') && document.activeElement === box) box.select();
             } else if (!open && list.matches(':popover-open')) {
                 list.hidePopover();
             }
