@@ -58,6 +58,10 @@ public sealed class GrantingRules(
     /// <summary>The names of the profiles <paramref name="person"/> holds, the bootstrap setting's included.</summary>
     internal IReadOnlySet<string> Held(UserIdentity person) => options.Value.Held(person, records);
 
+    /// <summary>Whether the setting gives <paramref name="person"/> <see cref="AccessProfile.SuperAdmin"/>, which no revoke
+    /// takes away.</summary>
+    internal bool Bootstrapped(UserIdentity person) => options.Value.Bootstraps(person);
+
     /// <summary>The declared profiles among those named in <paramref name="held"/>, in the order declared.</summary>
     internal IReadOnlyList<AccessProfile> DeclaredAmong(IReadOnlySet<string> held) =>
         [.. Declared.Where(profile => held.Contains(profile.Name))];

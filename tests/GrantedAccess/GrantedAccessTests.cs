@@ -69,6 +69,8 @@ public sealed class GrantedAccessTests : IDisposable
         Assert.Equal("GrantedAccess.MayNotGrant", (await manager.GetRequiredService<ChangeAccess>().ExecuteAsync(new(new("ada"), null, ["SuperAdmin"], []))).Error?.Code);
         Assert.Equal([SignedInPeople.Clerk, SignedInPeople.Manager], (await manager.GetRequiredService<ListGrantedAccess>().ExecuteAsync()).Value.Areas[0].Grantable);
         Assert.Equal("GrantedAccess.MayNotGrant", (await super.GetRequiredService<GrantAccess>().ExecuteAsync(new(new("ada"), "ada name", "SuperAdmin"))).Error?.Code);
+        Assert.Equal("GrantedAccess.GivenBySetting", (await owner.GetRequiredService<RevokeAccess>().ExecuteAsync(new(new("owner"), "SuperAdmin"))).Error?.Code);
+        Assert.Equal(AuditOutcome.Refused, (await owner.GetRequiredService<ReadAuditTrail>().ExecuteAsync(new(0, 1))).Value.Records[0].Outcome);
         Assert.Equal("GrantedAccess.MayNotReadSettings", (await manager.GetRequiredService<ReadGrantedAccessSettings>().ExecuteAsync()).Error?.Code);
         Assert.Equal("GrantedAccess.MayNotChangeSettings", (await super.GetRequiredService<ChangeGrantedAccessSettings>().ExecuteAsync(new(true))).Error?.Code);
 

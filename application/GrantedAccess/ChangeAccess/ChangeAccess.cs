@@ -1,6 +1,7 @@
 using Misadex.Application.Audit;
 using Misadex.Application.People;
 using Misadex.Application.Results;
+using Misadex.Application.Security;
 
 namespace Misadex.Application.GrantedAccess.ChangeAccess;
 
@@ -37,6 +38,12 @@ public sealed class ChangeAccess(GrantingRules rules, GrantedAccessRecords recor
         {
             return Result.Failure(audit.Refused(operation, subject, GrantingRules.Refusal("GrantedAccess.MayNotGrant",
                 $"You may not grant or revoke the profile {refused}.", new Dictionary<string, object> { ["profile"] = refused }), details));
+        }
+        if (input.Revoke.Contains(AccessProfile.SuperAdmin.Name) && rules.Bootstrapped(input.Person))
+        {
+            return Result.Failure(audit.Refused(operation, subject, GrantingRules.Refusal("GrantedAccess.GivenBySetting",
+                $"The setting gives {input.Person.Value} the profile {AccessProfile.SuperAdmin.Name}, so it may not be revoked.",
+                new Dictionary<string, object> { ["profile"] = AccessProfile.SuperAdmin.Name }), details));
         }
         if (held.SetEquals(after))
         {
