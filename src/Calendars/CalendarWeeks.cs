@@ -16,7 +16,7 @@ internal static class CalendarWeeks
 
   /// <summary>The year number of the week.</summary>
   internal static int Year(DateOnly weekStart, CultureInfo culture) =>
-    IsIso(culture) ? ISOWeek.GetYear(weekStart.ToDateTime(TimeOnly.MinValue)) : weekStart.AddDays(3).Year;
+    IsIso(culture) ? ISOWeek.GetYear(weekStart.ToDateTime(TimeOnly.MinValue)) : weekStart.Year;
 
   /// <summary>
   /// Only this pair of settings is treated as ISO 8601 numbering.
