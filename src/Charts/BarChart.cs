@@ -272,7 +272,8 @@ public sealed partial class BarChart<TItem>
         int step = Math.Max(1, (int)Math.Ceiling((double)categories.Count / most));
         return categories
             .Select((category, i) => i % step == 0
-                ? new CategoryLabel(category.Axis, category.Year)
+                ? new CategoryLabel(category.Axis, categories.Take(i + 1).Skip(Math.Max(0, i - step + 1))
+                    .LastOrDefault(entry => entry.Year is not null)?.Year)
                 : new CategoryLabel(string.Empty, null))
             .ToList();
     }
