@@ -67,7 +67,6 @@ public sealed partial class BarChart<TItem> : ComponentBase, IAsyncDisposable
     /// table.</summary>
     [Parameter, EditorRequired] public string Label { get; set; } = string.Empty;
 
-    private static int lastId;
     private IJSObjectReference? script;
 
     private readonly List<BarSeries<TItem>> series = [];
@@ -80,7 +79,7 @@ public sealed partial class BarChart<TItem> : ComponentBase, IAsyncDisposable
     /// item type, so the ids of the description and figure stay distinct on one page; Interlocked
     /// keeps two charts built at once from taking the same number.
     /// </summary>
-    private string Id { get; } = $"bar-chart-{Interlocked.Increment(ref lastId)}";
+    private string Id { get; } = ElementIds.Next("bar-chart");
 
     private IReadOnlyDictionary<string, object>? Attributes => ClassAttributes.With(AdditionalAttributes, Compact ? "bar-chart bar-chart--compact" : "bar-chart");
 
