@@ -19,8 +19,6 @@ namespace Misadex.Web.Components.Charts;
 /// <typeparam name="TItem">The thing whose parts are drawn: a row, a record.</typeparam>
 public sealed class DonutChart<TItem> : ComponentBase, IAsyncDisposable
 {
-    private static int lastId;
-
     /// <summary>The script module that watches the rings once the page is interactive.</summary>
     private const string Module = "./_content/Misadex.Web.Components/misadex.js";
 
@@ -86,7 +84,7 @@ public sealed class DonutChart<TItem> : ComponentBase, IAsyncDisposable
     /// The counter is shared by every chart of every item type, so each instance gets its own id,
     /// and the description's id built from it stays unique on the page.
     /// </summary>
-    private string Id { get; } = $"donut-chart-{Interlocked.Increment(ref lastId)}";
+    private string Id { get; } = ElementIds.Next("donut-chart");
 
     private IReadOnlyDictionary<string, object> Attributes => ClassAttributes.With(AdditionalAttributes, "donut-chart");
 
