@@ -26,7 +26,7 @@ internal static partial class TextLinks
 
         int lineStart = 0;
 
-        foreach (string line in text!.Split('\n'))
+        foreach (string line in (text ?? string.Empty).Split('\n'))
         {
             // Piece lengths add up to the line length, so each link's start is its offset in the
             // whole text.
