@@ -55,7 +55,14 @@ public sealed class PersonAccessView : ComponentBase
 
     private async Task LoadAsync()
     {
-        var result = await Read.ExecuteAsync(Person, default);
+        var person = Person;
+        var result = await Read.ExecuteAsync(person, default);
+
+        // A read for a person who is no longer shown is dropped.
+        if (person != read)
+        {
+            return;
+        }
 
         if (!result.IsSuccess)
         {
