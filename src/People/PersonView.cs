@@ -137,9 +137,10 @@ public sealed class PersonView : ComponentBase
         // Read again before the toast, so the name in it and the panel below both come from the
         // saved state.
         await LoadAsync();
-        // If the re-read failed, the output is now null and this line would throw; the toast
-        // depends on the re-read having succeeded.
-        Toasts.Show(ToastKind.Success, Text["Person.PreferencesChanged", output!.Person.Name]);
+        // If the re-read failed, the output is now null and its failure is shown instead; the
+        // toast depends on the re-read having succeeded.
+        if (output is null) return;
+        Toasts.Show(ToastKind.Success, Text["Person.PreferencesChanged", output.Person.Name]);
     }
 
     private Task DeactivateAsync() => WorkAsync(async () =>
