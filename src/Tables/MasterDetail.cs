@@ -425,10 +425,11 @@ public sealed class MasterDetail<TItem> : ComponentBase, IRowChooser, IMasterDet
    {
       // A key held from the address is resolved first, so ShowsDetail below reads the choice it
       // gives.
+      var before = this.chosen;
       this.ResolveAddress();
-      // Re-renders only when the drawn state has changed since the last render, so the list's own
-      // updates do not cause renders here.
-      if (this.detailDrawn is { } drawn && drawn != this.ShowsDetail)
+      // Re-renders only when the choice or the drawn state has changed since the last render, so the
+      // list's own updates do not cause renders here.
+      if (!ReferenceEquals(before, this.chosen) || (this.detailDrawn is { } drawn && drawn != this.ShowsDetail))
       {
          this.StateHasChanged();
       }
