@@ -202,9 +202,9 @@ public sealed class TrashCanView : ComponentBase
 
     private async Task ShowAsync(string entryId)
     {
-        // A second choice made while a read, restore or purge is running is ignored. In that case
-        // chosen already points at the new row while Shown stays on the old one, so the detail
-        // shows as still being read.
+        // A second choice made while a read, restore or purge is running is not read here. In that
+        // case chosen already points at the new row while Shown stays on the old one, so the detail
+        // shows as still being read until a running read ends and reads the new choice.
         if (Busy) return;
 
         Busy = true;
@@ -234,6 +234,10 @@ public sealed class TrashCanView : ComponentBase
             }
         }
         finally { Busy = false; }
+
+        // A choice made while this read was running is read now.
+        if (chosen is { } next && next.Entry.Id != entryId && Shown?.Contents.Entry.Id != next.Entry.Id)
+            await ShowAsync(next.Entry.Id);
     }
 
     private async Task RestoreAsync()
