@@ -33,14 +33,12 @@ public sealed class LineChart<TItem> : ComponentBase
     /// <summary>The words a screen reader gives the chart, and the caption of its table.</summary>
     [Parameter, EditorRequired] public string Label { get; set; } = string.Empty;
 
-    private static int lastId;
-
     private readonly List<LineSeries<TItem>> series = [];
 
     [Inject] private IStringLocalizer<ComponentText> Text { get; set; } = default!;
 
     /// <summary>Each chart takes the next number, so the ids of its description stay distinct on one page.</summary>
-    private string Id { get; } = $"line-chart-{Interlocked.Increment(ref lastId)}";
+    private string Id { get; } = ElementIds.Next("line-chart");
 
     /// <summary>One point of a line, measured 0-100 of the plot.</summary>
     private sealed record Point(double Left, double Top);

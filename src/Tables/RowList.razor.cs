@@ -29,8 +29,6 @@ public sealed partial class RowList<TItem> : ComponentBase, IChoosableList, IFil
 {
     private const string Module = "./_content/Misadex.Web.Components/misadex.js";
 
-    private static int lastId;
-
     private readonly List<RowListColumn<TItem>> columns = [];
     private readonly HashSet<object> unfolded = [];
     private readonly ConditionalWeakTable<object, object> identities = new();
@@ -149,7 +147,7 @@ public sealed partial class RowList<TItem> : ComponentBase, IChoosableList, IFil
     [CascadingParameter]
     private ListGroup Group { get; set; }
 
-    private string Id { get; } = $"row-list-{Interlocked.Increment(ref lastId)}";
+    private string Id { get; } = ElementIds.Next("row-list");
 
     protected override void OnParametersSet()
     {
