@@ -106,7 +106,10 @@ public sealed class PersonView : ComponentBase
 
     private async Task LoadAsync()
     {
-        var result = await Read.ExecuteAsync(Person);
+        var person = Person;
+        var result = await Read.ExecuteAsync(person);
+        // A read for a person who is no longer shown is dropped.
+        if (person != read) return;
         if (!result.IsSuccess)
         {
             // The output is cleared with the error, so the panels disappear rather than show a
