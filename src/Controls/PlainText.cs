@@ -10,7 +10,7 @@ namespace Misadex.Web.Components.Controls;
 /// <summary>
 /// Text rendered with URL-shaped runs as links (Files 159.2; ../design-language.html §"The definition").
 /// History's remarks carry Git messages that may name a URL, so the trail uses this instead
-/// of <see cref="MarkupString"/> — which neither decodes the message's own entities (#35) nor
+/// of <see cref="MarkupString"/> — which neither decodes the message's own entities nor
 /// gives a link its forced opening and its stated destination (../design-language.html §"Links": a
 /// link's words must say where it leads, so a hyperlink opens in a new tab).
 /// </summary>
