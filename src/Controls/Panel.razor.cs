@@ -26,7 +26,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
 
     /// <summary>
     /// How long the words leave under their rule after the panel began to close — long enough
-    /// that the closing words are gone as the rule retreats (Files 146, finding F).
+    /// that the closing words are gone as the rule retreats.
     /// </summary>
     internal static readonly TimeSpan InfoLeaves = TimeSpan.FromMilliseconds(220);
 
@@ -53,17 +53,17 @@ public sealed class Panel : ComponentBase, IListFilterPlace
 
     /// <summary>
     /// The definition is leaving under its rule: the closing words still stand for the instant
-    /// the rule is folding up above them, and then retreat with it (Files 146, finding F; ../edit-motion.html §1).
+    /// the rule is folding up above them, and then retreat with it (../edit-motion.html §1).
     /// </summary>
     private bool infoLeaving;
 
     /// <summary>Whether the definition is unfolded under its rule.</summary>
     private bool infoOpen;
 
-    /// <summary>Whether the panel has taken its folded state from <see cref="Folded"/> yet (Files 151.5).</summary>
+    /// <summary>Whether the panel has taken its folded state from <see cref="Folded"/> yet.</summary>
     private bool foldedGiven;
 
-    /// <summary>Whether the panel is folded away: the caller's value, or the panel's own while there is no caller to close it (Files 151.5).</summary>
+    /// <summary>Whether the panel is folded away: the caller's value, or the panel's own while there is no caller to close it.</summary>
     private bool folded;
 
     /// <summary>
@@ -83,7 +83,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
 
     /// <summary>
     /// The mark that stands ahead of the <see cref="Title"/> (Design §7 permits a small
-    /// accompanying icon; Files 142 decision). Drawn <b>beside</b> the title — never inside the
+    /// accompanying icon). Drawn <b>beside</b> the title — never inside the
     /// heading's words — and bare of text, so the title still says what the section is.
     /// </summary>
     [Parameter]
@@ -108,15 +108,15 @@ public sealed class Panel : ComponentBase, IListFilterPlace
     public string? Note { get; set; }
 
     /// <summary>
-    /// The count the panel states beside its title, once (Files 14). Null, or a count that
+    /// The count the panel states beside its title, once. Null, or a count that
     /// is not above zero, writes nothing.
     /// </summary>
     [Parameter]
     public int? Count { get; set; }
 
     /// <summary>
-    /// Whether the panel is <b>mid-mutation</b> and its body may not be read (Files 155, D1;
-    /// ../edit-accessibility.html §2, §3): the section is marked busy, its body is replaced by
+    /// Whether the panel is <b>mid-mutation</b> and its body may not be read
+    /// (../edit-accessibility.html §2, §3): the section is marked busy, its body is replaced by
     /// <see cref="BusyState.Block"/>, its footer is left out, and its state is voiced through
     /// <see cref="BusyState.LiveRegion"/>, which also speaks while the panel is folded.
     /// </summary>
@@ -135,7 +135,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
     public string? ToneWords { get; set; }
 
     /// <summary>
-    /// Whether the panel may be folded away — no fold control is drawn where false (151.5). A
+    /// Whether the panel may be folded away — no fold control is drawn where false. A
     /// page's section a caller closes keeps the caller's <see cref="Folded"/> in step with
     /// its own <c>folded</c> through <see cref="FoldedChanged"/>, and a panel with no caller
     /// keeps its own.
@@ -147,12 +147,12 @@ public sealed class Panel : ComponentBase, IListFilterPlace
     /// Whether the panel is folded away — its body and footer removed from the output, its
     /// <see cref="Summary"/> shown in their place, and only its header still present (Design
     /// §7.5). A caller that does not bind <see cref="FoldedChanged"/> has it read on first
-    /// render only, and the panel keeps its own state after that (Files 151.5).
+    /// render only, and the panel keeps its own state after that.
     /// </summary>
     [Parameter]
     public bool Folded { get; set; }
 
-    /// <summary>Fires after the panel's user folds or unfolds it (Files 151.5).</summary>
+    /// <summary>Fires after the panel's user folds or unfolds it.</summary>
     [Parameter]
     public EventCallback<bool> FoldedChanged { get; set; }
 
@@ -168,19 +168,19 @@ public sealed class Panel : ComponentBase, IListFilterPlace
     /// <summary>
     /// What the panel defines, for a reader who needs a word defined — opened by a button in
     /// the header, beside the title, and shown under the header until the button is pressed
-    /// again (Files 146). While it stands, the panel's body, footer and summary are inert.
+    /// again. While it stands, the panel's body, footer and summary are inert.
     /// </summary>
     [Parameter]
     public RenderFragment? Info { get; set; }
 
     /// <summary>
-    /// Commands on this panel's list, shown in its header beside the title (Files 145).
+    /// Commands on this panel's list, shown in its header beside the title.
     /// </summary>
     [Parameter]
     public RenderFragment? HeaderActions { get; set; }
 
     /// <summary>
-    /// The search fields the panel states about its list (Files 147), shown in its header
+    /// The search fields the panel states about its list, shown in its header
     /// beside the title, with the list's filter after them.
     /// </summary>
     [Parameter]
@@ -332,7 +332,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
         else if (Summary is not null)
         {
             // Folded: the grouping's content is gone, and what the reader needs of it is
-            // said here — by the summary the page writes once per panel (146, finding B3).
+            // said here — by the summary the page writes once per panel.
             __builder.OpenElement(45, "div");
             __builder.AddAttribute(46, "class", "panel__summary");
             __builder.AddAttribute(47, "inert", infoOpen);
@@ -350,7 +350,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
         if (InfoDrawn)
         {
             // The definition is a sibling of the header, not a child of it; the closing
-            // words are here too while they retreat under the rule (finding F), inert and
+            // words are here too while they retreat under the rule, inert and
             // hidden from assistive technology once the press has ended.
             __builder.OpenElement(54, "div");
             // When the definition is not leaving, the class is "panel__info " with a trailing
@@ -402,7 +402,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
         RenderFragment? RenderFilter() => filter;
     }
 
-    /// <summary>A list places its filter in the panel: it is remembered with its owner and shown in the panel's slots (Files 146, B1/B2).</summary>
+    /// <summary>A list places its filter in the panel: it is remembered with its owner and shown in the panel's slots.</summary>
     void IListFilterPlace.Place(object list, RenderFragment content)
     {
         // A later Place replaces both the filter and its owner; whichever list placed last owns
@@ -415,7 +415,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
         headerSlot?.Refresh();
     }
 
-    /// <summary>The owning list is gone: its filter leaves the panel. Compared by identity (Files 146, B2).</summary>
+    /// <summary>The owning list is gone: its filter leaves the panel. Compared by identity.</summary>
     void IListFilterPlace.Withdraw(object list)
     {
         // Another list may have placed its filter since; only the current owner withdraws it.
@@ -438,7 +438,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
     private void TitleHeading(RenderTreeBuilder builder) { builder.OpenElement(0, $"h{Level}"); builder.AddAttribute(1, "class", "panel__title"); if (Foldable) { builder.OpenElement(20, "button"); builder.AddAttribute(21, "type", "button"); builder.AddAttribute(22, "class", "panel__fold"); builder.AddAttribute(23, "aria-expanded", IsFolded ? "false" : "true"); builder.AddAttribute(24, "aria-controls", BodyId); builder.AddAttribute(25, "onclick", EventCallback.Factory.Create(this, ToggleAsync)); builder.OpenElement(26, "span"); builder.AddAttribute(27, "class", "panel__fold-mark"); builder.OpenComponent<Icon>(28); builder.AddComponentParameter(29, nameof(Icon.Glyph), Icons.Glyph.Disclosure); builder.CloseComponent(); builder.CloseElement(); builder.AddContent(30, TitleGlyph); builder.AddContent(31, Title); builder.AddContent(32, CountPill); builder.CloseElement(); } else { builder.AddContent(2, TitleGlyph); builder.AddContent(12, Title); builder.AddContent(13, CountPill); } if (IsToned) { builder.AddContent(3, " "); builder.OpenElement(4, "span"); builder.AddAttribute(5, "class", "marker marker--mark panel__tone"); builder.AddAttribute(6, "tabindex", "0"); builder.OpenComponent<Icon>(7); builder.AddComponentParameter(8, nameof(Icon.Glyph), Tone == PanelTone.Failure ? Icons.Glyph.Failure : Icons.Glyph.Attention); builder.CloseComponent(); builder.OpenElement(9, "span"); builder.AddAttribute(10, "class", "marker__words"); builder.AddContent(11, ToneWords); builder.CloseElement(); builder.CloseElement(); } builder.CloseElement(); }
 
     /// <summary>
-    /// Opens or closes the definition's words — one button, no dialog, no divider (Files 146).
+    /// Opens or closes the definition's words — one button, no dialog, no divider.
     /// Opening shows the words at once; closing lets them leave under the rule for
     /// <see cref="InfoLeaves"/> before they are gone.
     /// </summary>
@@ -464,7 +464,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
         StateHasChanged();
 
         // Only the press that started this departure may end it, so a later press is never
-        // undone by an earlier one's delay (161.4).
+        // undone by an earlier one's delay.
         await Task.Delay(InfoLeaves);
         // For example: close (press 1), reopen (press 2) and close again (press 3) within 220 ms;
         // when press 1's delay ends, infoPresses is 3, so it leaves infoLeaving alone for press 3
@@ -483,7 +483,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
 
     /// <summary>
     /// The reader folds or unfolds the section themself, answering at once, while the caller's
-    /// copy follows through <see cref="FoldedChanged"/> (Files 151.5).
+    /// copy follows through <see cref="FoldedChanged"/>.
     /// </summary>
     private Task ToggleAsync()
     {
@@ -571,7 +571,7 @@ public sealed class Panel : ComponentBase, IListFilterPlace
     protected override void OnParametersSet()
     {
         // A caller that binds sees its own value every render; one that does not is
-        // carried from here on (Files 151.5).
+        // carried from here on.
         if (!foldedGiven || FoldedChanged.HasDelegate)
         {
             // Without a binding, Folded is read only on the first parameter set, so a parent's
@@ -597,19 +597,19 @@ public sealed class Panel : ComponentBase, IListFilterPlace
             throw new InvalidOperationException("A panel's Info opens from a button in its header, beside its title: a panel with Info needs a Title.");
         }
 
-        // Files 145, A2: the header's own actions stand on a title.
+        // The header's own actions stand on a title.
         if (HeaderActions is not null && !HasTitle)
         {
             throw new InvalidOperationException("A panel's HeaderActions stand in its header, beside its title: a panel without one has its actions in its Footer.");
         }
 
-        // Files 147, finding 3: the sectional search fields stand on the panel's own header.
+        // The sectional search fields stand on the panel's own header.
         if (Criteria is not null && !HasTitle)
         {
             throw new InvalidOperationException("A panel's Criteria stand in its header, beside its title: a panel without one has its criteria on the board, above it, in a SearchCriteria.");
         }
 
-        // Files 171: a count is read after the title; without one it could only say "3" beside nothing.
+        // A count is read after the title; without one it could only say "3" beside nothing.
         if (Count.HasValue && !HasTitle)
         {
             throw new InvalidOperationException("A panel's Count stands after its title and is read with it, Files 14: give the panel a Title.");

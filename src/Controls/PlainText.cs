@@ -8,7 +8,7 @@ using Microsoft.Extensions.Localization;
 namespace Misadex.Web.Components.Controls;
 
 /// <summary>
-/// Text rendered with URL-shaped runs as links (Files 159.2; ../design-language.html §"The definition").
+/// Text rendered with URL-shaped runs as links (../design-language.html §"The definition").
 /// History's remarks carry Git messages that may name a URL, so the trail uses this instead
 /// of <see cref="MarkupString"/> — which neither decodes the message's own entities nor
 /// gives a link its forced opening and its stated destination (../design-language.html §"Links": a
@@ -35,13 +35,13 @@ public sealed class PlainText : ComponentBase
     [EditorRequired]
     public string? Text { get; set; }
     /// <summary>
-    /// The rules by which runs of the text become links (Files 159.2). None by default.
+    /// The rules by which runs of the text become links. None by default.
     /// </summary>
     [Parameter]
     public IReadOnlyList<TextLinkRule>? LinkRules { get; set; }
 
     /// <summary>
-    /// The most lines to show before the lift is offered (Files 159.12; finding F15): a text
+    /// The most lines to show before the lift is offered: a text
     /// that runs past this shows its first lines and a button that shows them all. Null — and
     /// any text that fits — shows whole, no lift.
     /// </summary>
@@ -61,7 +61,7 @@ public sealed class PlainText : ComponentBase
     /// </summary>
     private IReadOnlyList<TextLine> lines = Array.Empty<TextLine>();
 
-    // Its own body's id, so the lift's control names what it lifts (CAP.12).
+    // Its own body's id, so the lift's control names what it lifts.
     private string BodyId { get; } = $"plain-text-{Interlocked.Increment(ref lastId)}";
 
     /// <summary>
@@ -69,7 +69,7 @@ public sealed class PlainText : ComponentBase
     /// </summary>
     [Inject] private IStringLocalizer<ComponentText> Localizer { get; set; } = default!;
 
-    // Whether the lift has been pressed: past it, every line stands (159.12).
+    // Whether the lift has been pressed: past it, every line stands.
     private bool showsAll;
 
     /// <summary>
@@ -97,7 +97,7 @@ public sealed class PlainText : ComponentBase
         // Zero or a negative cap throws; null means no cap at all.
         if (MaxLines is { } capped && capped < 1)
         {
-            // Files 171: a lift that showed nothing ahead of "show all" asked a question
+            // A lift that showed nothing ahead of "show all" asked a question
             // it could not answer.
             throw new InvalidOperationException(
                 $"A PlainText's MaxLines is how many lines it shows before Show all: at least one, not {MaxLines}.");

@@ -9,7 +9,7 @@ namespace Misadex.Web.Components.Fields;
 /// editing what is saved.
 /// </summary>
 /// <remarks>
-/// PA-167. A record a person edits sits on screen while the same record is
+/// A record a person edits sits on screen while the same record is
 /// read again and saved by someone else. Saving from a copy that old turns
 /// another person's changes into this person's by omission, and nothing
 /// refuses it: every handler reads and writes the whole record.
@@ -199,7 +199,7 @@ public sealed class EditedRecord<TInput> : IEditedRecord where TInput : class
     /// a line can be added, removed or changed.
     /// </summary>
     /// <remarks>
-    /// PA-170. Compared as a whole this is one member that differs every time
+    /// Compared as a whole this is one member that differs every time
     /// either list changes, which would stop the refusal to save refusing
     /// anything. A name can be listed only once, whether as a member, as
     /// <see cref="EditedRecord{TInput}.Ignore"/>d or as lines.
@@ -680,7 +680,7 @@ public sealed class EditedRecord<TInput> : IEditedRecord where TInput : class
     /// asking then could be asking two different records apart.
     /// </summary>
     /// <remarks>
-    /// PA-169. A form that uses this must hold its save onto what
+    /// A form that uses this must hold its save onto what
     /// <see cref="RefreshAsync"/> reports.
     /// </remarks>
     public EditedRecord<TInput> ReadsStored(
