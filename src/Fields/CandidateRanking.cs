@@ -27,12 +27,11 @@ internal static class CandidateRanking
     /// against what has been typed.</summary>
     public static int RankOf(string words, string typed)
     {
-        // Despite its name this holds the current culture's comparer, so matching follows the
-        // user's language.
-        var invariant = CultureInfo.CurrentCulture.CompareInfo;
+        // The current culture's comparer, so matching follows the user's language.
+        var compareInfo = CultureInfo.CurrentCulture.CompareInfo;
         // Surrounding spaces on the candidate do not stop an exact match; the typed text is
         // compared as it is.
-        if (invariant.Compare(words.Trim(), typed, Loosely) == 0)
+        if (compareInfo.Compare(words.Trim(), typed, Loosely) == 0)
         {
             return Exact;
         }
@@ -40,7 +39,7 @@ internal static class CandidateRanking
         var starts = WordStarts(words);
         // Compares only the first word's span with the whole of the typed text, so a first word
         // equal to what was typed ranks Exact too.
-        if (starts.Count > 0 && invariant.Compare(words, starts[0].Start, starts[0].Length, typed, 0, typed.Length, Loosely) == 0)
+        if (starts.Count > 0 && compareInfo.Compare(words, starts[0].Start, starts[0].Length, typed, 0, typed.Length, Loosely) == 0)
         {
             return Exact;
         }
@@ -49,7 +48,7 @@ internal static class CandidateRanking
         {
             // Each word is tested from its start to the end of the candidate, so typed text can
             // run on past one word into the next.
-            if (invariant.IsPrefix(words.AsSpan(starts[word].Start), typed.AsSpan(), Loosely))
+            if (compareInfo.IsPrefix(words.AsSpan(starts[word].Start), typed.AsSpan(), Loosely))
             {
                 return word == 0 ? Beginning : WordBeginning;
             }

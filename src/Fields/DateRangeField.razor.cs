@@ -293,7 +293,7 @@ public partial class DateRangeField : RangeFieldBase<DateRange>, IAsyncDisposabl
         var day = period.First!.Value;
         var year = day.Year.ToString(CultureInfo.InvariantCulture);
 
-        var unit1 = unit.Letter switch
+        var whichOne = unit.Letter switch
         {
             "w" => Text["MonthCalendar.Week", CalendarWeeks.Number(day, Culture)].Value.ToLower(Words),
             "m" => MonthInSentence(day),
@@ -303,7 +303,7 @@ public partial class DateRangeField : RangeFieldBase<DateRange>, IAsyncDisposabl
 
         // The row heading comes first, then the unit lowercased in the UI culture, then which one
         // it is. For example: "Last" + " " + "month" + ", " + month name.
-        return Text[which.Heading] + " " + Text[unit.Heading].Value.ToLower(Words) + ", " + unit1;
+        return Text[which.Heading] + " " + Text[unit.Heading].Value.ToLower(Words) + ", " + whichOne;
     }
 
     /// <summary>The number of the quarter a day falls in — one to four.</summary>

@@ -115,10 +115,10 @@ public partial class DurationField<TValue> : FieldBase<TValue>
 
     if (!understood)
     {
-      var by = reading == Reading.Negative ? "Fields.NotNegativeDuration" : "Fields.NotADuration";
+      var key = reading == Reading.Negative ? "Fields.NotNegativeDuration" : "Fields.NotADuration";
       // The message key gains "Emptied" when the value was emptied or was already empty, e.g.
       // "Fields.NotADuration" becomes "Fields.NotADurationEmptied".
-      unreadable.Announce(Text[emptied || Value is null ? $"{by}Emptied" : by]);
+      unreadable.Announce(Text[emptied || Value is null ? $"{key}Emptied" : key]);
     }
   }
 

@@ -330,12 +330,12 @@ public sealed class FormField : ComponentBase
 
         // The change marks sit in the label row and appear only while editing, in line with
         // canRevert and inConflict in Control.
-        if (IsEditing && Change is { } op)
+        if (IsEditing && Change is { } change)
         {
             __builder.OpenComponent<ChangeMarks>(22);
             __builder.AddComponentParameter(23, "Label", Label);
             __builder.AddComponentParameter(24, "ControlId", ControlId);
-            __builder.AddComponentParameter(25, "Change", op);
+            __builder.AddComponentParameter(25, "Change", change);
             __builder.CloseComponent();
         }
 

@@ -71,22 +71,22 @@ namespace Misadex.Web.Components.Fields
             var (ahead, behind) = kept.SequenceEqual(formed.Where(kept.Contains)) ? (formed, storedOwn) : (storedOwn, formed);
 
             // Ids no longer in result are dropped from the leading order.
-            var before2 = behind.Where(result.ContainsKey).ToList();
+            var order = behind.Where(result.ContainsKey).ToList();
             for (var at = 0; at < ahead.Count; at++)
             {
                 var id = ahead[at];
-                if (result.ContainsKey(id) && !before2.Contains(id))
+                if (result.ContainsKey(id) && !order.Contains(id))
                 {
                     // Placed right after the nearest earlier id of the other order already
                     // present, or first if none precedes it.
-                    var place = ahead.Take(at).LastOrDefault(before2.Contains);
-                    before2.Insert(place == default ? 0 : before2.IndexOf(place) + 1, id);
+                    var place = ahead.Take(at).LastOrDefault(order.Contains);
+                    order.Insert(place == default ? 0 : order.IndexOf(place) + 1, id);
                 }
             }
 
             // The list is rebuilt in place, so the owner keeps its own list instance.
             target.Clear();
-            foreach (var id in before2) target.Add(result[id]);
+            foreach (var id in order) target.Add(result[id]);
         }
 
         /// <summary>
@@ -102,10 +102,10 @@ namespace Misadex.Web.Components.Fields
                 // Changes are judged against the read value on both sides, not by comparing mine
                 // to theirs.
                 var changed = !ValueComparison.Same(member.ValueIn(before), member.ValueIn(mine));
-                var again = !ValueComparison.Same(member.ValueIn(before), member.ValueIn(theirs));
+                var otherChanged = !ValueComparison.Same(member.ValueIn(before), member.ValueIn(theirs));
 
                 // Changed by somebody else since the read.
-                if (again)
+                if (otherChanged)
                     state.Meanwhile.Add((id, member.Name));
                 if (!changed)
                     continue;
@@ -119,9 +119,9 @@ namespace Misadex.Web.Components.Fields
                 member.Set(next, member.ValueIn(mine));
                 // A conflict when the saved value differs from the person's and somebody else
                 // changed the member, or it was a conflict already and nobody changed it since.
-                var agreed = open.Conflicts.Contains((id, member.Name)) && !again;
+                var stillInConflict = open.Conflicts.Contains((id, member.Name)) && !otherChanged;
                 // A member both set to the same value is no conflict.
-                if ((again || agreed) && !ValueComparison.Same(member.ValueIn(theirs), member.ValueIn(mine)))
+                if ((otherChanged || stillInConflict) && !ValueComparison.Same(member.ValueIn(theirs), member.ValueIn(mine)))
                     state.Conflicts.Add((id, member.Name));
             }
 

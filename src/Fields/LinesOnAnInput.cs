@@ -170,11 +170,11 @@ internal sealed class LineList<TLine> : ILineList where TLine : class
                     ?? throw new InvalidOperationException($"{Name} is null on a {owner.GetType().Name}. Give it an empty list where it has no lines.");
         // Arrays are fixed in size and read-only wrappers refuse changes, and lines are added to
         // and removed from this list, so both are refused here.
-        if (items is not IList { IsFixedSize: false, IsReadOnly: false } both)
+        if (items is not IList { IsFixedSize: false, IsReadOnly: false } editable)
         {
             throw new InvalidOperationException($"{Name} is not a list Misadex can add lines to and remove them from, such as a List<{typeof(TLine).Name}>.");
         }
-        return both;
+        return editable;
     }
 
     public Guid IdOf(object line)

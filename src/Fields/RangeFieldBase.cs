@@ -83,7 +83,7 @@ public abstract class RangeFieldBase<TRange> : FieldBase<TRange?> where TRange :
         string? text = typed.Value as string;
         TRange? resolved = null;
         var reading = RangeReading.Taken;
-        var notOpen = false;
+        var openRefused = false;
         // Empty text is taken as no range, which clears the value without a refusal.
         if (!Interval.IsEmpty(text))
         {
@@ -92,11 +92,11 @@ public abstract class RangeFieldBase<TRange> : FieldBase<TRange?> where TRange :
             {
                 // A range can read but still be refused when it is open at its end and this field
                 // wants both ends.
-                notOpen = !Open && IsOpen(answer);
+                openRefused = !Open && IsOpen(answer);
                 resolved = answer;
             }
         }
-        var understood = reading == RangeReading.Taken && !notOpen;
+        var understood = reading == RangeReading.Taken && !openRefused;
         var emptied = !understood && EmptyOnInvalid;
         if (understood)
         {
@@ -125,7 +125,7 @@ public abstract class RangeFieldBase<TRange> : FieldBase<TRange?> where TRange :
         writingBack = false;
         if (!understood)
         {
-            var issue = notOpen
+            var issue = openRefused
                 ? "Fields.RangeNeedsBothEnds"
                 : reading switch
                 {

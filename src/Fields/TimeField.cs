@@ -106,9 +106,9 @@ public partial class TimeField<TValue> : FieldBase<TValue>
     /// </summary>
     private async Task ReadAsync(ChangeEventArgs typed)
     {
-        string? id = typed.Value as string;
-        var empty = string.IsNullOrWhiteSpace(id);
-        TimeOnly? readTime = SmartTime.Read(id, EffectiveNow);
+        string? text = typed.Value as string;
+        var empty = string.IsNullOrWhiteSpace(text);
+        TimeOnly? readTime = SmartTime.Read(text, EffectiveNow);
         // && binds tighter than ||, so blank text counts as understood only on a TimeOnly?. On a
         // TimeOnly, blank text is refused.
         bool understood = readTime.HasValue || empty && CanBeEmpty;
