@@ -221,18 +221,18 @@ public sealed partial class AuditTrailView : ComponentBase
     /// flight.</summary>
     private async Task ShowDetailsAsync(Guid id)
     {
-        ReadAuditDetails? details = ReadTheDetails;
+        ReadAuditDetails? detailsReader = ReadTheDetails;
         // HashSet.Add returns false when the id is already present, so one call both checks for a
         // fetch in flight and claims the entry; a second click while the first is pending does
         // nothing.
-        if (details is null || !reading.Add(id))
+        if (detailsReader is null || !reading.Add(id))
         {
             return;   // nothing registered to read them, or a fetch already in flight
         }
 
         try
         {
-            Result<IReadOnlyList<AuditDetail>> result = await details.ExecuteAsync(new ReadAuditDetailsInput(id));
+            Result<IReadOnlyList<AuditDetail>> result = await detailsReader.ExecuteAsync(new ReadAuditDetailsInput(id));
             if (!result.IsSuccess)
             {
                 // Kept by entry id so one entry's failure does not affect the others; the markup

@@ -39,7 +39,7 @@ internal sealed class PageAuthorizationHandler : IAuthorizationHandler
 
         // Read from all requirements, not only pending ones, so a user kind already met earlier
         // still waives the default.
-        bool pagesStatesItsKind = context.Requirements.OfType<UserKindRequirement>().Any();
+        bool pageStatesItsKind = context.Requirements.OfType<UserKindRequirement>().Any();
         // Copied first because Succeed removes from the pending requirements while they are
         // enumerated.
         foreach (IAuthorizationRequirement requirement in context.PendingRequirements.ToList())
@@ -50,7 +50,7 @@ internal sealed class PageAuthorizationHandler : IAuthorizationHandler
                 UserKindRequirement userKind => IsOf(userKind.UserKind),
                 GrantsAccessRequirement => grantedAccess.Any(registration =>
                     registration.MayGrantSomewhere(currentUser)),
-                DefaultUserKindRequirement => pagesStatesItsKind ||
+                DefaultUserKindRequirement => pageStatesItsKind ||
                     options.Value.DefaultUserKind is not { } kind || IsOf(kind),
                 _ => false,
             };

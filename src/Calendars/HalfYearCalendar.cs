@@ -618,14 +618,14 @@ public sealed class HalfYearCalendar : ComponentBase
                     }
                 }
 
-                var name2 = day.Name;
+                var namedDay = day.Name;
 
-                if (name2 is not null)
+                if (namedDay is not null)
                 {
                     __builder.OpenElement(108, "span");
                     __builder.AddAttribute(109, "class", "half-year-calendar__name");
-                    __builder.AddAttribute(110, "title", name2.Name);
-                    __builder.AddContent(111, name2.Name);
+                    __builder.AddAttribute(110, "title", namedDay.Name);
+                    __builder.AddContent(111, namedDay.Name);
                     __builder.CloseElement();
                 }
 

@@ -202,7 +202,7 @@ public sealed class DonutChart<TItem> : ComponentBase, IAsyncDisposable
         var points = drawn.Select(part => new object[]
         {
             part.Turn is { } turn ? Math.Round(turn.Start, 5) : null!,
-            part.Turn is { } day ? Math.Round(day.End, 5) : null!,
+            part.Turn is { } sweep ? Math.Round(sweep.End, 5) : null!,
             part.Name,
             part.Written,
             part.Share,

@@ -214,7 +214,7 @@ public sealed class Tab : ComponentBase, IFailureWatch, IChangeWatch, System.IDi
     void IFailureWatch.Report(object reporter, bool shows, object? source)
     {
         // Whether the panel held a failure before this report.
-        var regained = HasFailure;
+        var hadFailure = HasFailure;
         var changed = false;
         if (shows)
         {
@@ -231,7 +231,7 @@ public sealed class Tab : ComponentBase, IFailureWatch, IChangeWatch, System.IDi
         // The list hears of it when the set of failures changed, or when the panel gained or lost
         // its mark. For example, removing the last of one failing reporter flips HasFailure from
         // true to false without setting changed.
-        if (changed || regained != HasFailure) Set?.FailuresChanged(changed);
+        if (changed || hadFailure != HasFailure) Set?.FailuresChanged(changed);
     }
 
     /// <summary>

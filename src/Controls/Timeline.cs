@@ -154,7 +154,7 @@ public sealed class Timeline<TItem> : ComponentBase, IFilteredList, IDisposable
 				var day = this.Day(item);
 				// Entries is a List shared by the tuple copy, so adding through the pattern's copy
 				// grows the run being built.
-				if (run is { Day: var replaced } running && replaced == day)
+				if (run is { Day: var runDay } running && runDay == day)
 				{
 					running.Entries.Add(item);
 					continue;

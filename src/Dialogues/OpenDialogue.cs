@@ -18,7 +18,7 @@ public abstract class OpenDialogue
     /// </summary>
     private readonly Action<OpenDialogue> closed;
 
-    private IDialogueFrame? form;
+    private IDialogueFrame? frame;
     /// <summary>
     /// Set as soon as a close starts, so a second close, or a question, arriving while the browser
     /// is closing the element is turned away.
@@ -95,7 +95,7 @@ public abstract class OpenDialogue
         record();
         // When the element closes, the browser's close event calls ElementClosed, so it is not
         // called again here.
-        if (form is null || !await form.CloseElementAsync())
+        if (frame is null || !await frame.CloseElementAsync())
         {
             // No element open to close: settle here.
             ElementClosed();
@@ -123,18 +123,18 @@ public abstract class OpenDialogue
         }
 
         // Only a DialogueForm frame can put a question; a DialogueView frame cannot.
-        if (form is not DialogueForm el)
+        if (frame is not DialogueForm dialogueForm)
         {
             throw new InvalidOperationException(
                 "A question before saving is asked over a form: the dialogue's content renders a DialogueForm.");
         }
 
-        return el.AskAsync(question);
+        return dialogueForm.AskAsync(question);
     }
 
     internal void Attach(IDialogueFrame frame)
     {
-        form = frame;
+        this.frame = frame;
     }
 }
 

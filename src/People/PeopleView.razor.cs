@@ -110,15 +110,15 @@ public sealed partial class PeopleView : ComponentBase
             criteria.AddComponentParameter(1, "aria-label", Text["People.ShowDeactivated"]);
             // Sequence numbers restart at zero inside the nested fragment because each fragment
             // keeps its own sequence space.
-            criteria.AddAttribute(2, "ChildContent", (RenderFragment)(capture =>
+            criteria.AddAttribute(2, "ChildContent", (RenderFragment)(content =>
             {
-                capture.OpenComponent<CheckField>(0);
-                capture.AddComponentParameter(1, "Label", (string)Text["People.ShowDeactivated"]);
-                capture.AddComponentParameter(2, "Value", showDeactivated);
+                content.OpenComponent<CheckField>(0);
+                content.AddComponentParameter(1, "Label", (string)Text["People.ShowDeactivated"]);
+                content.AddComponentParameter(2, "Value", showDeactivated);
                 // Writing the field through an EventCallback bound to this component re-renders
                 // it, so Shown is recomputed with the new filter.
-                capture.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => showDeactivated = value));
-                capture.CloseComponent();
+                content.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => showDeactivated = value));
+                content.CloseComponent();
             }));
             criteria.CloseComponent();
         }

@@ -343,40 +343,40 @@ public sealed class PersonView : ComponentBase
         // first.
         if (output.Deactivation is not null)
         {
-            return __ =>
+            return actions =>
             {
-                __.OpenComponent<Button>(71);
-                __.AddComponentParameter(72, "Kind", (ButtonKind?)ButtonKind.Neutral);
-                __.AddComponentParameter(73, "Glyph", (Glyph?)Glyph.Activate);
-                __.AddComponentParameter(74, "type", "button");
-                __.AddComponentParameter(75, "Disabled", busy);
-                __.AddComponentParameter(76, "onclick",
+                actions.OpenComponent<Button>(71);
+                actions.AddComponentParameter(72, "Kind", (ButtonKind?)ButtonKind.Neutral);
+                actions.AddComponentParameter(73, "Glyph", (Glyph?)Glyph.Activate);
+                actions.AddComponentParameter(74, "type", "button");
+                actions.AddComponentParameter(75, "Disabled", busy);
+                actions.AddComponentParameter(76, "onclick",
                     EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, ActivateAsync));
-                __.AddAttribute(77, "ChildContent", (RenderFragment)(___ => ___.AddContent(78, Text["Person.Activate"].Value)));
-                __.CloseComponent();
-                __.AddMarkupContent(79, "\n");
+                actions.AddAttribute(77, "ChildContent", (RenderFragment)(content => content.AddContent(78, Text["Person.Activate"].Value)));
+                actions.CloseComponent();
+                actions.AddMarkupContent(79, "\n");
             };
         }
 
-        return __ =>
+        return actions =>
         {
-            __.OpenComponent<ConfirmedActionDialogue>(58);
-            __.AddComponentParameter(59, "Kind", (ButtonKind?)ButtonKind.Destructive);
-            __.AddComponentParameter(60, "Glyph", (Glyph?)Glyph.Deactivate);
-            __.AddComponentParameter(61, "Disabled", busy);
-            __.AddComponentParameter(62, "Question", Text["Person.DeactivateQuestion", output.Person.Name].Value);
-            __.AddComponentParameter(63, "Label", Text["Person.Deactivate"].Value);
-            __.AddComponentParameter(64, "ConfirmLabel", Text["Person.DeactivateConfirm"].Value);
-            __.AddComponentParameter(65, "CloseLabel", Text["Person.KeepActive"].Value);
-            __.AddComponentParameter(66, "OnConfirm", EventCallback.Factory.Create(this, DeactivateAsync));
-            __.AddAttribute(67, "ChildContent", (RenderFragment)(___ =>
+            actions.OpenComponent<ConfirmedActionDialogue>(58);
+            actions.AddComponentParameter(59, "Kind", (ButtonKind?)ButtonKind.Destructive);
+            actions.AddComponentParameter(60, "Glyph", (Glyph?)Glyph.Deactivate);
+            actions.AddComponentParameter(61, "Disabled", busy);
+            actions.AddComponentParameter(62, "Question", Text["Person.DeactivateQuestion", output.Person.Name].Value);
+            actions.AddComponentParameter(63, "Label", Text["Person.Deactivate"].Value);
+            actions.AddComponentParameter(64, "ConfirmLabel", Text["Person.DeactivateConfirm"].Value);
+            actions.AddComponentParameter(65, "CloseLabel", Text["Person.KeepActive"].Value);
+            actions.AddComponentParameter(66, "OnConfirm", EventCallback.Factory.Create(this, DeactivateAsync));
+            actions.AddAttribute(67, "ChildContent", (RenderFragment)(content =>
             {
-                ___.OpenElement(68, "p");
-                ___.AddContent(69, Text["Person.DeactivateExplained"].Value);
-                ___.CloseElement();
+                content.OpenElement(68, "p");
+                content.AddContent(69, Text["Person.DeactivateExplained"].Value);
+                content.CloseElement();
             }));
-            __.CloseComponent();
-            __.AddMarkupContent(70, "\n");
+            actions.CloseComponent();
+            actions.AddMarkupContent(70, "\n");
         };
     }
 
@@ -389,19 +389,19 @@ public sealed class PersonView : ComponentBase
         // reader.
         if (output is not { MayChangePreferences: true }) return null;
 
-        return __ =>
+        return actions =>
         {
-            __.OpenComponent<Button>(80);
-            __.AddComponentParameter(81, "Kind", (ButtonKind?)ButtonKind.Neutral);
-            __.AddComponentParameter(82, "Glyph", (Glyph?)Glyph.Edit);
-            __.AddComponentParameter(83, "type", "button");
-            __.AddComponentParameter(84, "aria-haspopup", "dialog");
-            __.AddComponentParameter(85, "Disabled", busy);
-            __.AddComponentParameter(86, "onclick",
+            actions.OpenComponent<Button>(80);
+            actions.AddComponentParameter(81, "Kind", (ButtonKind?)ButtonKind.Neutral);
+            actions.AddComponentParameter(82, "Glyph", (Glyph?)Glyph.Edit);
+            actions.AddComponentParameter(83, "type", "button");
+            actions.AddComponentParameter(84, "aria-haspopup", "dialog");
+            actions.AddComponentParameter(85, "Disabled", busy);
+            actions.AddComponentParameter(86, "onclick",
                 EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, ChangePreferencesAsync));
-            __.AddAttribute(87, "ChildContent", (RenderFragment)(___ => ___.AddContent(88, Text["GrantedAccess.Change"].Value)));
-            __.CloseComponent();
-            __.AddMarkupContent(89, "\n");
+            actions.AddAttribute(87, "ChildContent", (RenderFragment)(content => content.AddContent(88, Text["GrantedAccess.Change"].Value)));
+            actions.CloseComponent();
+            actions.AddMarkupContent(89, "\n");
         };
     }
 }

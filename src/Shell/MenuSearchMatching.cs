@@ -96,7 +96,7 @@ public static class MenuSearchMatching
             return Array.Empty<MenuSearchPiece>();
         }
 
-        bool[] named = new bool[label.Length];
+        bool[] marked = new bool[label.Length];
 
         foreach (string word in WordsOf(typed))
         {
@@ -106,7 +106,7 @@ public static class MenuSearchMatching
 
             while (start >= 0)
             {
-                Array.Fill(named, true, start, word.Length);
+                Array.Fill(marked, true, start, word.Length);
                 // The search goes on after the end of the occurrence, so "aa" in "aaaa" is found
                 // at 0 and 2.
                 start = label.IndexOf(word, start + word.Length, StringComparison.OrdinalIgnoreCase);
@@ -121,9 +121,9 @@ public static class MenuSearchMatching
         // "Us", "er" marked, "s".
         for (int next = 1; next <= label.Length; next++)
         {
-            if (next == label.Length || named[next] != named[run])
+            if (next == label.Length || marked[next] != marked[run])
             {
-                pieces.Add(new(label[run..next], named[run]));
+                pieces.Add(new(label[run..next], marked[run]));
                 run = next;
             }
         }

@@ -163,15 +163,15 @@ public readonly record struct KeyCombination : IEquatable<KeyCombination> {
 		// One character is a letter, a digit or a symbol; longer keys can only be Enter or a
 		// function key.
 		if (key.Length == 1) {
-			var letter = key[0];
-			if (char.IsLetter(letter)) {
-				return char.ToUpperInvariant(letter).ToString();
+			var character = key[0];
+			if (char.IsLetter(character)) {
+				return char.ToUpperInvariant(character).ToString();
 			}
-			if (char.IsAsciiDigit(letter)) {
+			if (char.IsAsciiDigit(character)) {
 				return key;
 			}
 			// Any other visible character is a symbol.
-			return char.IsWhiteSpace(letter) || char.IsControl(letter) || char.IsDigit(letter) ? null : key;
+			return char.IsWhiteSpace(character) || char.IsControl(character) || char.IsDigit(character) ? null : key;
 		}
 		if (string.Equals(key, "Enter", StringComparison.OrdinalIgnoreCase)) {
 			return "Enter";

@@ -94,12 +94,12 @@ internal static class RowSort
 
             // Only this result is negated. The empty-last rule above stays the same in both
             // directions.
-            var result = Values(first, second);
+            var result = CompareValues(first, second);
             return descending ? -result : result;
         }
 
         // Where both keys are text, the text way; every other kind is its own ordering.
-        private int Values(object? first, object? second) =>
+        private int CompareValues(object? first, object? second) =>
             first is string firstText && second is string secondText
                 ? culture.Compare(firstText, secondText, TextOptions)
                 : ((IComparable)first!).CompareTo(second);

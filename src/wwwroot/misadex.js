@@ -122,8 +122,8 @@ function placeUnder(popover, box) {
 function placeOnOpening(boxes) {
     document.addEventListener('toggle', event => {
         if (event.newState !== 'open' || !(event.target instanceof Element)) return;
-        for (const [popover, boxOf] of boxes) {
-            const box = event.target.matches(popover) && boxOf(event.target);
+        for (const [selector, boxOf] of boxes) {
+            const box = event.target.matches(selector) && boxOf(event.target);
             if (box) {
                 placeUnder(event.target, box);
                 return;
