@@ -403,7 +403,7 @@ public sealed class HalfYearCalendar : ComponentBase
         __builder.OpenElement(0, "figure");
         // The caller's attributes go first. The id and aria-label added after them take precedence
         // over any the caller gives.
-        __builder.AddMultipleAttributes(1, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, object?>>>(Attributes));
+        __builder.AddMultipleAttributes(1, Attributes);
         __builder.AddAttribute(2, "id", Id);
         __builder.AddAttribute(3, "aria-label", Label);
         __builder.OpenElement(4, "ul");
@@ -419,7 +419,7 @@ public sealed class HalfYearCalendar : ComponentBase
             if (category.Glyph is { } legendGlyph)
             {
                 __builder.OpenComponent<Icon>(12);
-                __builder.AddComponentParameter(13, "Glyph", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Glyph>(legendGlyph));
+                __builder.AddComponentParameter(13, "Glyph", legendGlyph);
                 __builder.CloseComponent();
             }
             __builder.CloseElement();
@@ -438,7 +438,7 @@ public sealed class HalfYearCalendar : ComponentBase
             __builder.AddAttribute(20, "class", "half-year-calendar__swatch half-year-calendar__swatch--tentative");
             __builder.AddAttribute(21, "aria-hidden", "true");
             __builder.OpenComponent<Icon>(22);
-            __builder.AddComponentParameter(23, "Glyph", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Glyph>(Glyph.Tentative));
+            __builder.AddComponentParameter(23, "Glyph", Glyph.Tentative);
             __builder.CloseComponent();
             __builder.CloseElement();
             __builder.AddMarkupContent(24, "\n                ");
@@ -495,7 +495,7 @@ public sealed class HalfYearCalendar : ComponentBase
             __builder.AddAttribute(50, "class", "half-year-calendar__swatch half-year-calendar__swatch--focus");
             __builder.AddAttribute(51, "aria-hidden", "true");
             __builder.OpenComponent<Icon>(52);
-            __builder.AddComponentParameter(53, "Glyph", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Glyph>(Glyph.InFocus));
+            __builder.AddComponentParameter(53, "Glyph", Glyph.InFocus);
             __builder.CloseComponent();
             __builder.CloseElement();
             __builder.AddMarkupContent(54, "\n                ");
@@ -661,7 +661,7 @@ public sealed class HalfYearCalendar : ComponentBase
             __builder2.AddAttribute(118, "class", "half-year-calendar__pinned");
             __builder2.AddAttribute(119, "aria-hidden", "true");
             __builder2.OpenComponent<Icon>(120);
-            __builder2.AddComponentParameter(121, "Glyph", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Glyph>(Glyph.InFocus));
+            __builder2.AddComponentParameter(121, "Glyph", Glyph.InFocus);
             __builder2.CloseComponent();
             __builder2.CloseElement();
         }
@@ -710,7 +710,7 @@ public sealed class HalfYearCalendar : ComponentBase
             if (line.Span.Category?.Glyph is { } labelGlyph)
             {
                 __builder2.OpenComponent<Icon>(139);
-                __builder2.AddComponentParameter(140, "Glyph", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Glyph>(labelGlyph));
+                __builder2.AddComponentParameter(140, "Glyph", labelGlyph);
                 __builder2.CloseComponent();
             }
             __builder2.OpenElement(141, "span");

@@ -210,13 +210,13 @@ public sealed class ContentHeader : ComponentBase, System.IDisposable
     {
         __builder.OpenElement(0, "div");
         __builder.AddAttribute(1, "class", ClassName);
-        __builder.AddMultipleAttributes(2, ((System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, object>>)(OtherAttributes)));
+        __builder.AddMultipleAttributes(2, OtherAttributes);
         __builder.OpenElement(3, "h1");
         __builder.AddAttribute(4, "class", "app-content-header__heading");
         if (HeadingGlyph is Misadex.Web.Components.Icons.Glyph glyph)
         {
             __builder.OpenComponent<Misadex.Web.Components.Icons.Icon>(5);
-            __builder.AddComponentParameter(6, "Glyph", (Misadex.Web.Components.Icons.Glyph)(glyph));
+            __builder.AddComponentParameter(6, "Glyph", glyph);
             __builder.CloseComponent();
         }
 
@@ -251,7 +251,7 @@ public sealed class ContentHeader : ComponentBase, System.IDisposable
             __builder.AddAttribute(19, "aria-haspopup", "dialog");
             __builder.AddAttribute(20, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, ShowHelpAsync));
             __builder.OpenComponent<Misadex.Web.Components.Icons.Icon>(21);
-            __builder.AddComponentParameter(22, "Glyph", (Misadex.Web.Components.Icons.Glyph)(Misadex.Web.Components.Icons.Glyph.Help));
+            __builder.AddComponentParameter(22, "Glyph", Misadex.Web.Components.Icons.Glyph.Help);
             __builder.CloseComponent();
             __builder.AddMarkupContent(23, "\n            ");
             __builder.OpenElement(24, "span");
@@ -278,10 +278,10 @@ public sealed class ContentHeader : ComponentBase, System.IDisposable
             // A false value leaves inert off, so the back control is only pulled out of focus
             // order while hidden.
             __builder.AddAttribute(32, "inert", BackHidden);
-            __builder.AddAttribute(33, "aria-hidden", BackHidden ? "true" : (string?)null);
+            __builder.AddAttribute(33, "aria-hidden", BackHidden ? "true" : null);
             __builder.OpenComponent<Misadex.Web.Components.Controls.Button>(34);
             __builder.AddComponentParameter(35, "Kind", (System.Nullable<Misadex.Web.Components.Controls.ButtonKind>)(global::Misadex.Web.Components.Controls.ButtonKind.Neutral));
-            __builder.AddComponentParameter(36, "Href", (string?)(BackHref));
+            __builder.AddComponentParameter(36, "Href", BackHref);
             __builder.AddComponentParameter(37, "Glyph", (System.Nullable<Misadex.Web.Components.Icons.Glyph>)(global::Misadex.Web.Components.Icons.Glyph.Back));
             __builder.AddAttribute(38, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
             {

@@ -124,23 +124,23 @@ public class NumberRangeField : RangeFieldBase<NumberRange>
         __builder.AddComponentParameter(4, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
         {
             __builder2.OpenComponent<global::Misadex.Web.Components.Fields.FormField>(5);
-            __builder2.AddComponentParameter(6, "Change", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Web.Components.Fields.FieldChange>(Change));
-            __builder2.AddComponentParameter(7, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Label));
-            __builder2.AddComponentParameter(8, "Hint", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Hint));
-            __builder2.AddComponentParameter(9, "Note", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Note));
-            __builder2.AddComponentParameter(10, "Error", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Application.Results.ResultError>(Error));
-            __builder2.AddComponentParameter(11, "Errors", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IReadOnlyList<global::Misadex.Application.Results.ResultError>>(Errors));
-            __builder2.AddComponentParameter(12, "Field", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Field));
-            __builder2.AddComponentParameter(13, "Id", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(ControlId));
-            __builder2.AddComponentParameter(14, "EditMode", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Nullable<bool>>(EditMode));
-            __builder2.AddComponentParameter(15, "Width", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Nullable<global::Misadex.Web.Components.Fields.FieldWidth>>(EffectiveWidth));
-            __builder2.AddComponentParameter(16, "DisplayText", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(DisplayText));
+            __builder2.AddComponentParameter(6, "Change", Change);
+            __builder2.AddComponentParameter(7, "Label", Label);
+            __builder2.AddComponentParameter(8, "Hint", Hint);
+            __builder2.AddComponentParameter(9, "Note", Note);
+            __builder2.AddComponentParameter(10, "Error", Error);
+            __builder2.AddComponentParameter(11, "Errors", Errors);
+            __builder2.AddComponentParameter(12, "Field", Field);
+            __builder2.AddComponentParameter(13, "Id", ControlId);
+            __builder2.AddComponentParameter(14, "EditMode", EditMode);
+            __builder2.AddComponentParameter(15, "Width", EffectiveWidth);
+            __builder2.AddComponentParameter(16, "DisplayText", DisplayText);
             __builder2.AddComponentParameter(17, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Misadex.Web.Components.Fields.FieldControl>)((context) => __builder3 =>
             {
                 __builder3.OpenElement(18, "input");
                 __builder3.AddAttribute(19, "type", "text");
                 __builder3.AddAttribute(20, "autocomplete", "off");
-                __builder3.AddMultipleAttributes(21, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, object>>>(AttributesFor(context, ControlClass, Unreadable)));
+                __builder3.AddMultipleAttributes(21, AttributesFor(context, ControlClass, Unreadable));
                 // Written is bound rather than the range, so the control shows the rounded,
                 // formatted text and not what was typed.
                 __builder3.AddAttribute(22, "value", Written);

@@ -29,21 +29,21 @@ public class TextAreaField : FieldBase<string>
         // No refusal is cascaded here, because any text is taken as typed and nothing can be
         // unreadable.
         __builder.OpenComponent<global::Misadex.Web.Components.Fields.FormField>(0);
-        __builder.AddComponentParameter(1, "Change", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Web.Components.Fields.FieldChange>(Change));
-        __builder.AddComponentParameter(2, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Label));
-        __builder.AddComponentParameter(3, "Hint", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Hint));
-        __builder.AddComponentParameter(4, "Note", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Note));
-        __builder.AddComponentParameter(5, "Error", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Application.Results.ResultError>(Error));
-        __builder.AddComponentParameter(6, "Errors", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IReadOnlyList<global::Misadex.Application.Results.ResultError>>(Errors));
-        __builder.AddComponentParameter(7, "Field", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Field));
-        __builder.AddComponentParameter(8, "Id", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(ControlId));
-        __builder.AddComponentParameter(9, "EditMode", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Nullable<bool>>(EditMode));
-        __builder.AddComponentParameter(10, "Width", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Nullable<global::Misadex.Web.Components.Fields.FieldWidth>>(EffectiveWidth));
-        __builder.AddComponentParameter(11, "DisplayText", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(DisplayText));
+        __builder.AddComponentParameter(1, "Change", Change);
+        __builder.AddComponentParameter(2, "Label", Label);
+        __builder.AddComponentParameter(3, "Hint", Hint);
+        __builder.AddComponentParameter(4, "Note", Note);
+        __builder.AddComponentParameter(5, "Error", Error);
+        __builder.AddComponentParameter(6, "Errors", Errors);
+        __builder.AddComponentParameter(7, "Field", Field);
+        __builder.AddComponentParameter(8, "Id", ControlId);
+        __builder.AddComponentParameter(9, "EditMode", EditMode);
+        __builder.AddComponentParameter(10, "Width", EffectiveWidth);
+        __builder.AddComponentParameter(11, "DisplayText", DisplayText);
         __builder.AddComponentParameter(12, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Misadex.Web.Components.Fields.FieldControl>)((context) => __builder2 =>
         {
             __builder2.OpenElement(13, "textarea");
-            __builder2.AddMultipleAttributes(14, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, object>>>(AttributesFor(context, ControlClass)));
+            __builder2.AddMultipleAttributes(14, AttributesFor(context, ControlClass));
             // The bound value goes back as it is, with no write-back step: the text typed is the
             // value, so the two never differ.
             __builder2.AddAttribute(15, "value", Value);

@@ -180,23 +180,23 @@ public partial class TimeField<TValue> : FieldBase<TValue>
             __builder2.AddComponentParameter(9, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
             {
                 __builder3.OpenComponent<global::Misadex.Web.Components.Fields.FormField>(10);
-                __builder3.AddComponentParameter(11, "Change", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Web.Components.Fields.FieldChange>(Change));
-                __builder3.AddComponentParameter(12, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Label));
-                __builder3.AddComponentParameter(13, "Hint", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Hint));
-                __builder3.AddComponentParameter(14, "Note", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RenderFragment>(Note));
-                __builder3.AddComponentParameter(15, "Error", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Misadex.Application.Results.ResultError>(Error));
-                __builder3.AddComponentParameter(16, "Errors", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IReadOnlyList<global::Misadex.Application.Results.ResultError>>(Errors));
-                __builder3.AddComponentParameter(17, "Field", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Field));
-                __builder3.AddComponentParameter(18, "Id", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(ControlId));
-                __builder3.AddComponentParameter(19, "EditMode", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Nullable<bool>>(EditMode));
-                __builder3.AddComponentParameter(20, "Width", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Nullable<global::Misadex.Web.Components.Fields.FieldWidth>>(EffectiveWidth));
-                __builder3.AddComponentParameter(21, "DisplayText", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(DisplayText));
+                __builder3.AddComponentParameter(11, "Change", Change);
+                __builder3.AddComponentParameter(12, "Label", Label);
+                __builder3.AddComponentParameter(13, "Hint", Hint);
+                __builder3.AddComponentParameter(14, "Note", Note);
+                __builder3.AddComponentParameter(15, "Error", Error);
+                __builder3.AddComponentParameter(16, "Errors", Errors);
+                __builder3.AddComponentParameter(17, "Field", Field);
+                __builder3.AddComponentParameter(18, "Id", ControlId);
+                __builder3.AddComponentParameter(19, "EditMode", EditMode);
+                __builder3.AddComponentParameter(20, "Width", EffectiveWidth);
+                __builder3.AddComponentParameter(21, "DisplayText", DisplayText);
                 __builder3.AddComponentParameter(22, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Misadex.Web.Components.Fields.FieldControl>)((context) => __builder4 =>
                 {
                     __builder4.OpenElement(23, "input");
                     __builder4.AddAttribute(24, "type", "text");
                     __builder4.AddAttribute(25, "autocomplete", "off");
-                    __builder4.AddMultipleAttributes(26, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<string, object>>>(AttributesFor(context, ControlClass, unreadable)));
+                    __builder4.AddMultipleAttributes(26, AttributesFor(context, ControlClass, unreadable));
                     __builder4.AddAttribute(27, "value", Written);
                     __builder4.AddAttribute(28, "disabled", Disabled);
                     __builder4.AddAttribute(29, "data-unreadable", unreadable.Turn);

@@ -86,10 +86,10 @@ public sealed class ListGroup : ComponentBase
 	protected override void BuildRenderTree(RenderTreeBuilder __builder)
 	{
 		__builder.OpenComponent<CascadingValue<ListGroup>>(0);
-		__builder.AddComponentParameter(1, "Value", (object?)this);
+		__builder.AddComponentParameter(1, "Value", this);
 		// Fixed because the value is always this same group; children then never re-render for a
 		// change of cascade.
-		__builder.AddComponentParameter(2, "IsFixed", (object?)true);
+		__builder.AddComponentParameter(2, "IsFixed", true);
 		__builder.AddComponentParameter(3, "ChildContent", (RenderFragment)(__builder2 =>
 		{
 			__builder2.OpenElement(4, "div");
