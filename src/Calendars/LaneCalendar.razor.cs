@@ -201,10 +201,9 @@ public sealed partial class LaneCalendar : ComponentBase
 
         var lanes = Lanes.Select(lane => new DrawnLane(lane, PlaceSpans(lane))).ToList();
         var anyTentative = lanes.Any(lane => lane.Spans.Any(span => span.Span.Tentative));
-        const int daysWithNames = DaysWithNames;
         // Periods of up to 42 days, six weeks, show weekday names and day numbers; longer ones
         // show week numbers only.
-        var hasNames = count <= daysWithNames;
+        var hasNames = count <= DaysWithNames;
         // Year × 12 + month gives one key per calendar month, so January of two different years
         // never fall into one group.
         var months = Groups(days, day => (day.Date.Year * 12) + day.Date.Month);

@@ -210,10 +210,9 @@ public sealed class MonthSheet : ComponentBase
 
     /// <summary>
     /// DayOfWeek counts Sunday as 0, so adding 6 and taking the remainder by 7 turns it into a
-    /// count from Monday: Monday gives 0, Thursday (4) gives 3 and Sunday (0) gives 6. The `is var`
-    /// pattern always matches, so the 0 after the colon is never reached.
+    /// count from Monday: Monday gives 0, Thursday (4) gives 3 and Sunday (0) gives 6.
     /// </summary>
-    private static int DaysFromMonday(DateOnly date) => (int)date.DayOfWeek is var day ? (day + 6) % 7 : 0;
+    private static int DaysFromMonday(DateOnly date) => ((int)date.DayOfWeek + 6) % 7;
 
     private static IEnumerable<(string Weekday, string Words)> Weekdays() =>
         Enumerable.Range(0, 7)

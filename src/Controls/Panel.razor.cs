@@ -627,11 +627,9 @@ public sealed class Panel : ComponentBase, IListFilterPlace
             return;
         }
 
-        int level = Level;
-
         // With HighestLevel 2 and LowestLevel 6, for example, a Level of 1, 7, or the default of 0
         // throws, and 2 through 6 produce an h2 through an h6.
-        if (level is < HighestLevel or > LowestLevel)
+        if (Level is < HighestLevel or > LowestLevel)
         {
             throw new InvalidOperationException(
                 $"A panel's heading sits between {HighestLevel} and {LowestLevel}. It is inside a "

@@ -72,9 +72,7 @@ internal static partial class TextLinks
 
         while (position < line.Length)
         {
-            (Finder finder, Match match, int matchLength)? found = Earliest(finders, line, position);
-
-            if (found is not { } current)
+            if (Earliest(finders, line, position) is not { } current)
                 break;
 
             (Finder finder, Match match, int matchLength) = current;

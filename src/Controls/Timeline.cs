@@ -179,8 +179,7 @@ public sealed class Timeline<TItem> : ComponentBase, IFilteredList, IDisposable
 	{
 		// Checked on every parameter set, since Level is a plain parameter a page may change after
 		// first render.
-		var level = this.Level;
-		if (level is < 2 or > 6)
+		if (this.Level is < 2 or > 6)
 		{
 			throw new InvalidOperationException($"A timeline's day headings are at a level from 2 to 6, not {this.Level}.");
 		}

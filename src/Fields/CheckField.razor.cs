@@ -35,10 +35,9 @@ public class CheckField : FieldBase<bool>
     /// </summary>
     private Task CheckAsync(ChangeEventArgs checkedOrNot)
     {
-        var value = checkedOrNot.Value;
         // Equal to "value is true": a missing or non-bool value becomes false rather than
         // throwing.
-        return ChangeAsync(value is bool answer && answer);
+        return ChangeAsync(checkedOrNot.Value is bool answer && answer);
     }
 
     [Inject]

@@ -115,10 +115,9 @@ public partial class DateRangeField : RangeFieldBase<DateRange>, IAsyncDisposabl
             return;
         }
 
-        var reference = await JavaScript.InvokeAsync<IJSObjectReference>("import", Module);
         // Set script before the next await, so DisposeAsync can release the module even if
         // watchRangeCalendars fails.
-        script = reference;
+        script = await JavaScript.InvokeAsync<IJSObjectReference>("import", Module);
         await script.InvokeVoidAsync("watchRangeCalendars");
     }
 

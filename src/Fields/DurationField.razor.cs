@@ -76,8 +76,7 @@ public partial class DurationField<TValue> : FieldBase<TValue>
 
   private async Task ReadAsync(ChangeEventArgs typed)
   {
-    var read = typed.Value as string;
-    var reading = Read(read, AllowNegative, out var value);
+    var reading = Read(typed.Value as string, AllowNegative, out var value);
     var understood = reading == Reading.Taken;
     var emptied = !understood && EmptyOnInvalid && CanBeEmpty;
 

@@ -214,15 +214,13 @@ public sealed class NavigationEntry
 
         // A new entry is built instead of changing this one, so entries can be shared. The badge
         // is copied across explicitly because init-only values are not carried over otherwise.
-        var stored = new NavigationEntry(Glyph, Label, Href, Access, Entries)
+        return new NavigationEntry(Glyph, Label, Href, Access, Entries)
         {
             Badge = Badge,
             Keywords = keywords.Where(keyword => !string.IsNullOrWhiteSpace(keyword))
                                .Select(keyword => keyword.Trim())
                                .ToList().AsReadOnly(),
         };
-
-        return stored;
     }
 
     /// <summary>Answers with <paramref name="badge"/>, shown after the button's label — a count of the records behind the page.</summary>

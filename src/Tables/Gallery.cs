@@ -112,8 +112,7 @@ public sealed class Gallery<TItem> : ComponentBase, IAsyncDisposable
 
 		// Once only: failures after this point are caught by each img's onerror handler.
 		asked = true;
-		var loaded = await JavaScript.InvokeAsync<IJSObjectReference>("import", Module);
-		script = loaded;
+		script = await JavaScript.InvokeAsync<IJSObjectReference>("import", Module);
 
 		// An img can fail while prerendered, before Blazor attaches onerror; asking the browser
 		// for those sources once fills the gap.
