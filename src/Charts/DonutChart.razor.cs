@@ -154,7 +154,7 @@ public sealed class DonutChart<TItem> : ComponentBase, IAsyncDisposable
                 Number: index + 1,
                 Name: Name(item),
                 Value: Value(item),
-                Slot: Slot is null ? index % 8 + 1 : Math.Clamp(Slot(item), 1, 8)))
+                Slot: Slot is null ? index % CategorySlots.Count + 1 : Math.Clamp(Slot(item), 1, CategorySlots.Count)))
             .ToList();
 
         // Only values above zero are summed; null and zero parts add nothing, and with Refuse no

@@ -71,7 +71,7 @@ public sealed class KeyFigure : ComponentBase
                 ? SmartDuration.Write(duration)
                 : Value is decimal value
                     ? FigureFormat.Figure(value, Decimals)
-                    : "–";
+                    : FigureFormat.NoValue;
 
     /// <summary>
     /// Any tone but Neutral demands ToneWords, as OnParametersSet enforces.

@@ -26,7 +26,7 @@ public class CategoryField : FieldBase<int>
     protected override FieldWidth KindWidth => FieldWidth.Full;
 
     // The chosen slot's own words; none outside the eight slots.
-    protected override string? TextOf(int value) => value is >= 1 and <= 8 ? NameOf(value) : null;
+    protected override string? TextOf(int value) => value is >= 1 and <= CategorySlots.Count ? NameOf(value) : null;
 
     /// <summary>The id of the group's label, which <c>aria-labelledby</c> points at.</summary>
     private string LabelId => ControlId + "-label";

@@ -60,7 +60,7 @@ internal sealed record CarriedMessage(CarriedKind Kind, string? Text, long? Mill
     public bool IsWellFormed
         => Enum.IsDefined(Kind)
            && !string.IsNullOrWhiteSpace(Text)
-           && Text.Length <= 500
+           && Text.Length <= MessageCookie.MaximumLength
            && (IsFailure
                ? Milliseconds is null
                : Milliseconds is > 0 or -1);

@@ -41,7 +41,7 @@ internal static class PreferenceCookies
 
     /// <summary>Sets the colour mode cookie to the given preference.</summary>
     internal static void WriteColourMode(HttpContext context, ColourModePreference preference, TimeProvider time) =>
-        context.Response.Cookies.Append("misadex.colour-mode", ColourModeCookie.ValueFor(preference),
+        context.Response.Cookies.Append(ColourModeCookie.Name, ColourModeCookie.ValueFor(preference),
             new CookieOptions
             {
                 IsEssential = true,

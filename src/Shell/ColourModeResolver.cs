@@ -22,7 +22,7 @@ public class ColourModeResolver : ComponentBase
         __builder.AddMarkupContent(1, "\n    (function () {\n        var root = document.documentElement;\n        var query = window.matchMedia('(prefers-color-scheme: dark)');\n\n        function preference() {\n            var written = document.cookie.split(';');\n            for (var i = 0; i < written.length; i++) {\n                var pair = written[i].split('=');\n                if (pair[0].trim() === '");
         // The cookie name goes in through AddContent, so it is encoded as text and must match the
         // name the cookie is written under.
-        __builder.AddContent(2, "misadex.colour-mode");
+        __builder.AddContent(2, ColourModeCookie.Name);
         // Any cookie value other than 'light' or 'dark', or no cookie at all, follows the system
         // setting, and the change listener keeps the page in step when that setting changes.
         __builder.AddMarkupContent(3, "') {\n                    return pair[1];\n                }\n            }\n            return 'system';\n        }\n\n        function apply() {\n            var chosen = preference();\n            var mode = chosen === 'light' || chosen === 'dark'\n                ? chosen\n                : (query.matches ? 'dark' : 'light');\n\n            root.setAttribute('data-bs-theme', mode);\n        }\n\n        apply();\n        query.addEventListener('change', apply);\n    })();\n");

@@ -75,7 +75,7 @@ public class FigureColumn<TItem> : RowListColumn<TItem>
             {
                 __builder.OpenElement(2, "span");
                 __builder.AddAttribute(3, "class", "row-list__none");
-                __builder.AddContent(4, "–");
+                __builder.AddContent(4, FigureFormat.NoValue);
                 __builder.CloseElement();
             }
             else

@@ -67,7 +67,7 @@ public class TextColumn<TItem> : RowListColumn<TItem> {
 		if (string.IsNullOrWhiteSpace(value)) {
 			__builder.OpenElement(0, "span");
 			__builder.AddAttribute(1, "class", "row-list__none");
-			__builder.AddContent(2, "–");
+			__builder.AddContent(2, FigureFormat.NoValue);
 			__builder.CloseElement();
 			return;
 		}
